@@ -1,0 +1,18 @@
+using UnityEngine;
+
+namespace Garmerel.Log.Node
+{
+    /// <summary>
+    /// All toggle behaviour comes from HUDNode; this type adds nothing.
+    /// </summary>
+    public class ConsoleNode : HUDNode
+    {
+        public ConsoleNode() : base() { }
+
+        public override void OnToggle(bool isOn)
+        {
+            base.OnToggle(isOn);
+        }
+    }
+
+}

@@ -1,0 +1,17 @@
+using UnityEngine;
+
+namespace Garmerel.Log.Node
+{
+    /// <summary>
+    /// All toggle behaviour comes from HUDNode; this type adds nothing.
+    /// </summary>
+    public class SystemNode : HUDNode
+    {
+        public SystemNode() : base() { }
+
+        public override void OnToggle(bool isOn)
+        {
+            base.OnToggle(isOn);
+        }
+    }
+}

@@ -1,0 +1,69 @@
+using UnityEngine;
+
+/// <summary>
+/// The five topic buttons are wired to empty handlers, so pressing them currently does nothing.
+/// </summary>
+public class HelpWindowController : WindowController {
+
+	[SerializeField]
+	protected GameObject closeBtn;
+
+	[SerializeField]
+	protected GameObject mainRulesBtn;
+
+	[SerializeField]
+	protected GameObject combinations_1_Btn;
+
+	[SerializeField]
+	protected GameObject combinations_2_Btn;
+
+	[SerializeField]
+	protected GameObject levelTypes_1_Btn;
+
+	[SerializeField]
+	protected GameObject levelTypes_2_Btn;
+	
+	protected override void Start()
+	{
+		base.Start();
+
+		UIEventListener.Get(closeBtn).onPress += OnCloseClick;
+		UIEventListener.Get(mainRulesBtn).onClick += OnMainRulesClick;
+		UIEventListener.Get(combinations_1_Btn).onClick += OnCombinations1Click;
+		UIEventListener.Get(combinations_2_Btn).onClick += OnCombinations2Click;
+		UIEventListener.Get(levelTypes_1_Btn).onClick += OnLevelTypes1Click;
+		UIEventListener.Get(levelTypes_2_Btn).onClick += OnLevelTypes2Click;
+	}
+
+	/// <summary>
+	/// Closing the help always returns to the map.
+	/// </summary>
+	protected void OnCloseClick (GameObject btn, bool isPressed)
+	{
+		if (isPressed)
+		{
+			Close ();
+			SceneManager.instance.ShowMap();
+		}
+	}
+
+	protected void OnMainRulesClick (GameObject btn)
+	{
+	}
+
+	protected void OnCombinations1Click (GameObject btn)
+	{
+	}
+
+	protected void OnCombinations2Click (GameObject btn)
+	{
+	}
+
+	protected void OnLevelTypes1Click (GameObject btn)
+	{
+	}
+
+	protected void OnLevelTypes2Click (GameObject btn)
+	{
+	}
+}
