@@ -1,8 +1,5 @@
 using UnityEngine;
 
-using Assets.Game.Scripts.Model.Drops;
-using Assets.Game.Scripts.Model.Library;
-using Assets.Game.Scripts.Controller;
 
 using Assets.Game.Scripts.SocialNetworking;
 using System;

@@ -2,10 +2,6 @@ using UnityEngine;
 
 using System.Collections;
 using System.Collections.Generic;
-using Assets.Game.Scripts.Model.Drops;
-using Assets.Game.Scripts.Model.Library;
-using Assets.Game.Scripts.Controller;
-using Assets.Game.Scripts.View;
 using Assets.Game.Scripts.SocialNetworking;
 using System;
 using Garmerel.Native.Crossplatform;

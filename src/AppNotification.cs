@@ -9,7 +9,6 @@ using UnityEngine;
 using System.Xml;
 using System.Xml.Linq;
 
-using igroProject;
 
 public class AppNotification
 {

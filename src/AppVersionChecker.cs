@@ -1,5 +1,5 @@
 using Garmerel.Native.Crossplatform;
-using TALTETRA.Request;
+using static TALTETRA.Request;
 using Newtonsoft.Json.Linq;
 using System;
 using UnityEngine;

@@ -1,11 +1,6 @@
 using UnityEngine;
 
 using System.Collections.Generic;
-using Assets.Game.Scripts.Model.Drops;
-using Assets.Game.Scripts.Model.Library;
-using Assets.Game.Scripts.Controller.Boosts;
-using Assets.Game.Scripts.View;
-using Assets.Game.Scripts.Controller.Messages;
 using Assets.Game.Scripts.SocialNetworking;
 using Garmerel.Native.Crossplatform;
 

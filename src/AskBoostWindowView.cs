@@ -1,13 +1,7 @@
 using UnityEngine;
 
-using Assets.Game.Scripts.Model.Drops;
-using Assets.Game.Scripts.Model.Library;
-using Assets.Game.Scripts.Controller;
-using Assets.Game.Scripts.Controller.Boosts;
-using Assets.Game.Scripts.Model;
 using Assets.Game.Scripts.SocialNetworking;
 using Garmerel.Native.Crossplatform;
-using Garmerel.Native.Crossplatform.Analytics.GameAnalytics;
 
 /// <summary>
 /// Holds the references of the ask-boost window and fills in the boost's name, icon and count.

@@ -1,10 +1,8 @@
 using UnityEngine;
 using System;
-using Assets.Game.Scripts.Model.Library;
 using UnityEngine.UI;
 
 using Assets.Game.Scripts.SocialNetworking;
-using Clickalicious;
 
 /// <summary>
 /// Explains why to sign in and opens the social sign-in window on confirm.

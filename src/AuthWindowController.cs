@@ -1,13 +1,11 @@
 using UnityEngine;
 using System;
-using Assets.Game.Scripts.Model.Library;
 using UnityEngine.UI;
 
 using Assets.Game.Scripts.SocialNetworking.VK;
 using Assets.Game.Scripts.SocialNetworking.OK;
 using Assets.Game.Scripts.SocialNetworking;
 using Garmerel.Native.Crossplatform.Cloud;
-using Clickalicious;
 using Garmerel.Native.Crossplatform;
 
 /// <summary>

@@ -1,16 +1,5 @@
 using UnityEngine;
 
-using Assets.Base.Scripts.Model;
-using Assets.Game.Scripts.Model.Library;
-using Assets.Base.Scripts.View.Service;
-using DG.Tweening;
-using Assets.Game.Scripts.Model.Drops;
-using Assets.Game.Scripts.View;
-using Assets.Game.Scripts.View.Map;
-using Assets.Game.Scripts.Model;
-using Assets.Game.Scripts.Controller.Messages;
-using Assets.Base.Scripts.Controller.Messages;
-using Assets.Game.Scripts.Controller.Map;
 
 public class BaseWindowController : MonoBehaviour
 {

@@ -1,4 +1,3 @@
-using Scripts;
 using System;
 using UnityEngine;
 

@@ -1,8 +1,6 @@
 using UnityEngine;
 using System;
-using FCULevels;
 using TALTETRA;
-using LitJson;
 
 /// <summary>
 /// Leaderboard row for one user; the id "self" marks the local player and switches both the life

@@ -1,4 +1,3 @@
-using FCULevels;
 using TALTETRA;
 using UnityEngine;
 using System;

@@ -1,5 +1,4 @@
 using com.garmerel.ZalmeNex;
-using com.garmerel.Job;
 using System.Collections.Generic;
 using System.Linq;
 using System;

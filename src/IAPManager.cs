@@ -1,6 +1,5 @@
 using UnityEngine.Purchasing;
 
-using igroProject;
 
 using System.Collections.Generic;
 

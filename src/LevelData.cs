@@ -1,7 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
 
-using GarmeRel.DoozyControllers;
 using ZalmeNex;
 using Garmerel;
 using Garmerel.Native.Crossplatform;

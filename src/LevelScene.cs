@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections;
-using Prime31.ZestKit;
 using Garmerel;
 using System.Collections.Generic;
 

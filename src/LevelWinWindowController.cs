@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using System.Text.RegularExpressions;
 using Garmerel.Native.Crossplatform;
 using TALTETRA;
-using TALTETRA.Request;
+using static TALTETRA.Request;
 using Facebook.Unity;
 using Newtonsoft.Json.Linq;
 											

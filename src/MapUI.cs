@@ -1,15 +1,11 @@
 using TALTETRA;
 using System;
-using TALTETRA.Database;
 using System.Collections;
 using System.Collections.Generic;
-using TALTETRA.Social;
-using SA.Wrappers;
 using UnityEngine;
 using UnityEngine.SocialPlatforms;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using TALTETRA.Authentication;
 using ZalmeNex;
 using Garmerel.Native.Crossplatform;
 

@@ -2,23 +2,8 @@ using System;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
-using PFSO.Network;
 using ZalmeNex;
-using StorageManagers;
-using Maps;
-using tp_Strings;
-using Monsters;
-using tp_Torch;
-using Zones;
 using TALTETRA;
-using VendingMachines;
-using Sounds;
-using Windows;
-using Daily;
-using Levels;
-using Modifiers;
-using Scopes;
-using Localization;
 
 /// <summary>
 /// One inbox row for a gift, a request or a chest; accepting or declining slides the row off to the

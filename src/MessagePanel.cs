@@ -5,7 +5,7 @@ using Newtonsoft.Json.Linq;
 using System;
 using Garmerel.Native.Crossplatform;
 using System.Text.RegularExpressions;
-using TALTETRA.Request;
+using static TALTETRA.Request;
 
 /// <summary>
 /// Mailbox screen. It loads virality items into the grid, scrolls them by dragging the

@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections.Generic;
-using Priority_Queue;
 
 /// <summary>
 /// The mouse runs right along its row toward cheese placed past the last enabled cell. Hits in its

@@ -1,5 +1,4 @@
 using System;
-using LitJson;
 using Newtonsoft.Json.Linq;
 
 [Serializable]

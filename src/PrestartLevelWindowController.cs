@@ -1,4 +1,3 @@
-using Assets.Game.Scripts.LevelComponent.Mechanics.GoodCondition;
 using Assets.Game.Scripts.SocialNetworking;
 using System;
 using System.Collections;

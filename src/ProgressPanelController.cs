@@ -2,21 +2,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 using ZalmeNex;
-using StorageManagers;
-using Maps;
-using tp_Strings;
-using Monsters;
-using tp_Torch;
-using Zones;
 using TALTETRA;
-using VendingMachines;
-using Sounds;
-using Windows;
-using Daily;
-using Levels;
-using Modifiers;
-using Scopes;
-using Localization;
 
 /// <summary>
 /// Score bar with star markers at the level's grading points.

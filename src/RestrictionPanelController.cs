@@ -1,21 +1,7 @@
 using UnityEngine;
 using UnityEngine.UI;
 using ZalmeNex;
-using StorageManagers;
-using Maps;
-using tp_Strings;
-using Monsters;
-using tp_Torch;
-using Zones;
 using TALTETRA;
-using VendingMachines;
-using Sounds;
-using Windows;
-using Daily;
-using Levels;
-using Modifiers;
-using Scopes;
-using Localization;
 
 /// <summary>
 /// Shows remaining moves or seconds, depending on the level's restriction type.

@@ -1,6 +1,6 @@
 using Newtonsoft.Json.Linq;
 using TALTETRA;
-using TALTETRA.Request;
+using static TALTETRA.Request;
 using UnityEngine;
 
 /// <summary>

@@ -5,10 +5,8 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using Garmerel;
 using Garmerel.Log;
-using Garmerel.Web;
-using tk2dBundle;
 using ZalmeNex;
-using Game.Delegates.Shared;
+using static Game.Delegates.Shared;
 
 /// <summary>
 /// Scene switching and rotation dispatch. One instance is expected; Awake overwrites the static

@@ -1,23 +1,8 @@
 using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
-using PFSO.Network;
 using ZalmeNex;
-using StorageManagers;
-using Maps;
-using tp_Strings;
-using Monsters;
-using tp_Torch;
-using Zones;
 using TALTETRA;
-using VendingMachines;
-using Sounds;
-using Windows;
-using Daily;
-using Levels;
-using Modifiers;
-using Scopes;
-using Localization;
 
 /// <summary>
 /// Floating score number that rises 30 units and then destroys itself.

@@ -1,7 +1,5 @@
 using UnityEngine;
 using ZalmeNex;
-using StorageManagers;
-using Behaviours;
 
 /// <summary>
 /// Opens a settings window as a child of this button on each click.

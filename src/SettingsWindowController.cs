@@ -1,5 +1,5 @@
 using System;
-using TALTETRA.Request;
+using static TALTETRA.Request;
 using ZalmeNex;
 using UnityEngine.SocialPlatforms;
 using GooglePlayGames;

@@ -1,23 +1,8 @@
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
-using PFSO.Network;
 using ZalmeNex;
-using StorageManagers;
-using Maps;
-using tp_Strings;
-using Monsters;
-using tp_Torch;
-using Zones;
 using TALTETRA;
-using VendingMachines;
-using Sounds;
-using Windows;
-using Daily;
-using Levels;
-using Modifiers;
-using Scopes;
-using Localization;
 
 /// <summary>
 /// Row of empty stars, one per configured position, that fill one after another.

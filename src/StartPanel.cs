@@ -2,7 +2,6 @@ using System;
 using Garmerel;
 using Garmerel.Log;
 using ZalmeNex;
-using GarmerelingExtensions;
 using UnityEngine;
 
 public class StartPanel : MonoBehaviour

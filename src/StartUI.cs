@@ -2,7 +2,6 @@ using UnityEngine;
 using Garmerel;
 using Garmerel.Log;
 using ZalmeNex;
-using GarmerelingExtensions;
 
 public class StartUI : BaseUI
 {

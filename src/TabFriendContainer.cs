@@ -1,8 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
 using ZalmeNex;
-using StorageManagers;
-using Behaviours;
 
 /// <summary>
 /// Fills a grid with friend panels for the data handed over by the infinite list.

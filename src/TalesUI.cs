@@ -5,7 +5,6 @@ using UnityEngine;
 using Garmerel;
 using Garmerel.Log;
 using ZalmeNex;
-using GarmerelingExtensions;
 
 /// <summary>
 /// Tale chooser with one window per common, bundled zone up to the first zone under construction.

@@ -8,7 +8,6 @@ using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Text;
 using Garmerel;
-using Garmerel.Crossplatform;
 using ZalmeNex;
 using Garmerel.Native.Crossplatform.Cloud;
 

@@ -1,11 +1,6 @@
 using System.Linq;
-using Assets.Game.Scripts.Model.Library;
-using Assets.Game.Scripts.Model.Drops;
-using Assets.Game.Scripts.Model.Library;
 
 using UnityEngine;
-using Clickalicious;
-using BestHTTP;
 
 using Assets.Game.Scripts.SocialNetworking;
 

@@ -13,7 +13,8 @@ namespace TALTETRA
 		public enum ResponseStatus
 		{
 			READY,
-			ERROR
+			ERROR,
+			OK = READY, Success = READY, success = READY, ResponseStatus_OK = READY, RequestFinished = READY
 		}
 
 		private static string SERVER_SIGNATURE_FB = "FB_SERVER_SIGNATURE_PLACEHOLDER";
