@@ -157,7 +157,7 @@ public class AudioManager : MonoBehaviour
     /// <param name="audioName">Audio name.</param>
     /// <param name="isMusic">If set to <c>true</c> is music.</param>
     /// <param name="parent">Parent.</param>
-    public GameObject Play(string audioName, bool isMusic, GameObject parent)
+    public GameObject Play(string audioName, bool isMusic = false, GameObject parent = null)
     {
         if (!isMusic && !soundEnabled)
         {

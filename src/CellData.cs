@@ -90,7 +90,7 @@ public class CellData
 	
     public float lastGemFallSpeed;
 
-    public CellData(int row, int col, Action<CellData> callback, Action<CellData> callback2)
+    public CellData(int row, int col, Action<CellData> callback = null, Action<CellData> callback2 = null)
     {
         this.row = row;
         this.col = col;

@@ -116,7 +116,7 @@ public class DLCManager
 		}
 	}
 
-	public static void UnloadAssetBundle(string url, int version, bool unloadAllObjects)
+	public static void UnloadAssetBundle(string url, int version = 0, bool unloadAllObjects = true)
 	{
         BuiltinResourceLoader loader = MovieClipPlayer.rootResourceLoader as BuiltinResourceLoader;
 

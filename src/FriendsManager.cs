@@ -129,7 +129,7 @@ public class FriendsManager
 		/// Only one pending callback is kept, so a second call before the first finishes replaces
 		/// the first callback. An empty cache forces a reload.
 		/// </summary>
-		public static void Get(bool update, Action callback)
+		public static void Get(bool update = false, Action callback = null)
 		{
 				friendsGetCallback = callback;
 

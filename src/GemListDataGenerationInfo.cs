@@ -1,4 +1,4 @@
-using com.garmerel.ZalmeNex;
+using ZalmeNex;
 using System.Collections.Generic;
 using System.Linq;
 using System;

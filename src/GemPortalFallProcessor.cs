@@ -1,6 +1,6 @@
 using System;
 using UnityEngine;
-using com.garmerel.ZalmeNex;
+using ZalmeNex;
 
 public class GemPortalFallProcessor
 {

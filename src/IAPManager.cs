@@ -166,7 +166,7 @@ public class IAPManager : IStoreListener
 
         if (OnPurchaseProcessed != null)
         {
-            var result = failureReason == UnityEngine.Purchasing.PurchaseFailureReason.UserCancelled ? PurchaseResult.userCancelled : PurchaseResult.error;
+            var result = failureReason == UnityEngine.Purchasing.PurchaseFailureReason.UserCancelled ? PurchaseResult.cancel : PurchaseResult.failure;
             OnPurchaseProcessed(product.definition.storeSpecificId, result);
         }
     }

@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Net;
 using System.Runtime.InteropServices;
+using Garmerel.Native.Crossplatform;
 
 public class InternetHelper : UnityEngine.MonoBehaviour
 {

@@ -151,7 +151,7 @@ public class LevelData {
         }
     }
 
-    public void IncreaseCurrentRavelCount(int v) {
+    public void IncreaseCurrentRavelCount(int v = 1) {
         SilentlyIncreaseCurrentRavelCount(v);
         if(onRavelCollectedCountChange != null) {
             onRavelCollectedCountChange();

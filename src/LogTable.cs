@@ -223,7 +223,7 @@ public class LogTable
 		return jObject;
 	}
 
-	public static JObject AddTransactionVirality(int objectId, bool appUser, string fromPid, string toPid, string objectType)
+	public static JObject AddTransactionVirality(int objectId, bool appUser, string fromPid, string toPid, string objectType = "send")
 	{
 		JObject jObject = new JObject();
 		if (!Controls.instance.logAvailable)

@@ -105,7 +105,7 @@ public class MapScene : BaseScene
     private List<Pillow> pillowsList = new List<Pillow>();
     private List<GameObject> charactersList = new List<GameObject>();
 
-    private Dictionary<int, MovieClip> mapsOrder = new Dictionary<int, MovieClip>();
+    private Dictionary<int, pumpkin.display.MovieClip> mapsOrder = new Dictionary<int, pumpkin.display.MovieClip>();
 
     /// <summary>
     /// List of downloaded asset bundles
@@ -413,7 +413,7 @@ public class MapScene : BaseScene
         }
 
         MovieClipBehaviour mcBehaviour = bg.GetComponent<MovieClipBehaviour>();
-        MovieClip mc = mcBehaviour.movieClip;
+        pumpkin.display.MovieClip mc = mcBehaviour.movieClip;
 
         // Pan limits are half the map size, with 110 extra height; a 2000 by 1200 map allows 1000
         // sideways and 710 up or down.
@@ -517,7 +517,7 @@ public class MapScene : BaseScene
     /// Initialize pillows for all dots and heroes on current map layer
     /// </summary>
     /// <param name="mc">MovieClip object of current map layer</param>
-    private IEnumerator InitPillow(MovieClip mc, String levelPrefix, String chestPrefix, String charsPrefix, int order)
+    private IEnumerator InitPillow(pumpkin.display.MovieClip mc, String levelPrefix, String chestPrefix, String charsPrefix, int order)
     {
         // Do nothing for one frame and then continue
         yield return new WaitForEndOfFrame();
@@ -849,7 +849,7 @@ public class MapScene : BaseScene
 
         int order = currentZoneID;
 
-        MovieClip mc = null;
+        pumpkin.display.MovieClip mc = null;
         if (!mapsOrder.TryGetValue(order, out mc))
         {
             // GetLevelPos is valid only after InitMap has recorded this zone's clip; calling it
@@ -908,7 +908,7 @@ public class MapScene : BaseScene
 
         // Get current map 
         int order = 1;
-        MovieClip mc = null;
+        pumpkin.display.MovieClip mc = null;
 
         if (!mapsOrder.TryGetValue(order, out mc))
         {

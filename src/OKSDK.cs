@@ -58,6 +58,7 @@ public class OKSDK : MonoBehaviour
 	{
 		READY,
 		ERROR,	
+		OK = READY
 	}
 
 	#endregion

@@ -77,7 +77,7 @@ public class PlatformCurrent
         GetCurrentPlatform().Invite( message, friendsId, callback );
     }
 
-    public static void WallPost( string[] param, Action callback )
+    public static void WallPost( string[] param, Action callback = null )
     {
         GetCurrentPlatform().WallPost( param, callback );
     }

@@ -582,6 +582,14 @@ public class PlatformFB : PlatformBase
         }
     }
 
+    /// <summary>
+    /// Facebook groups are joined on their page, which settings opens; nothing is done here and the
+    /// callback is not called.
+    /// </summary>
+    public override void JoinGroup(string groupId, Action<bool> callback)
+    {
+    }
+
     private void FacebookIsMemberGroupCallback(IGraphResult result)
     {
         Debug.Log("result: " + result.RawResult);

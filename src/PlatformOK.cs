@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
 
+namespace Assets.Game.Scripts.SocialNetworking.OK;
+
 public class PlatformOK : PlatformBase
 {
     public static bool isInit;
@@ -10,6 +12,7 @@ public class PlatformOK : PlatformBase
     #region Platform Singletone
 
     public static string name = "ok";
+    public const string NAME = "ok";
     private static PlatformOK _instance;
 
     public static PlatformOK instance
@@ -24,6 +27,8 @@ public class PlatformOK : PlatformBase
         }
     }
 
+
+    public static PlatformOK Instance => instance;
 
     #endregion
     #region inherited Method

@@ -4,6 +4,8 @@ using Newtonsoft.Json.Linq;
 using Newtonsoft.Json;
 using System;
 
+namespace Assets.Game.Scripts.SocialNetworking.VK;
+
 public class PlatformVK : PlatformBase {
 
     /// <summary>
@@ -41,6 +43,8 @@ public class PlatformVK : PlatformBase {
             return _instance;
         }
     }
+
+    public static PlatformVK Instance => instance;
 
     //======================================================================================================
     // BASE FUNCTION

@@ -11,7 +11,7 @@ public abstract class SerializeDictionary<TKey, TValue, TPair>
 where TPair : SerializeKeyAndValue<TKey, TValue>
 {
     [SerializeField]
-    List<TPair> list;
+    List<TPair> list = new List<TPair>();
 
     Dictionary<TKey, TValue> dict;
     

@@ -6,7 +6,7 @@ public class ArrowData
 {
 	/// <summary>
 	/// Stored as a string and parsed on every read; a value that is not a TutorialArrowDirection
-	/// member, including the default "unknown", makes Enum.Parse throw.
+	/// member makes Enum.Parse throw.
 	/// </summary>
 	[SerializeField]
 	private string direction = "unknown";
@@ -80,7 +80,7 @@ public class TutorialStep
 	public bool waitUntilPlayProcessesDone;
 	public bool isNgui;
 
-	public TutorialStep(Vector2[] cells, string key, ArrowData arrow)
+	public TutorialStep(Vector2[] cells, string key, ArrowData arrow = null)
 	{
 		highlightCells = cells;
 		bubbleData = new TutorialBubbleData();

@@ -55,6 +55,25 @@ public class TutorialHider
 	}
 
 	/// <summary>
+	/// rect is in PlayPanel space with y growing downward; the hole is put over its centre.
+	/// </summary>
+	public void Show(Rect rect)
+	{
+		Show(PlayPanel.instance.transform.TransformPoint(new Vector3(rect.x + rect.width / 2, -(rect.y + rect.height / 2), 0)));
+	}
+
+	public void Hide()
+	{
+		NGUITools.Destroy(hider);
+		hider = null;
+	}
+
+	public void Clear()
+	{
+		Hide();
+	}
+
+	/// <summary>
 	/// Places the eight dark textures around a square hole of areaSize units centred on the overlay
 	/// origin; with 100 each edge sits 50 units out.
 	/// </summary>

@@ -9,7 +9,7 @@ public class VKSDK : MonoBehaviour
 	public const float methodLimitTime = 15;
 	static float methodExecTime = 0;
 
-	public enum ResponseStatus {READY, ERROR}
+	public enum ResponseStatus {READY, ERROR, USER_AUTHORIZED = READY}
 
 	public delegate void AuthorizeDoneDelegate(ResponseStatus status);
 	public static AuthorizeDoneDelegate onLoginDone = null;

@@ -328,6 +328,12 @@ public class WindowsManager : MonoBehaviour
         ShowWindow("Windows/HelpPanel");
     }
 
+    public void ShowTutorialHelp(int scenarioId, Action callback)
+    {
+        GameObject windowObject = ShowWindowNew("TutorialHelp");
+        windowObject.GetComponent<TutorialHelpWindowController>().Load(scenarioId, callback);
+    }
+
     public void ShowDailyBonus()
     {
         ShowWindow("Windows/WindowDailyBonus");

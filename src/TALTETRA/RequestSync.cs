@@ -17,7 +17,7 @@ namespace TALTETRA
         {
         }
 
-        public static void Default(string platformId, string socialId, Action<ResponseStatus,string> callback, bool noResponse = false)
+        public static void Default(string platformId, string socialId, Action<ResponseStatus,string> callback = null, bool noResponse = false)
         {
             Main.instance.server.SetServerType(ServerType.SERVER_TYPE_SOCIAL);
 

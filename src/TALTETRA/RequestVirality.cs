@@ -155,7 +155,7 @@ namespace TALTETRA
         }
 
         //Accept
-        public static void Accept(string ids, Action<ResponseStatus,string> callback)
+        public static void Accept(string ids, Action<ResponseStatus,string> callback = null)
         {
             Main.instance.server.SetServerType(ServerType.SERVER_TYPE_SOCIAL);
             Main.instance.server.SetSocialType(GetSocialType());
@@ -169,7 +169,7 @@ namespace TALTETRA
         }
 
         //Cancel
-        public static void Cancel(string ids, Action<ResponseStatus,string> callback)
+        public static void Cancel(string ids, Action<ResponseStatus,string> callback = null)
         {
             Main.instance.server.SetServerType(ServerType.SERVER_TYPE_SOCIAL);
             Main.instance.server.SetSocialType(GetSocialType());

@@ -191,14 +191,14 @@ namespace ZalmeNex
     /// <summary>
     /// timestamp counts seconds from 1970 UTC. The result is converted to local time.
     /// </summary>
-    public static DateTime TimestampToDateTime (double timestamp)
+    public static DateTime TimestampToDateTime (this double timestamp)
     {
       var result = new DateTime (1970,1,1,0,0,0,DateTimeKind.Utc);
       result = result.AddSeconds (timestamp).ToLocalTime();
       return result;
     }
 
-    public static string SecondsToTime (int seconds, bool showHours = false, bool showMinutes = true, bool showSeconds = true)
+    public static string SecondsToTime (this int seconds, bool showHours = false, bool showMinutes = true, bool showSeconds = true)
     {
       // Fields are two-digit and joined by ':'. Hours exclude whole days, so 90000 s shows
       // "01:00:00".

@@ -10,7 +10,7 @@ namespace Garmerel.Extension
     /// Serializes with BinaryFormatter, so every object in the graph must be serializable or
     /// Serialize throws.
     /// </summary>
-    public static byte[] ToByteArray(object obj)
+    public static byte[] ToByteArray(this object obj)
     {
       BinaryFormatter bf = new BinaryFormatter();
 			MemoryStream   ms = new MemoryStream();
@@ -18,7 +18,7 @@ namespace Garmerel.Extension
       return ms.ToArray();
     }
 
-    public static T FromByteArray<T>(byte[] byteArray)
+    public static T FromByteArray<T>(this byte[] byteArray)
     {
       MemoryStream ms = new MemoryStream();
       BinaryFormatter binaryFormatter = new BinaryFormatter();

@@ -8,6 +8,17 @@ namespace Garmerel.Native.Crossplatform
 	/// </summary>
 	public class Notification
 	{
+		/// <summary>
+		/// Ids of the notifications NotificationDelegate schedules.
+		/// </summary>
+		public static class NotificationID
+		{
+			public const int RESTORE_LIFE = 1;
+			public const int COMEBACK_1_DAY = 2;
+			public const int COMEBACK_3_DAY = 3;
+			public const int COMEBACK_7_DAY = 4;
+		}
+
 		private static AndroidJavaClass notificationSDK;
 		public Notification ()
 		{

@@ -1,0 +1,5 @@
+public enum AdvTypes
+{
+    Interstitial,
+    RewardedVideo
+}

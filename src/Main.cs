@@ -1,0 +1,117 @@
+using UnityEngine;
+using Garmerel.Native.Crossplatform;
+using TALTETRA;
+
+/// <summary>
+/// App root of the load scene. It holds the game server client and IxbeTro, hosts coroutines and
+/// invokes for plain classes, and boots the game: device id, version check, platform sync (library
+/// and user data), then the start scene.
+/// </summary>
+public class Main : MonoBehaviour
+{
+	public static Main instance;
+
+	/// <summary>
+	/// Times the mail scene was shown this session; ShowMap and MapUI show it only while zero.
+	/// </summary>
+	public static int messageShowCount = 0;
+	public static bool dailyBonusShown = false;
+	/// <summary>
+	/// When set, the ad library uses its default entry instead of the server's ad list.
+	/// </summary>
+	public static bool showDefaultAds = false;
+	public static string leaderbordID = "YOUR_LEADERBOARD_ID";
+
+	public IServer server;
+	public IxbeTro ixbetro { get; private set; }
+
+	/// <summary>
+	/// Set while a social sign-in runs; the user data is then not saved when the app pauses.
+	/// </summary>
+	public bool saveBlock;
+	public bool shownQuitConfirm;
+
+	/// <summary>
+	/// Balance and transaction id of the last offer purchase, posted by RequestTPLog.
+	/// </summary>
+	public string TPbalance;
+	public string TPtransactionID;
+
+	private void Awake()
+	{
+		instance = this;
+		DontDestroyOnLoad(gameObject);
+
+		server = new Server();
+		ixbetro = gameObject.AddComponent<IxbeTro>();
+	}
+
+	private void Start()
+	{
+		ixbetro.Init();
+		// Starts the device id, which the requests below send.
+		AppsFlyerHelper.TryInitialize();
+		// Goes on only when no update is needed; otherwise the update alert stays up.
+		AppVersionChecker.Check(Sync);
+	}
+
+	private void Sync()
+	{
+		Debug.Log("Main: sync " + SettingsManager.GetSettingValue(SettingsManager.SETTINGS.platform));
+		PlatformCurrent.Sync(OnSyncSuccess, OnSyncFail);
+	}
+
+	private void OnSyncSuccess(bool profileChange, string platform)
+	{
+		Debug.Log("Main: synced on " + platform + ", library and user data loaded");
+		// Sends the usage log kept on disk from an offline session.
+		ixbetro.LogSend();
+		ShowStart();
+	}
+
+	private void OnSyncFail(bool isSyncError)
+	{
+		Debug.Log("Main: sync failed, offline: playing on the local user data");
+		if (!LibraryManager.instance.LoadSaved())
+		{
+			Debug.LogError("Main: no library on this device yet: the game needs one sync with the server first");
+			return;
+		}
+		ShowStart();
+	}
+
+	private void ShowStart()
+	{
+		ContentHelper.instance.Init();
+		SceneManager.instance.ShowStart();
+	}
+
+	private void OnApplicationPause(bool pause)
+	{
+		if (pause && !saveBlock)
+		{
+			UserData.instance.Save();
+		}
+	}
+
+	/// <summary>
+	/// "ru" for a Russian system, "en" for any other.
+	/// </summary>
+	public static string GetApplicationSystemLanguage()
+	{
+		return Application.systemLanguage == SystemLanguage.Russian ? "ru" : "en";
+	}
+
+	public static void OpenSupportWebView()
+	{
+		Omnidesk omnidesk = new OmnideskBuilder()
+			.SetLocale(GetApplicationSystemLanguage())
+			.SetPlatformID(SettingsManager.GetId())
+			.SetPlatform(SettingsManager.GetSettingValue(SettingsManager.SETTINGS.platform))
+			.SetProjectName("fairytale")
+			.SetDevice(System.Uri.EscapeDataString(SystemInfo.deviceModel))
+			.SetBuild(DeviceInfo.BundleVersion);
+
+		WebView.Instance.OpenUrl(omnidesk.GetRequestURL());
+	}
+}
