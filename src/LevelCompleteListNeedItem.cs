@@ -24,10 +24,10 @@ public class LevelCompleteListNeedItem : BaseNeedItem {
     }
 
     /// <summary>
-    /// Met when every listed level has statistics. Expects items to be non-null, so check isEmpty
-    /// first.
+    /// Met when every listed level has statistics; an empty need is met.
     /// </summary>
     public override bool TestPlayerMeets(UserData userData) {
+        if (isEmpty) { return true; }
         foreach (int id in items) {
             if (userData.levelStatistics.GetStatistics(id) == null) { 
                 return false; 

@@ -34,8 +34,9 @@ namespace GameServer
 		public string Url { get { return "http://127.0.0.1:" + Port; } }
 		/// <summary>The app version the server requires (mobile_settings get_app_version); "0" forces no update.</summary>
 		public string RequiredVersion { get { return api.RequiredVersion; } set { api.RequiredVersion = value; } }
-		/// <summary>Folder from which other GET paths (e.g. map bundles) are served; missing files answer 404.</summary>
-		public string FilesDir { get; set; }
+		/// <summary>Folder from which other GET paths (e.g. map bundles) are served; missing files answer 404.
+		/// By default the CDN files that ship with the stand-in (stubs/GameServer/Files, copied beside the program).</summary>
+		public string FilesDir { get; set; } = System.IO.Path.Combine(AppContext.BaseDirectory, "GameServerFiles");
 		public string LibraryPath { get { return api.Library.Path; } }
 		/// <summary>The ad mediators the sync reply hands out (data.ads); from the library's "ads" section if it has one.</summary>
 		public JArray Ads { get { lock (api) return (JArray)api.AdConfig.DeepClone(); } set { lock (api) api.AdConfig = value ?? new JArray(); } }
@@ -191,9 +192,23 @@ namespace GameServer
 				return null;
 			string root = System.IO.Path.GetFullPath(FilesDir);
 			string full = System.IO.Path.GetFullPath(System.IO.Path.Combine(root, Uri.UnescapeDataString(path).TrimStart('/')));
-			if (!full.StartsWith(root + System.IO.Path.DirectorySeparatorChar) || !File.Exists(full))
+			if (!full.StartsWith(root + System.IO.Path.DirectorySeparatorChar))
 				return null;
-			return File.ReadAllBytes(full);
+			if (Directory.Exists(full))
+				return Zip(full);
+			return File.Exists(full) ? File.ReadAllBytes(full) : null;
+		}
+
+		// A folder is served as a zip of its files: an asset bundle (e.g. a map zone's map_<zone>.swf.bytes).
+		private static byte[] Zip(string dir)
+		{
+			var ms = new MemoryStream();
+			using (var zip = new System.IO.Compression.ZipArchive(ms, System.IO.Compression.ZipArchiveMode.Create, true))
+				foreach (string f in Directory.GetFiles(dir))
+					using (Stream e = zip.CreateEntry(System.IO.Path.GetFileName(f)).Open())
+					using (Stream src = File.OpenRead(f))
+						src.CopyTo(e);
+			return ms.ToArray();
 		}
 
 		private static void Answer(HttpListenerResponse response, int status, string type, byte[] bytes)

@@ -27,7 +27,8 @@ namespace GameServer
 			}
 			using (GameServerHost host = GameServerHost.Start(port, library, data))
 			{
-				host.FilesDir = files;
+				if (files != null)
+					host.FilesDir = files;
 				if (version != null)
 					host.RequiredVersion = version;
 				Console.WriteLine("GameServer listening on " + host.Url + " (library: " + (host.LibraryPath ?? "none") + ", data: " + (data ?? "memory") + ")");

@@ -21,3 +21,116 @@ public abstract class GameTest : IDisposable
 		try { Directory.Delete(dataPath, true); } catch (IOException) { }
 	}
 }
+
+/// <summary>The game server stand-in on a free loopback port (GAME_SERVER points at it) and the load scene's Main,
+/// disabled so that its Start does not boot the game: it holds the server client and hosts the requests' coroutines.</summary>
+public abstract class ServerTest : GameTest
+{
+	protected readonly GameServer.GameServerHost server = GameServer.GameServerHost.Start();
+
+	protected ServerTest()
+	{
+		Environment.SetEnvironmentVariable("GAME_SERVER", server.Url);
+		NewDevice(dataPath);
+	}
+
+	/// <summary>A start on the device with this data folder; the static device id and user data begin afresh.</summary>
+	protected static void NewDevice(string folder)
+	{
+		Engine.Reset();
+		Engine.DataPath = folder;
+		Garmerel.Native.Crossplatform.SharedPrefs.UniqueId = null;
+		UserData.instance.Init();
+		LevelLibrary.instance = null;   // the libraries come with the sync
+		Engine.Place("Main", typeof(Main)).GetComponent<Main>().enabled = false;
+	}
+
+	/// <summary>Signs in as this account (settings) and syncs as Main does; true when the sync succeeded.</summary>
+	protected static bool Sync(string platform, string id)
+	{
+		SettingsManager.SetSettingValue(SettingsManager.SETTINGS.platform, platform);
+		SettingsManager.SetSettingValue(SettingsManager.SETTINGS.id, id);
+		bool? ok = null;
+		PlatformCurrent.Sync((changed, name) => ok = true, syncError => ok = false);
+		Assert.True(Engine.RunUntil(() => ok != null, 10));
+		return ok.Value;
+	}
+
+	/// <summary>Sends a request through its TALTETRA class; the reply's "response" once its callback ran.</summary>
+	protected static Newtonsoft.Json.Linq.JToken Send(Action<Action<TALTETRA.Request.ResponseStatus, string>> request)
+	{
+		string reply = null;
+		var status = TALTETRA.Request.ResponseStatus.ERROR;
+		request((s, text) => { status = s; reply = text ?? ""; });
+		Assert.True(Engine.RunUntil(() => reply != null, 10));
+		Assert.Equal(TALTETRA.Request.ResponseStatus.READY, status);
+		return Newtonsoft.Json.Linq.JToken.Parse(reply)["response"];
+	}
+
+	public override void Dispose()
+	{
+		base.Dispose();
+		server.Dispose();
+		Environment.SetEnvironmentVariable("GAME_SERVER", null);
+	}
+}
+
+/// <summary>The start as the example makes it: GameSetup's scenes and prefabs, and LoadScene's Main booting the game
+/// against the game server stand-in (GAME_SERVER; restored afterwards).</summary>
+public abstract class BootTest : GameTest
+{
+	readonly string gameServer = Environment.GetEnvironmentVariable("GAME_SERVER");
+	protected GameServer.GameServerHost server;
+	/// <summary>The log of the last boot.</summary>
+	protected readonly List<string> log = new List<string>();
+
+	/// <summary>The server stand-in on a free port, or (online false) a closed port: no server.</summary>
+	protected void UseServer(bool online)
+	{
+		server?.Dispose();
+		server = online ? GameServer.GameServerHost.Start() : null;
+		Environment.SetEnvironmentVariable("GAME_SERVER", online ? server.Url : "http://127.0.0.1:9");
+	}
+
+	/// <summary>The app started afresh on this device (data folder kept, the last run's statics gone), frames run until
+	/// the start scene is up.</summary>
+	protected void BootToStart()
+	{
+		Quit();
+		Engine.Reset();
+		Engine.DataPath = dataPath;
+		Garmerel.Native.Crossplatform.SharedPrefs.UniqueId = null;
+		UserData.instance.Init();
+		Garmerel.Native.Crossplatform.Cloud.CloudDelegate.RemoveAllListiners();
+		log.Clear();
+		Application.logMessageReceived += (text, stack, type) => log.Add(text);
+		GameSetup.Install();
+		GameSetup.LoadFirstScene();
+		Assert.True(Engine.RunUntil(() => Application.loadedLevelName == "StartScene", 20), "no start scene");
+		Engine.Run(2);
+	}
+
+	/// <summary>The app quits as Unity quits it: OnApplicationQuit, then OnDestroy for every object (a scene lets go of
+	/// what it holds in statics, e.g. the map's downloaded bundles).</summary>
+	protected static void Quit()
+	{
+		Engine.Quit();
+		foreach (GameObject g in UnityEngine.Object.FindObjectsOfType<GameObject>())
+			if (g != null && g.transform.parent == null)
+				UnityEngine.Object.DestroyImmediate(g);
+	}
+
+	/// <summary>A click on a button the way NGUI sends it: the UIEventListener's onClick.</summary>
+	protected static void Click(GameObject button) => UIEventListener.Get(button).onClick(button);
+
+	/// <summary>The child at this path of the scene object of this name.</summary>
+	protected static GameObject Find(string objectName, string childPath) => GameObject.Find(objectName).transform.Find(childPath).gameObject;
+
+	public override void Dispose()
+	{
+		Quit();
+		base.Dispose();
+		server?.Dispose();
+		Environment.SetEnvironmentVariable("GAME_SERVER", gameServer);
+	}
+}

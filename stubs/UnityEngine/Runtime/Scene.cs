@@ -4,6 +4,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 
 namespace UnityEngine
 {
@@ -11,15 +12,22 @@ namespace UnityEngine
 	{
 		const int MaxFillDepth = 4;
 		static readonly Dictionary<string, Type[]> prefabs = new Dictionary<string, Type[]>(StringComparer.OrdinalIgnoreCase);
+		static readonly ConditionalWeakTable<GameObject, object> named = new ConditionalWeakTable<GameObject, object>();
+		static readonly Dictionary<string, (string, Type[])[]> prefabChildren = new Dictionary<string, (string, Type[])[]>(StringComparer.OrdinalIgnoreCase);
 		internal static readonly Dictionary<string, GameObject> templates = new Dictionary<string, GameObject>(StringComparer.OrdinalIgnoreCase);
 		static List<GameObject> building;
 
 		// A scene object: active, its components added, null references filled, then Awake / OnEnable.
 		// During a scene build the filling and the messages wait until the whole scene is placed.
-		public static GameObject Place(string name, params Type[] components)
+		public static GameObject Place(string name, params Type[] components) => Place(name, components, new (string, Type[])[0]);
+
+		// The same with named children ("a/b" paths, each with its components): what the game's code finds with
+		// transform.Find. A null reference named like one of these children below its owner gets that child (see Blank).
+		public static GameObject Place(string name, Type[] components, params (string path, Type[] types)[] children)
 		{
 			var g = new GameObject(name) { holdMessages = true, hostPlaced = true };
 			foreach (Type t in components) g.AddComponent(t);
+			AddChildren(g, children);
 			if (building != null) { building.Add(g); return g; }
 			FillAll(g);
 			g.holdMessages = false;
@@ -27,11 +35,28 @@ namespace UnityEngine
 			return g;
 		}
 
-		public static void RegisterPrefab(string resourcePath, params Type[] components)
+		public static void RegisterPrefab(string resourcePath, params Type[] components) => RegisterPrefab(resourcePath, components, new (string, Type[])[0]);
+		public static void RegisterPrefab(string resourcePath, Type[] components, params (string path, Type[] types)[] children)
 		{
 			string key = ResourceKey(resourcePath);
 			prefabs[key] = components;
+			prefabChildren[key] = children;
 			templates.Remove(key);
+		}
+
+		static void AddChildren(GameObject root, (string path, Type[] types)[] children)
+		{
+			foreach (var (path, types) in children)
+			{
+				Transform t = root.transform;
+				foreach (string part in path.Split('/'))
+				{
+					Transform next = t.Find(part);
+					if (next == null) { (next = new GameObject(part, root.inScene).transform).AttachTo(t); named.Add(next.gameObject, null); }
+					t = next;
+				}
+				foreach (Type type in types) if (t.gameObject.GetComponent(type) == null) t.gameObject.AddComponent(type);
+			}
 		}
 
 		internal static string ResourceKey(string path) => path.Replace('\\', '/').Trim('/');
@@ -44,6 +69,7 @@ namespace UnityEngine
 			if (!prefabs.TryGetValue(key, out Type[] types)) return null;
 			g = new GameObject(key.Split('/').Last(), false) { hostPlaced = true };
 			foreach (Type t in types) g.AddComponent(t);
+			AddChildren(g, prefabChildren[key]);
 			FillAll(g);
 			return templates[key] = g;
 		}
@@ -62,7 +88,7 @@ namespace UnityEngine
 
 		static void FillAll(GameObject g)
 		{
-			foreach (Component c in g.components.ToArray())
+			foreach (Component c in g.Walk(true).SelectMany(o => o.components).ToArray())
 				if (!(c is Transform)) Fill(c, new HashSet<Type> { c.GetType() }, 0);
 		}
 
@@ -112,10 +138,10 @@ namespace UnityEngine
 		static Object Blank(Component owner, string name, Type type, HashSet<Type> path, int depth)
 		{
 			if (depth >= MaxFillDepth || type != null && (type.IsAbstract || path.Contains(type))) return null;
-			var child = new GameObject(name, owner.gameObject.inScene);
-			child.transform.AttachTo(owner.transform);
+			GameObject child = owner.gameObject.Walk(true).Skip(1).FirstOrDefault(o => o.name == name && named.TryGetValue(o, out _));
+			if (child == null) (child = new GameObject(name, owner.gameObject.inScene)).transform.AttachTo(owner.transform);
 			if (type == null) return child.transform;
-			Component comp = child.AddComponent(type);
+			Component comp = child.GetComponent(type) ?? child.AddComponent(type);
 			path.Add(type);
 			Fill(comp, path, depth + 1);
 			path.Remove(type);
