@@ -18,12 +18,56 @@ public static class GameSetup
 		}
 		foreach (Obj p in Scenes.Prefabs)
 			Engine.RegisterPrefab(p.Name, p.Types, p.Children.ToArray());
+		foreach (Obj p in Scenes.Prefabs.Where(p => p.Links.Count + p.Refs.Count + p.Values.Count + p.Inactive.Count + p.Disabled.Count > 0))
+			Apply(Resources.Load<GameObject>(p.Name), p);
 	}
 
 	/// <summary>Loads LoadScene, as the player does with the first scene of the build.</summary>
 	public static void LoadFirstScene()
 	{
 		Application.LoadLevel("LoadScene");
+	}
+
+	// The field of that name on the components of g, or of its child at the path before the last '/'.
+	static void SetField(GameObject g, string path, Func<Type, object> value)
+	{
+		int slash = path.LastIndexOf('/');
+		GameObject owner = slash < 0 ? g : g.transform.Find(path.Substring(0, slash)).gameObject;
+		foreach (Component c in owner.GetComponents<Component>())
+			if (c.GetType().GetField(path.Substring(slash + 1), BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic) is FieldInfo f)
+				f.SetValue(c, value(f.FieldType));
+	}
+
+	// The children of g at these paths as a value of the field's type: one child (or its component), or a list or array.
+	static object Children(GameObject g, string[] paths, Type t)
+	{
+		Type e = t.IsArray ? t.GetElementType() : t.IsGenericType ? t.GetGenericArguments()[0] : t;
+		object[] items = paths.Select(p => g.transform.Find(p).gameObject).Select(c => e == typeof(GameObject) ? (object)c : c.GetComponent(e)).ToArray();
+		if (t == e)
+			return items[0];
+		var list = t.IsArray ? Array.CreateInstance(e, items.Length) : (System.Collections.IList)Activator.CreateInstance(t);
+		for (int i = 0; i < items.Length; i++)
+			if (t.IsArray) list[i] = items[i]; else list.Add(items[i]);
+		return list;
+	}
+
+	// A row's serialized data on its object: prefab references, values, references to its children, children saved
+	// inactive, components saved disabled.
+	static void Apply(GameObject g, Obj o)
+	{
+		foreach (var (field, prefab) in o.Refs)
+		{
+			GameObject asset = Resources.Load<GameObject>(prefab);
+			SetField(g, field, t => t == typeof(GameObject) ? asset : asset.GetComponent(t));
+		}
+		foreach (var (field, value) in o.Values)
+			SetField(g, field, t => value);
+		foreach (var (field, paths) in o.Links)
+			SetField(g, field, t => Children(g, paths, t));
+		foreach (string path in o.Inactive)
+			(path == "" ? g.transform : g.transform.Find(path)).gameObject.SetActive(false);
+		foreach (var (path, type) in o.Disabled)
+			((Behaviour)(path == "" ? g.transform : g.transform.Find(path)).GetComponent(type)).enabled = false;
 	}
 
 	static void Build(Obj[] objects)
@@ -33,12 +77,7 @@ public static class GameSetup
 			GameObject g = Engine.Place(o.Name, o.Types, o.Children.ToArray());
 			if (o.TagName != null)
 				g.tag = o.TagName;
-			foreach (var (field, prefab) in o.Refs)
-			{
-				GameObject asset = Resources.Load<GameObject>(prefab);
-				foreach (Component c in g.GetComponents<Component>())
-					c.GetType().GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)?.SetValue(c, asset);
-			}
+			Apply(g, o);
 			// The camera's touch controls stay off until the map turns them on (SceneManager.TouchControlsSetActive).
 			foreach (Behaviour b in g.GetComponentsInChildren<Behaviour>(true).Where(b => b is TouchZoom || b is TouchMove))
 				b.enabled = false;

@@ -542,8 +542,8 @@ public class LevelData {
     }
 
     /// <summary>
-    /// On turn levels the limit is the level count plus the user's turn bonus. Time levels only
-    /// reset the stamp here, and timeLeft keeps whatever value it had before.
+    /// On turn levels the limit is the level count plus the user's turn bonus. Time levels get the
+    /// level count in seconds, with the clock stopped until StartTimer.
     /// </summary>
     private void LoadRestrictions(List<int> startBoosts) {
         int turnCntBonus = 0;
@@ -551,6 +551,7 @@ public class LevelData {
         if(levelLib.restriction.isTurnType) {
             turnLeftCount = levelLib.restriction.count + UserData.instance.buffTurnsBonus + turnCntBonus;
         } else {
+            timeLeft = levelLib.restriction.count;
             timeLeftStamp = 0;
         }
     }

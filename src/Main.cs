@@ -51,6 +51,7 @@ public class Main : MonoBehaviour
 		ixbetro.Init();
 		// Starts the device id, which the requests below send.
 		AppsFlyerHelper.TryInitialize();
+		Notification.Init();
 		// Goes on only when no update is needed; otherwise the update alert stays up.
 		AppVersionChecker.Check(Sync);
 	}
@@ -83,6 +84,9 @@ public class Main : MonoBehaviour
 	private void ShowStart()
 	{
 		ContentHelper.instance.Init();
+		// The store's products come from the bank library, loaded by now; the store answers later, so the bank
+		// finds it ready when the player opens it.
+		IAPManager.Instance.InitializePurchasing();
 		SceneManager.instance.ShowStart();
 	}
 

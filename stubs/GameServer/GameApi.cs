@@ -128,13 +128,13 @@ namespace GameServer
 			JObject record = UserRecord(user);
 			var userJson = (JObject)record.DeepClone();
 			userJson["device_id"] = deviceId;
-			if (registered)
-				userJson["just_registered"] = true;
 			string lang = Regex.Replace((Get(f, "language") ?? "en").ToLowerInvariant(), "[^a-z]", string.Empty);
 			string libUrl = selfUrl + "/lib/lib_" + Library.Id + "_" + (lang.Length > 0 ? lang : "en") + "_" + Library.Md5 + ".json";
 			var data = new JObject { { "user", userJson }, { "lib_url", libUrl }, { "try_lib_url", libUrl }, { "ads", Ads() } };
-			// PlatformBase.OnSyncGet loads data.user and then response.statistics into UserData (both through UserData.Load):
-			// the second gets the same record without device_id and just_registered, so the +250 of a new player is given once.
+			// PlatformBase.OnSyncGet loads data.user and then response.statistics into UserData (both through UserData.Load),
+			// the second last: just_registered is in that one only, so the +250 of a new player is given once and the flag stays.
+			if (registered)
+				record["just_registered"] = true;
 			var response = Envelope();
 			response["data"] = data;
 			response["statistics"] = record;

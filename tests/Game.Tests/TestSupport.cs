@@ -13,6 +13,8 @@ public abstract class GameTest : IDisposable
 	{
 		Engine.Reset();
 		Engine.DataPath = dataPath;
+		// The player's cloud (the Play Games saved games stand-in's folder) starts empty too, shared by the test's devices.
+		Environment.SetEnvironmentVariable("GPG_SAVES_DIR", Path.Combine(dataPath, "cloud"));
 	}
 
 	public virtual void Dispose()
@@ -94,20 +96,28 @@ public abstract class BootTest : GameTest
 
 	/// <summary>The app started afresh on this device (data folder kept, the last run's statics gone), frames run until
 	/// the start scene is up.</summary>
-	protected void BootToStart()
+	protected void BootToStart(string folder = null)
+	{
+		StartApp(folder);
+		Assert.True(Engine.RunUntil(() => Application.loadedLevelName == "StartScene", 20), "no start scene");
+		Engine.Run(2);
+	}
+
+	/// <summary>The app started afresh as BootToStart starts it, with no frame run yet; on another device when given
+	/// that device's data folder.</summary>
+	protected void StartApp(string folder = null)
 	{
 		Quit();
 		Engine.Reset();
-		Engine.DataPath = dataPath;
+		Engine.DataPath = folder ?? dataPath;
 		Garmerel.Native.Crossplatform.SharedPrefs.UniqueId = null;
 		UserData.instance.Init();
+		UserData.instance.lastTale = Main.messageShowCount = 0;   // kept in memory for one run only
 		Garmerel.Native.Crossplatform.Cloud.CloudDelegate.RemoveAllListiners();
 		log.Clear();
 		Application.logMessageReceived += (text, stack, type) => log.Add(text);
 		GameSetup.Install();
 		GameSetup.LoadFirstScene();
-		Assert.True(Engine.RunUntil(() => Application.loadedLevelName == "StartScene", 20), "no start scene");
-		Engine.Run(2);
 	}
 
 	/// <summary>The app quits as Unity quits it: OnApplicationQuit, then OnDestroy for every object (a scene lets go of
@@ -132,5 +142,25 @@ public abstract class BootTest : GameTest
 		base.Dispose();
 		server?.Dispose();
 		Environment.SetEnvironmentVariable("GAME_SERVER", gameServer);
+	}
+}
+
+/// <summary>A level played as the game opens it: a player who has won the levels before it (as LevelScene records a win).</summary>
+public abstract class LevelTest : BootTest
+{
+	/// <summary>Boots (on the server stand-in unless UseServer(false) ran before), opens the usual level of this dot as the map
+	/// does (SceneManager.ShowLevel) and runs frames until the field is loaded and the prestart window has resumed play.</summary>
+	protected void PlayLevel(int dotId)
+	{
+		if (server == null && Environment.GetEnvironmentVariable("GAME_SERVER") != "http://127.0.0.1:9")
+			UseServer(true);
+		BootToStart();
+		LevelLibItem level = LevelLibrary.instance.FindLevel(LevelLibItem.TYPE_USUAL, dotId);
+		for (int dot = 1; dot < dotId; dot++)
+			UserData.instance.levelStatistics.AddCompletionResult(LevelLibrary.instance.FindLevel(LevelLibItem.TYPE_USUAL, dot), 1200);
+		SceneManager.instance.ShowLevel(level, null);
+		Assert.True(Engine.RunUntil(() => Application.loadedLevelName == "LevelScene" && PlayPanel.IsAvailable() && LevelUI.onDrag
+			&& UnityEngine.Object.FindObjectOfType<PrestartLevelWindowController>() == null, 20), "the level did not start");
+		Assert.Same(level, LevelScene.levelData.levelLib);
 	}
 }

@@ -1,4 +1,5 @@
-// Stand-in for 2D Toolkit 2: sprites, sprite collections and definitions, tk2dSpriteFromTexture (state only, no mesh).
+// Stand-in for 2D Toolkit 2: sprites, sprite collections and definitions, tk2dSpriteFromTexture (state only; a sprite's mesh is
+// the four corners of its bounds).
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -122,7 +123,16 @@ public abstract class tk2dBaseSprite : MonoBehaviour
 		mScale = new Vector3(FlipX ? -1f : 1f, FlipY ? -1f : 1f, 1f);
 	}
 
-	public void ForceBuild() { }
+	protected virtual void Awake() { ForceBuild(); }
+
+	// Builds the sprite's quad into the MeshFilter on its object.
+	public void ForceBuild()
+	{
+		MeshFilter filter = GetComponent<MeshFilter>();
+		if (filter == null) return;
+		Bounds b = GetBounds();
+		filter.mesh.vertices = new[] { new Vector3(b.min.x, b.min.y), new Vector3(b.max.x, b.min.y), new Vector3(b.min.x, b.max.y), new Vector3(b.max.x, b.max.y) };
+	}
 
 	public bool UsesSpriteCollection(tk2dSpriteCollectionData spriteCollection) { return mCollection == spriteCollection; }
 }

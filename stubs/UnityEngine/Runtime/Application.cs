@@ -83,7 +83,9 @@ namespace UnityEngine
 		public static int width { get; set; } = 720;
 		public static int height { get; set; } = 1280;
 		public static float dpi { get; set; } = 320;
-		public static ScreenOrientation orientation { get; set; } = ScreenOrientation.Portrait;
+		// Setting AutoRotation lets the device turn the screen: it reads as the way the device is held (unchanged here).
+		static ScreenOrientation held = ScreenOrientation.Portrait;
+		public static ScreenOrientation orientation { get => held; set { if (value != ScreenOrientation.AutoRotation) held = value; } }
 	}
 
 	public static class SystemInfo

@@ -90,10 +90,33 @@ namespace UnityEngine
 		public Vector3 center;
 	}
 
-	// No physics scene: rays hit nothing.
+	// Rays hit the enabled box colliders of active objects (world boxes from position, lossy scale, centre and size; no
+	// rotation). The scenes have no layout, so the cameras stand at depth 0 among the objects: a ray counts the colliders
+	// on its whole line and the nearest along it wins.
 	public static class Physics
 	{
-		public static bool Raycast(Ray ray, out RaycastHit hitInfo) { hitInfo = default; return false; }
+		public static bool Raycast(Ray ray, out RaycastHit hitInfo)
+		{
+			hitInfo = default;
+			float best = float.PositiveInfinity;
+			foreach (BoxCollider c in Engine.FindObjects(typeof(BoxCollider)))
+			{
+				if (!c.enabled) continue;
+				Vector3 s = c.transform.lossyScale, mid = c.transform.TransformPoint(c.center);
+				float[] o = { ray.origin.x, ray.origin.y, ray.origin.z }, d = { ray.direction.x, ray.direction.y, ray.direction.z };
+				float[] m = { mid.x, mid.y, mid.z }, h = { Math.Abs(c.size.x * s.x) / 2, Math.Abs(c.size.y * s.y) / 2, Math.Abs(c.size.z * s.z) / 2 };
+				float near = float.NegativeInfinity, far = float.PositiveInfinity;
+				for (int i = 0; i < 3; i++)
+				{
+					if (d[i] == 0) { if (Math.Abs(o[i] - m[i]) > h[i]) near = float.PositiveInfinity; continue; }
+					float t1 = (m[i] - h[i] - o[i]) / d[i], t2 = (m[i] + h[i] - o[i]) / d[i];
+					near = Math.Max(near, Math.Min(t1, t2));
+					far = Math.Min(far, Math.Max(t1, t2));
+				}
+				if (near <= far && near < best) { best = near; hitInfo = new RaycastHit { point = ray.GetPoint(near), collider = c }; }
+			}
+			return hitInfo.collider != null;
+		}
 		public static RaycastHit[] RaycastAll(Ray ray) => new RaycastHit[0];
 	}
 

@@ -57,6 +57,7 @@ namespace UnityEngine
 			Frame = 0;
 			loadedScene = "";
 			pendingLoad = null;
+			LastOpenedUrl = null;
 			Application.ClearLogCallbacks();
 			PlayerPrefs.DropCache();
 		}

@@ -1,0 +1,237 @@
+using Newtonsoft.Json.Linq;
+using UnityEngine;
+using ZalmeNex;
+
+namespace Game.Tests;
+
+/// <summary>A level's end (prestart goals, win, lose and extra moves), boosts on the field, and lives.</summary>
+public class LevelEndTests : LevelTest
+{
+	/// <summary>Boots against the server and opens the map of zone 1 (level 1 won, as the start's Play leads there then).</summary>
+	void BootToMap()
+	{
+		UseServer(true);
+		BootToStart();
+		UserData.instance.levelStatistics.AddCompletionResult(LevelLibrary.instance.GetItem(1), 1200);
+		Click(Find("StartPanel", "playBtn"));
+		Assert.True(Engine.RunUntil(() => Application.loadedLevelName == "MapScene" && UnityEngine.Object.FindObjectOfType<MapUI>() != null, 20), "no map");
+		Engine.Run(2);
+	}
+
+	static string Label(string objectName, string childPath) => Find(objectName, childPath).GetComponent<UILabel>().text;
+
+	static void Press(GameObject button) => UIEventListener.Get(button).onPress(button, true);
+
+	static T Window<T>() where T : Component => UnityEngine.Object.FindObjectOfType<T>();
+
+	static LevelData Level => LevelScene.levelData;
+	static CellData Cell(int row, int col) => Level.cells.matrix[row][col];
+
+	/// <summary>A finger on a cell's centre (as the field's camera sees it), pressed, moved onto another cell, released:
+	/// NGUI hands touches that hit no widget to UICamera.fallThrough, the field.</summary>
+	static void Touch(CellData cell, CellData dragTo = null)
+	{
+		GameObject field = UICamera.fallThrough;
+		PointAt(cell);
+		field.SendMessage("OnPress", true);
+		if (dragTo != null)
+		{
+			PointAt(dragTo);
+			field.SendMessage("OnDrag", Vector2.zero);
+		}
+		field.SendMessage("OnPress", false);
+	}
+
+	static void PointAt(CellData c)
+	{
+		Vector3 panel = PlayPanel.instance.transform.localPosition;
+		Input.mousePosition = Camera.main.WorldToScreenPoint(new Vector3(panel.x + c.col * PlayPanel.CELL_WIDTH, panel.y - c.row * PlayPanel.CELL_HEIGHT));
+	}
+
+	static void SetMoney(int coins) => UserData.instance.money.AddCount("currency", coins - UserData.instance.money.GetCount("currency"));
+
+	/// <summary>Level 9's last turn played without meeting its goal (its start holds a line of three): the extra moves offer.</summary>
+	static AdditionalMovesWindowController LoseOnTheLastTurn()
+	{
+		Level.DecrementTurnCount(Level.turnLeftCount - 1);
+		Touch(Cell(6, 2), Cell(7, 2));
+		Assert.True(Engine.RunUntil(() => Window<AdditionalMovesWindowController>()?.IsOpened() == true, 30), "no extra moves offer");
+		return Window<AdditionalMovesWindowController>();
+	}
+
+	/// <summary>Level 9 played to a win: its colour goal (10 of colour 1) short of the line of three its start holds.</summary>
+	void WinLevel9(int earlierBest = 0)
+	{
+		PlayLevel(9);
+		if (earlierBest > 0)
+			UserData.instance.levelStatistics.AddCompletionResult(LevelScene.levelLib, earlierBest);   // as an earlier win recorded it
+		for (int i = 0; i < 7; i++)
+			Level.IncrementColorCollection(ColorLibrary.instance.GetItem(1));
+		Touch(Cell(6, 2), Cell(7, 2));
+		Assert.True(Engine.RunUntil(() => Window<LevelWinWindowController>() != null, 30), "no win window");
+	}
+
+	[Fact]
+	public void ALostLifeComesBackAfterItsIntervalThroughTheScheduledCheckAndTheMapShowsIt()
+	{
+		BootToMap();
+		PlayerLifeData life = UserData.instance.life;
+		life.ChangeCount(-1);   // as the fail window takes one
+		Assert.Equal("4/5", Label("UI Root", "lifeCountLabel"));
+		// The stored time of the last refill: the interval runs out a second from now.
+		JObject saved = life.ToJson();
+		saved["lastAutoIncrementTime"] = PFExtension.GetTimestamp() - life.autoIncrementPeriod + 1;
+		life.LoadFromSave(saved);
+		Assert.Equal(4, life.count);
+		Assert.True(Engine.RunUntil(() => life.count == 5, 5), "no life came back");
+		Assert.Equal("5/5", Label("UI Root", "lifeCountLabel"));
+		Assert.Equal("Full", Label("UI Root", "lives/lifeTimeLabel"));
+	}
+
+	[Fact]
+	public void TheNoLivesWindowSellsTheMissingLivesAsOnePackForItsPrice()
+	{
+		BootToMap();
+		UserData.instance.life.ChangeCount(-3);
+		SetMoney(100);
+		Click(Find("UI Root", "livesBtn"));
+		Engine.Run(2);
+		var window = Window<NoLivesWindowController>();
+		Assert.Equal("+3 lives", Label(window.name, "buyLabel"));
+		Press(Find(window.name, "buyBtn"));
+		Engine.RunFor(0.5f);
+		Assert.Equal(5, UserData.instance.life.count);
+		Assert.Equal(70, UserData.instance.money.GetCount("currency"));   // the 3-lives pack costs 30
+		Assert.Null(Window<NoLivesWindowController>());
+	}
+
+	[Fact]
+	public void WithoutTheMoneyForTheLivesPackNothingIsBoughtAndTheBankOpens()
+	{
+		BootToMap();
+		UserData.instance.life.ChangeCount(-3);
+		SetMoney(29);
+		Click(Find("UI Root", "livesBtn"));
+		Engine.Run(2);
+		Press(Find(Window<NoLivesWindowController>().name, "buyBtn"));
+		Assert.True(Engine.RunUntil(() => Window<WindowBankController>() != null, 5), "no bank");
+		Engine.RunFor(0.5f);
+		Assert.Equal(2, UserData.instance.life.count);
+		Assert.Equal(29, UserData.instance.money.GetCount("currency"));
+		Assert.Null(Window<NoLivesWindowController>());
+	}
+
+	[Fact]
+	public void ThePrestartWindowListsTheLevelsGoalsWhilePlayWaitsThenPlayResumes()
+	{
+		UseServer(true);
+		BootToStart();
+		for (int dot = 1; dot < 6; dot++)
+			UserData.instance.levelStatistics.AddCompletionResult(LevelLibrary.instance.FindLevel(LevelLibItem.TYPE_USUAL, dot), 1200);
+		LevelLibItem level = LevelLibrary.instance.FindLevel(LevelLibItem.TYPE_USUAL, 6);   // 900 points, 3 nuts
+		SceneManager.instance.ShowLevel(level, null);
+		Assert.True(Engine.RunUntil(() => Window<PrestartLevelWindowController>()?.IsOpened() == true, 20), "no prestart window");
+		var window = Window<PrestartLevelWindowController>();
+		Assert.Equal(new[] { "900", "3" }, window.GetComponentsInChildren<UILabel>().Select(l => l.text).Where(t => t != ""));
+		Assert.False(LevelUI.onDrag);
+		Assert.True(Engine.RunUntil(() => Window<PrestartLevelWindowController>() == null, 5), "the window stayed");
+		Assert.True(LevelUI.onDrag);
+	}
+
+	[Fact]
+	public void AWonLevelSavesItsScoreAndStarsSendsTheSyncAndTheWinWindowShowsTheStars()
+	{
+		WinLevel9();
+		int score = Level.score, stars = LevelScene.levelLib.GetCompleteStarsCount(score), id = LevelScene.levelLib.id;
+		Assert.InRange(stars, 1, 3);
+		var result = UserData.instance.levelStatistics.GetStatistics(id);
+		Assert.Equal((score, stars), (result.bestScore, result.bestStarCount));
+		// Saved on the device (the user's save in PlayerPrefs) and sent to the server, which stored it.
+		Assert.Equal(score, SavedBestScore(id));
+		Assert.True(Engine.RunUntil(() => server.ReceivedRequests.Any(r => r.Fields.GetValueOrDefault("method") == "mobile_sync"
+			&& r.Fields.GetValueOrDefault("level_statistics", "").Contains("[" + id + "," + score + ",")), 10), "no sync");
+		Assert.Equal(score, (int)server.GetUser("local", Garmerel.Native.Crossplatform.SharedPrefs.UniqueId)["Levels"][id.ToString()][0]);
+		Assert.True(Engine.RunUntil(() => Window<LevelWinWindowController>().GetComponentsInChildren<Animator>().Count(a => a.GetBool("isStar")) == stars, 5));
+	}
+
+	/// <summary>The best score of this level in the user's save on the device (PlayerPrefs, under the account).</summary>
+	static int SavedBestScore(int levelId)
+	{
+		string account = SettingsManager.GetSettingValue(SettingsManager.SETTINGS.platform) + "_" + SettingsManager.GetSettingValue(SettingsManager.SETTINGS.id);
+		return (int)JObject.Parse(PlayerPrefs.GetString(account))["statistics"]["level"][levelId.ToString()]["bestScore"];
+	}
+
+	[Fact]
+	public void AReplayThatScoresLowerKeepsTheBestScoreAndItsStars()
+	{
+		WinLevel9(earlierBest: 100000);
+		int id = LevelScene.levelLib.id;
+		Assert.True(Level.score < 100000);
+		var result = UserData.instance.levelStatistics.GetStatistics(id);
+		Assert.Equal((100000, 3), (result.bestScore, result.bestStarCount));
+		Assert.Equal(100000, SavedBestScore(id));
+	}
+
+	[Fact]
+	public void ALostLevelOffersExtraMovesAndBuyingThemTakesTheMoneyAddsTheTurnsAndPlayGoesOn()
+	{
+		PlayLevel(9);
+		SetMoney(100);
+		var window = LoseOnTheLastTurn();
+		Assert.Equal(("9", "+5"), (Label(window.name, "buyLabel"), Label(window.name, "buyCountLabel")));   // extra moves: 5 for 9
+		Press(Find(window.name, "buyBtn"));
+		Engine.RunFor(0.5f);
+		Assert.Equal(91, UserData.instance.money.GetCount("currency"));
+		Assert.Equal(5, Level.turnLeftCount);
+		Assert.Equal("5", Label("UI Root", "portraitUI/RestrictionPanel/labelCount"));
+		Assert.Null(Window<AdditionalMovesWindowController>());
+		Assert.False(LevelScene.playDone);
+		Assert.True(PlayPanel.instance.interactionAllowed);
+	}
+
+	[Fact]
+	public void WithoutTheMoneyForExtraMovesNothingIsBoughtAndTheBankOpens()
+	{
+		PlayLevel(9);
+		SetMoney(8);
+		var window = LoseOnTheLastTurn();
+		Press(Find(window.name, "buyBtn"));
+		Assert.True(Engine.RunUntil(() => Window<WindowBankController>() != null, 5), "no bank");
+		Assert.Equal(8, UserData.instance.money.GetCount("currency"));
+		Assert.Equal(0, Level.turnLeftCount);
+		Assert.True(LevelScene.playDone);
+	}
+
+	[Fact]
+	public void AMagicCrossUsedOnTheFieldSpendsOneAndClearsItsRowAndColumn()
+	{
+		PlayLevel(9);
+		int owned = UserData.instance.boosts[BoostLibrary.ID_MAGIC_CROSS];
+		Assert.True(owned > 0);
+		BoostItemController button = UnityEngine.Object.FindObjectsOfType<BoostItemController>()
+			.Single(b => b.boostData.id == BoostLibrary.ID_MAGIC_CROSS && b.gameObject.activeInHierarchy);
+		button.gameObject.SendMessage("OnClick");   // NGUI's click on the boosts panel's button
+		CellData target = Cell(4, 4);
+		List<GemData> crossed = Level.cells.list.Where(c => c.row == target.row || c.col == target.col).Select(c => c.gem).ToList();
+		Touch(target);
+		Assert.True(Engine.RunUntil(() => PlayPanel.instance.interactionAllowed && PlayPanel.instance.ActiveBoost == null, 10), "the boost did not act");
+		Assert.Equal(owned - 1, UserData.instance.boosts[BoostLibrary.ID_MAGIC_CROSS]);
+		Assert.Equal((owned - 1).ToString(), button.CountLabel.text);
+		Assert.All(crossed, g => Assert.DoesNotContain(g, Level.gems.list));
+	}
+
+	[Fact]
+	public void DecliningTheExtraMovesEndsInTheFailWindowWhichTakesALife()
+	{
+		PlayLevel(9);
+		var window = LoseOnTheLastTurn();
+		Press(Find(window.name, "closeBtn"));
+		Assert.True(Engine.RunUntil(() => Window<LevelFailWindowController>()?.IsOpened() == true, 5), "no fail window");
+		Engine.Run(1);
+		Assert.Equal(4, UserData.instance.life.count);
+		Assert.Null(UserData.instance.levelStatistics.GetStatistics(LevelScene.levelLib.id));
+		// Replay while lives remain: the level starts again.
+		Press(Find(Window<LevelFailWindowController>().name, "replayBtn"));
+		Assert.True(Engine.RunUntil(() => Application.loadedLevelName == "LevelScene" && Level.turnLeftCount == 30 && Window<LevelFailWindowController>() == null, 10), "no replay");
+	}
+}

@@ -1,0 +1,149 @@
+using UnityEngine;
+
+namespace Game.Tests;
+
+/// <summary>Playing a level: swaps through the field's own input, matches, falls, specials, score, turns and goals, the end.
+/// Level 9's start (library custom_fill) holds a line of three of colour 1 to make at the bottom left, a line of four in row 4.</summary>
+public class LevelPlayTests : LevelTest
+{
+	static LevelData Level => LevelScene.levelData;
+	static CellData Cell(int row, int col) => Level.cells.matrix[row][col];
+	static ColorLibItem Colour(int id) => ColorLibrary.instance.GetItem(id);
+	static string Label(string path) => Find("UI Root", "portraitUI/" + path).GetComponent<UILabel>().text;
+
+	/// <summary>The pointer on a cell's centre as the field's camera sees it.</summary>
+	static void PointAt(CellData cell)
+	{
+		Vector3 panel = PlayPanel.instance.transform.localPosition;
+		Input.mousePosition = Camera.main.WorldToScreenPoint(new Vector3(panel.x + cell.col * PlayPanel.CELL_WIDTH, panel.y - cell.row * PlayPanel.CELL_HEIGHT));
+	}
+
+	/// <summary>A swap, then frames until the field is calm.</summary>
+	static void Swap(CellData from, CellData to)
+	{
+		Drag(from, to);
+		Assert.True(Engine.RunUntil(Calm, 10), "the field did not calm down");
+	}
+
+	/// <summary>A finger drags one cell's gem onto its neighbour (NGUI hands touches that hit no widget to UICamera.fallThrough,
+	/// the field).</summary>
+	static void Drag(CellData from, CellData to)
+	{
+		GameObject field = UICamera.fallThrough;
+		PointAt(from);
+		field.SendMessage("OnPress", true);
+		PointAt(to);
+		field.SendMessage("OnDrag", Vector2.zero);
+		field.SendMessage("OnPress", false);
+		Assert.False(PlayPanel.instance.interactionAllowed, "no swap started");
+	}
+
+	/// <summary>No effect holds the field, and every gem's view rests on its cell.</summary>
+	static bool Calm() => PlayPanel.instance.interactionAllowed && Level.cells.list.All(c => c.gem == null || Shown(c));
+
+	static bool Shown(CellData cell) => PlayPanel.instance.gemsLayer.gemViews.TryGetValue(cell.gem, out GemView view)
+		&& (Vector2)view.transform.localPosition == new Vector2(cell.col * PlayPanel.CELL_WIDTH, -cell.row * PlayPanel.CELL_HEIGHT);
+
+	[Fact]
+	public void ASwapMakingALineOfThreeClearsItNewGemsFallAndScoreTurnsAndTheColourGoalMove()
+	{
+		PlayLevel(9);
+		GemData[] line = { Cell(7, 0).gem, Cell(7, 1).gem, Cell(6, 2).gem };
+		Assert.All(line, g => Assert.Same(Colour(1), g.color));
+		Assert.Equal(10, Level.GetColorCountToCollect(Colour(1)));
+		Assert.Equal("30", Label("RestrictionPanel/labelCount"));
+
+		List<GemData> before = Level.gems.list.ToList();
+
+		Swap(Cell(6, 2), Cell(7, 2));
+
+		// The three are gone from the field and their views put away; every cell holds a gem again, its view on its cell.
+		Assert.All(line, g => Assert.DoesNotContain(g, Level.gems.list));
+		Assert.All(line, g => Assert.False(PlayPanel.instance.gemsLayer.gemViews.ContainsKey(g)));
+		Assert.All(Level.cells.list, c => Assert.True(c.gem != null && Shown(c)));
+		Assert.True(Level.gems.list.Except(before).Count() >= 3);
+		Assert.Equal(29, Level.turnLeftCount);
+		Assert.Equal("29", Label("RestrictionPanel/labelCount"));
+		Assert.True(Level.score >= 3 * GemLibrary.instance.simpleItem.points, "score " + Level.score);
+		Assert.Equal(Level.score.ToString(), Label("ProgressPanel/scoreTextField"));
+		int left = Level.GetColorCountToCollect(Colour(1));
+		Assert.True(left <= 7, "colour 1 left " + left);
+		Assert.Equal((10 - left).ToString(), Label("portraitConditionPanel/conditionsGrid/ico_condition_16/ItemsCount"));
+	}
+
+	[Fact]
+	public void ASwapThatMakesNoLineIsSwappedBackAndSpendsNoTurn()
+	{
+		PlayLevel(9);
+		GemData left = Cell(7, 2).gem, right = Cell(7, 3).gem;
+
+		Swap(Cell(7, 2), Cell(7, 3));
+
+		Assert.Same(left, Cell(7, 2).gem);
+		Assert.Same(right, Cell(7, 3).gem);
+		Assert.Equal(30, Level.turnLeftCount);
+		Assert.Equal(0, Level.score);
+	}
+
+	[Fact]
+	public void ALineOfFourLeavesALineGemWhereTheSwappedGemCameIn()
+	{
+		PlayLevel(9);
+		GemData moved = Cell(3, 2).gem;
+		GemData[] others = { Cell(4, 0).gem, Cell(4, 1).gem, Cell(4, 3).gem };
+
+		Swap(Cell(3, 2), Cell(4, 2));
+
+		Assert.Same(moved, Cell(4, 2).gem);
+		Assert.Same(GemLibrary.instance.lineItem, moved.libItem);
+		Assert.IsType<LineGemViewState>(PlayPanel.instance.gemsLayer.gemViews[moved].State);
+		Assert.All(others, g => Assert.DoesNotContain(g, Level.gems.list));
+	}
+
+	[Fact]
+	public void TheLevelIsWonWhenItsGoalsAreMet()
+	{
+		PlayLevel(9);
+		for (int i = 0; i < 7; i++)
+			Level.IncrementColorCollection(Colour(1));   // seven of colour 1 collected before: three to go
+
+		Drag(Cell(6, 2), Cell(7, 2));
+
+		Assert.True(Engine.RunUntil(() => LevelScene.playDone, 10), "the level did not end");
+		// The moves left became line gems that went off (the winning bonus): the score passed the first star.
+		Assert.Equal(0, Level.GetColorCountToCollect(Colour(1)));
+		Assert.Equal(0, Level.turnLeftCount);
+		Assert.True(Level.score >= LevelScene.levelLib.gradingPoints[0], "score " + Level.score);
+		Assert.Equal(Level.score, UserData.instance.levelStatistics.GetStatistics(LevelScene.levelLib.id).bestScore);
+		Assert.NotNull(UnityEngine.Object.FindObjectOfType<LevelWinWindowController>());
+	}
+
+	[Fact]
+	public void TheLevelIsLostWhenItsTurnsRunOutWithTheGoalsNotMet()
+	{
+		PlayLevel(9);
+		Level.DecrementTurnCount(29);   // one turn left
+
+		Drag(Cell(6, 2), Cell(7, 2));
+
+		Assert.True(Engine.RunUntil(() => LevelScene.playDone, 10), "the level did not end");
+		Assert.Equal(0, Level.turnLeftCount);
+		Assert.Null(UserData.instance.levelStatistics.GetStatistics(LevelScene.levelLib.id));
+		Assert.NotNull(UnityEngine.Object.FindObjectOfType<AdditionalMovesWindowController>());
+	}
+
+	[Fact]
+	public void ATimeLevelRunsOnItsSecondsAndEndsWhenTheyAreGone()
+	{
+		PlayLevel(8);
+		Assert.Equal("90", Label("RestrictionPanel/labelCount"));
+		Engine.RunFor(2);
+		Assert.False(LevelScene.playDone);
+
+		Level.SetCounterToZero();   // the clock has run down
+		Drag(Cell(6, 0), Cell(6, 1));
+
+		Assert.True(Engine.RunUntil(() => LevelScene.playDone, 10), "the level did not end");
+		Assert.NotNull(UnityEngine.Object.FindObjectOfType<AdditionalMovesWindowController>());
+	}
+}

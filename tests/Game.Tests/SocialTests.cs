@@ -1,0 +1,252 @@
+using Newtonsoft.Json.Linq;
+using UnityEngine;
+
+namespace Game.Tests;
+
+/// <summary>Signing in with VK, OK and Facebook (the SDK stand-ins), friends, gifts and wall posts.</summary>
+public class SocialTests : BootTest
+{
+	/// <summary>The start scene of a new app run: the SDKs' statics of an earlier run gone, the networks' stand-ins afresh.</summary>
+	void Boot()
+	{
+		if (server == null)
+			UseServer(true);
+		// This device's cloud saves (Google Play saved games) in its own folder.
+		Environment.SetEnvironmentVariable("GPG_SAVES_DIR", Path.Combine(dataPath, "cloud"));
+		SocialStandIn.Reset();
+		VKSDK.isInit = false;
+		FriendsManager.Clear();
+		FriendsManager.appFriendsList.Clear();
+		// Nothing listens to the user's events yet (a map of an earlier run would open the inbox on its count).
+		UserData.instance.onMessageCountChange = null;
+		UserData.instance.onLifesAcceptChange = null;
+		BootToStart();
+	}
+
+	public override void Dispose()
+	{
+		base.Dispose();
+		Environment.SetEnvironmentVariable("GPG_SAVES_DIR", null);
+	}
+
+	static T Window<T>() where T : Component => UnityEngine.Object.FindObjectOfType<T>();
+
+	static GameObject Child(Component owner, string path) => owner.transform.Find(path).gameObject;
+
+	/// <summary>Signs in as this user through the sign-in window (as the start panel, the map and the others open it); with
+	/// keepLocal, the account has a cloud save and the player keeps this device's progress.</summary>
+	void SignIn(string network, string id, bool keepLocal = false)
+	{
+		SocialStandIn.SetCurrentUser(network, id);
+		bool? synced = null;
+		WindowsManager.instance.ShowAuth3((changed, platform) => synced = true, syncError => synced = false);
+		Engine.Run(1);
+		Click(Child(Window<AuthWindowController>(), network + "Button"));
+		if (keepLocal)
+		{
+			Assert.True(Engine.RunUntil(() => Window<CloudWindowController>() != null, 10), "no cloud choice");
+			Click(Child(Window<CloudWindowController>(), "landscapeView/_localSaveButton"));
+		}
+		Assert.True(Engine.RunUntil(() => synced != null, 10), "the sign-in did not end");
+		Assert.True(synced, "the sign-in failed");
+		Assert.True(Engine.RunUntil(() => Window<AuthWindowController>() == null, 5), "the sign-in window stayed");
+	}
+
+	static string Setting(SettingsManager.SETTINGS key) => SettingsManager.GetSettingValue(key);
+
+	[Theory]
+	[InlineData("ok", "570000000001", "Irina", "570000000002")]
+	[InlineData("vk", "210001", "Maria", "210002")]
+	[InlineData("fb", "100000000000001", "Anna", "100000000000002,100000000000003")]
+	public void SigningInFromTheStartPanelKeepsTheNetworksUserAndSyncsItsProfileAndFriends(string network, string id, string firstName, string appFriends)
+	{
+		Boot();
+		Click(Find("StartPanel", "socialBtn"));
+		Engine.Run(1);
+		Click(Child(Window<AuthWindowController>(), network + "Button"));
+		// The start panel goes on to the map once signed in.
+		Assert.True(Engine.RunUntil(() => Application.loadedLevelName != "StartScene", 10), "the start panel did not go on");
+		Assert.Equal(network, Setting(SettingsManager.SETTINGS.platform));
+		Assert.Equal(id, Setting(SettingsManager.SETTINGS.id));
+		JObject user = server.GetUser(network, id);
+		Assert.Equal(firstName, (string)user["FirstName"]);
+		Assert.Equal(appFriends.Split(','), user["AppFriends"].ToObject<string[]>());
+	}
+
+	[Fact]
+	public void ASecondSignInWithAnotherAccountSwitchesTheUserDataAndAFailedOneKeepsTheAccount()
+	{
+		Boot();
+		SignIn("vk", "210002");
+		// A win, recorded and saved as LevelScene records it.
+		UserData.instance.levelStatistics.AddCompletionResult(LevelLibrary.instance.GetItem(1), 1200);
+		UserData.instance.Save(true);
+		SignIn("vk", "210001");
+		Assert.Equal("210001", UserData.instance.socialID);
+		Assert.Null(UserData.instance.levelStatistics.GetStatistics(1));
+		SignIn("vk", "210002", keepLocal: true);
+		Assert.Equal("210002", UserData.instance.socialID);
+		Assert.Equal(1200, UserData.instance.levelStatistics.GetStatistics(1).bestScore);
+
+		// Nobody signs in on the network's page: the sign-in fails and the account stays.
+		SocialStandIn.SetCurrentUser("ok", "none");
+		bool? syncError = null;
+		WindowsManager.instance.ShowAuth3(null, error => syncError = error);
+		Engine.Run(1);
+		Click(Child(Window<AuthWindowController>(), "okButton"));
+		Assert.True(Engine.RunUntil(() => syncError != null, 10), "the failed sign-in did not end");
+		Assert.False(syncError);
+		Assert.Equal("vk", Setting(SettingsManager.SETTINGS.platform));
+		Assert.Equal("210002", Setting(SettingsManager.SETTINGS.id));
+	}
+
+	/// <summary>Maria (vk 210001) signed in after her friend Sergei (210002, who plays) has an account on the game server.</summary>
+	void SignInMariaAfterSergei()
+	{
+		Boot();
+		SignIn("vk", "210002");
+		SignIn("vk", "210001");
+	}
+
+	/// <summary>The friends window as the map's friends button opens it, once its lists are filled.</summary>
+	static TabFriendsWindowController OpenFriends()
+	{
+		SceneManager.instance.ShowFriends();
+		Assert.True(Engine.RunUntil(() => Window<FriendPanel>() != null, 10), "no friends shown");
+		Engine.Run(2);
+		return Window<TabFriendsWindowController>();
+	}
+
+	static string[] Names(Component window, string list) =>
+		Child(window, list).GetComponentsInChildren<FriendPanel>().Where(p => p.data != null).Select(p => p.firstName.text + " " + p.lastName.text).ToArray();
+
+	[Fact]
+	public void TheFriendsWindowListsTheNetworksFriendsToInviteAndThoseWhoPlay()
+	{
+		SignInMariaAfterSergei();
+		TabFriendsWindowController window = OpenFriends();
+		Assert.Equal(new[] { "Olga Morozova", "Artem Lebedev" }, Names(window, "infiniteListOutApp"));
+		window.InitFriendsExternal(FriendDataType.IN);   // the tab of friends who play
+		Assert.Equal(new[] { "Sergei Volkov" }, Names(window, "infiniteListInApp"));
+	}
+
+	/// <summary>The gifts inbox as the map's mail button opens it, once this many gifts are listed.</summary>
+	static MessageController[] OpenInbox(int count)
+	{
+		SceneManager.instance.ShowMessage();
+		Assert.True(Engine.RunUntil(() => UnityEngine.Object.FindObjectsOfType<MessageController>().Length == count, 10), "the gifts are not listed");
+		Engine.Run(2);
+		return UnityEngine.Object.FindObjectsOfType<MessageController>();
+	}
+
+	bool Received(string action) => server.ReceivedRequests.Any(r => r.Fields.GetValueOrDefault("action") == action);
+
+	[Fact]
+	public void ALifeAskedOfAFriendReachesTheirInboxAndAcceptingItGivesThemALife()
+	{
+		SignInMariaAfterSergei();
+		OpenFriends();
+		Click(Child(Window<TabFriendsWindowController>(), "askBtn"));
+		Assert.True(Engine.RunUntil(() => VkJavaStandIn.Notifications.Count > 0, 10), "no request on the network");
+		Assert.Equal(new[] { "210002" }, VkJavaStandIn.Notifications[0].To);
+
+		// Sergei signs in, has lost a life, and opens his gifts.
+		SignIn("vk", "210002");
+		UserData.instance.life.ChangeCount(-1);
+		MessageController gift = Assert.Single(OpenInbox(1));
+		Assert.Equal("210001", gift.friend_id);
+		Click(Child(gift, "acceptBtn"));
+		Assert.Equal(5, UserData.instance.life.count);
+		Assert.Equal(1, UserData.instance.lifeAcceptCount);
+		Assert.True(Engine.RunUntil(() => Received("accept"), 10), "the server was not told");
+		Assert.True(Engine.RunUntil(() => Window<MessageController>() == null, 5), "the gift stayed in the inbox");
+	}
+
+	[Fact]
+	public void PastTheDailyCapALifeWaitsWithFullLivesTheGameAsksFirstAndADeclinedGiftIsGone()
+	{
+		SignInMariaAfterSergei();
+		// Three asks, as the friends window sends them.
+		int answered = 0;
+		for (int i = 0; i < 3; i++)
+			TALTETRA.RequestVirality.AskLife("210002", (status, response) => answered++);
+		Assert.True(Engine.RunUntil(() => answered == 3, 10), "the asks were not answered");
+		SignIn("vk", "210002");
+		PlayerLifeData life = UserData.instance.life;
+		life.ChangeCount(-1);
+		UserData.instance.lifeAcceptCount = 10;   // ten lives accepted today, the count the sync brings
+		MessageController[] gifts = OpenInbox(3);
+
+		Click(Child(gifts[0], "acceptBtn"));
+		Engine.Run(1);
+		Assert.NotNull(Window<AlertWindowController>());
+		Assert.Equal(4, life.count);
+
+		// Another day, lives full again: the game asks first, as the extra life would be lost.
+		UserData.instance.lifeAcceptCount = 0;
+		life.ChangeCount(1);
+		Click(Child(gifts[1], "acceptBtn"));
+		Engine.Run(2);
+		Assert.Equal(0, UserData.instance.lifeAcceptCount);
+		Click(Child(Window<ConfirmWindowController>(), "confirmButton"));
+		Assert.True(Engine.RunUntil(() => Received("accept"), 10), "the accept was not sent");
+		Assert.Equal(1, UserData.instance.lifeAcceptCount);
+
+		Click(Child(gifts[2], "cancelBtn"));
+		Assert.True(Engine.RunUntil(() => Received("cancel"), 10), "the decline was not sent");
+		Assert.Equal(1, UserData.instance.lifeAcceptCount);
+		Engine.RunFor(0.5f);
+		Assert.Same(gifts[0], Assert.Single(UnityEngine.Object.FindObjectsOfType<MessageController>()));
+	}
+
+	[Fact]
+	public void AWinThatBeatsTheFriendsScoreIsPostedOnTheWallWithTheLevel()
+	{
+		Boot();
+		SignIn("vk", "210002");
+		LevelLibItem level = LevelLibrary.instance.GetItem(1);
+		// Sergei's win on level 1, recorded and synced as LevelScene does.
+		UserData.instance.levelStatistics.AddCompletionResult(level, 500);
+		bool synced = false;
+		TALTETRA.RequestSync.Default("vk", "210002", (status, response) => synced = true, true);
+		Assert.True(Engine.RunUntil(() => synced, 10), "no sync");
+		SignIn("vk", "210001");
+
+		// Maria wins it with more: the win window as LevelScene.ShowPlayResults opens it.
+		var levelData = new LevelData();
+		levelData.Load(level, new List<int>(), false);
+		levelData.AddScore(1200, true);
+		UserData.instance.levelStatistics.AddCompletionResult(level, levelData.score);
+		WindowsManager.instance.ShowLevelWin(levelData, LevelLibrary.instance.GetNextAvailableLevel(level), true);
+		var window = Window<LevelWinWindowController>();
+		Assert.True(Engine.RunUntil(() => Child(window, "bestPanel").activeSelf, 10), "not the best on the level");
+		Engine.Run(1);
+		UIEventListener.Get(Child(window, "nextLevelBtn")).onPress(null, true);
+		Assert.True(Engine.RunUntil(() => VkJavaStandIn.WallPosts.Count > 0, 10), "nothing posted");
+		Assert.Equal("I am the best on level 1!", Assert.Single(VkJavaStandIn.WallPosts).Text);
+	}
+
+	[Fact]
+	public void TheReferralBonusPaysItsCoinsOnceSignedInRatedAndAFriendInvited()
+	{
+		Boot();
+		SignIn("vk", "210001");
+		UserData.instance.appRateDone = true;   // the app was rated before
+		SceneManager.instance.ShowBonus();   // as the map's bonus button opens it
+		Assert.True(Engine.RunUntil(() => Window<BonusPanel>() != null, 10), "no bonus scene");
+		Engine.Run(2);
+		var panel = Window<BonusPanel>();
+		Assert.False(Child(panel, "_rewardBtn").GetComponent<Collider>().enabled);
+
+		UIEventListener.Get(Child(panel, "_shareFriends")).onPress(null, true);
+		Assert.True(Engine.RunUntil(() => Child(panel, "_rewardBtn").GetComponent<Collider>().enabled, 10), "the reward stayed locked");
+		// A friend who doesn't play yet was invited.
+		Assert.Contains(Assert.Single(Assert.Single(VkJavaStandIn.Invitations).To), new[] { "210003", "210004" });
+
+		int coins = UserData.instance.money.GetCount("currency");
+		UIEventListener.Get(Child(panel, "_rewardBtn")).onPress(null, true);
+		Assert.Equal(coins + 50, UserData.instance.money.GetCount("currency"));
+		// The sync tells the server the bonus is taken.
+		Assert.True(Engine.RunUntil(() => (string)server.GetUser("vk", "210001")["PromptReferalLevel"] == "1", 10), "not synced");
+	}
+}

@@ -1,0 +1,262 @@
+using Garmerel.Native.Crossplatform;
+using UnityEngine;
+
+namespace Game.Tests;
+
+public class TutorialSettingsTests : LevelTest
+{
+	/// <summary>A press on a button the way NGUI sends it: the UIEventListener's onPress, down.</summary>
+	static void Press(GameObject button) => UIEventListener.Get(button).onPress(button, true);
+
+	/// <summary>Boots online and opens the map as Play does for a player who has won level 1.</summary>
+	void ToMap()
+	{
+		UseServer(true);
+		BootToStart();
+		UserData.instance.levelStatistics.AddCompletionResult(LevelLibrary.instance.GetItem(1), 1200);
+		Click(Find("StartPanel", "playBtn"));
+		Assert.True(Engine.RunUntil(() => Application.loadedLevelName == "MapScene" && MapUI.instance != null, 20), "no map");
+		Engine.Run(2);
+	}
+
+	static T Window<T>() where T : Component => UnityEngine.Object.FindObjectOfType<T>();
+
+	[Fact]
+	public void SoundTurnedOffInSettingsIsSavedAndAudioManagerPlaysNoSoundsEvenAfterARestart()
+	{
+		ToMap();
+		Click(Find("UI Root", "settingsBtn"));
+		Engine.Run(2);
+		Press(Window<SettingsWindowController>().transform.Find("_soundTriger").gameObject);
+		Assert.Equal("0", SettingsManager.GetSettingValue(SettingsManager.SETTINGS.soundEnabled));
+		Assert.Null(AudioManager.instance.Play("click", false, AudioManager.instance.gameObject));
+
+		BootToStart();
+		Assert.False(AudioManager.instance.GetSoundEnabled());
+		Assert.Null(AudioManager.instance.Play("click", false, AudioManager.instance.gameObject));
+		// Music is switched on its own.
+		Assert.NotNull(AudioManager.instance.Play("map", true, AudioManager.instance.gameObject));
+	}
+
+	[Fact]
+	public void PausingWithLivesMissingSchedulesTheLivesFullNotificationAtTheTimeTheyAreFull()
+	{
+		UseServer(true);
+		BootToStart();
+		NotificationJavaStandIn.Pending.Clear();
+		PlayerLifeData life = UserData.instance.life;
+		life.ChangeCount(-2);
+		int full = life.lastAutoIncrementTime + 2 * life.autoIncrementPeriod;
+		int now = ZalmeNex.PFExtension.GetTimestamp();
+		Engine.SendApplicationPause(true);
+
+		var lives = Assert.Single(NotificationJavaStandIn.Pending, n => n.Id == Notification.NotificationID.RESTORE_LIFE);
+		Assert.InRange(now + lives.Seconds, full - 1, full);
+		Assert.Contains(lives.Text, LocaleManager.instance.GetItem("notification-restore-life").Split('|'));
+		// The come-back reminders after 1, 3 and 7 days.
+		Assert.Equal(new[] { 1, 3, 7 }.Select(d => d * 24 * 60 * 60), NotificationJavaStandIn.Pending.Where(n => n != lives).Select(n => n.Seconds));
+
+		// Back in the game all are cancelled; with full lives the next pause schedules the reminders alone.
+		Engine.SendApplicationPause(false);
+		Assert.Empty(NotificationJavaStandIn.Pending);
+		life.RestoreFully();
+		Engine.SendApplicationPause(true);
+		Assert.DoesNotContain(NotificationJavaStandIn.Pending, n => n.Id == Notification.NotificationID.RESTORE_LIFE);
+		Assert.Equal(3, NotificationJavaStandIn.Pending.Count);
+	}
+
+	[Fact]
+	public void ARequiredVersionAboveTheAppsStopsTheBootAtTheUpdateAlertWhichOpensTheStorePage()
+	{
+		UseServer(true);
+		server.RequiredVersion = "1.0.1";
+		StartApp();
+		Assert.True(Engine.RunUntil(() => Window<AlertWindowController>() != null, 10), "no update alert");
+		Engine.Run(5);
+		Assert.True(AppVersionChecker.IsAppNeedUpdate);
+		Assert.DoesNotContain(server.ReceivedRequests, r => r.Fields.GetValueOrDefault("method") == "mobile_sync");
+		Assert.NotEqual("StartScene", Application.loadedLevelName);
+
+		var alert = Window<AlertWindowController>();
+		Click(alert.transform.Find("confirmButton").gameObject);
+		Engine.RunFor(1);
+		Assert.Equal("market://details?id=com.garmerel.fairytale", Engine.LastOpenedUrl);
+		// The alert comes back: the game goes no further.
+		Assert.NotSame(alert, Assert.Single(UnityEngine.Object.FindObjectsOfType<AlertWindowController>()));
+
+		// Offline the version the server last required still holds.
+		UseServer(false);
+		StartApp();
+		Assert.True(Engine.RunUntil(() => Window<AlertWindowController>() != null, 10), "no update alert offline");
+		Assert.True(AppVersionChecker.IsAppNeedUpdate);
+	}
+
+	[Fact]
+	public void HelpInSettingsOpensTheSupportPageAtTheUrlOmnideskBuilds()
+	{
+		ToMap();
+		Click(Find("UI Root", "settingsBtn"));
+		Engine.Run(2);
+		Click(Window<SettingsWindowController>().transform.Find("_helpBtn").gameObject);
+		Assert.Equal("https://site.garmerel.com/site/support.index/?locale=en&platformId=" + SettingsManager.GetId()
+			+ "&platform=local&project=fairytale&device=Stand-in%20Phone&build=1.0.0&mobile=1", Engine.LastOpenedUrl);
+	}
+
+	[Fact]
+	public void AGuestsCloudSaveIsTakenIntoUserDataOnAnotherDevice()
+	{
+		string cloud = Environment.GetEnvironmentVariable("GPG_SAVES_DIR");
+		// First device: a win (as LevelScene records it), Play (the cloud slot is empty), the save to the cloud.
+		UseServer(true);
+		BootToStart();
+		UserData.instance.levelStatistics.AddCompletionResult(LevelLibrary.instance.GetItem(1), 1200);
+		Click(Find("StartPanel", "playBtn"));
+		Assert.True(Engine.RunUntil(() => Application.loadedLevelName == "MapScene", 20), "no map");
+		UserData.instance.Save(true);
+		Assert.True(Engine.RunUntil(() => Directory.Exists(cloud) && Directory.GetFiles(cloud).Length > 0, 5), "nothing saved in the cloud");
+		Engine.Run(2);
+
+		// Second device: Play loads the cloud save; the compare window offers it and the player takes it.
+		BootToStart(Path.Combine(dataPath, "second"));
+		Assert.Equal(1, UserData.instance.levelStatistics.currentLevel);
+		Click(Find("StartPanel", "playBtn"));
+		Assert.True(Engine.RunUntil(() => Window<CloudWindowController>() != null, 10), "no cloud window");
+		Engine.Run(2);
+		Click(Window<CloudWindowController>().transform.Find("landscapeView/_cloudSaveButton").gameObject);
+		Assert.Equal(1200, UserData.instance.levelStatistics.GetStatistics(1).bestScore);
+		Assert.Equal(2, UserData.instance.levelStatistics.currentLevel);
+		Assert.True(Engine.RunUntil(() => Application.loadedLevelName == "MapScene" && Window<CloudWindowController>() == null, 20), "no map");
+	}
+
+	[Fact]
+	public void EachChoiceInTheRateAppWindowDoesWhatItsControllerDoesWithIt()
+	{
+		UseServer(true);
+		BootToStart();
+		for (int id = 1; id <= 5; id++)
+			UserData.instance.levelStatistics.AddCompletionResult(LevelLibrary.instance.GetItem(id), 1200);
+		// As the win window's close decides after the trigger level; the map then opens the rating window.
+		MapUI.CheckNeedShowRateApp(Controls.instance.rateTriggerLevel);
+		Click(Find("StartPanel", "playBtn"));
+		Assert.True(Engine.RunUntil(() => Window<RateAppWindowController>() != null, 20), "no rating window");
+		Engine.Run(2);
+		Assert.False(MapUI.NeedShowRateApp);
+
+		// Later: the window closes, nothing rated.
+		Press(Rating("buttonsView/laterButton"));
+		Engine.RunFor(1);
+		Assert.Null(Window<RateAppWindowController>());
+		Assert.False(UserData.instance.appRateDone);
+
+		// Fewer than five stars: Rate asks, and the answer yes opens the support page.
+		WindowsManager.instance.ShowRateApp();
+		Engine.Run(2);
+		Press(Rating("starsController/3"));
+		Engine.RunFor(1);
+		Assert.Equal(3, Window<RateAppStarsController>().MarkValue);
+		Press(Rating("buttonsView/rateButton"));
+		Engine.Run(2);
+		Click(Window<ConfirmWindowController>().transform.Find("confirmButton").gameObject);
+		Engine.RunFor(1);
+		Assert.StartsWith("https://site.garmerel.com/site/support.index/", Engine.LastOpenedUrl);
+		Assert.Null(Window<RateAppWindowController>());
+		Assert.False(UserData.instance.appRateDone);
+
+		// Five stars: Rate marks the app rated, for good, and opens its store page.
+		WindowsManager.instance.ShowRateApp();
+		Engine.Run(2);
+		Press(Rating("starsController/5"));
+		Engine.RunFor(2);
+		Press(Rating("buttonsView/rateButton"));
+		Engine.RunFor(1);
+		Assert.StartsWith("market://details?id=", Engine.LastOpenedUrl);
+		Assert.Null(Window<RateAppWindowController>());
+		Assert.True(UserData.instance.appRateDone);
+		BootToStart();
+		Assert.True(UserData.instance.appRateDone);
+		Assert.False(UserData.instance.needShowRateApp);
+	}
+
+	static GameObject Rating(string path) => Window<RateAppWindowController>().transform.Find(path).gameObject;
+
+	static CellData Cell(int row, int col) => LevelScene.levelData.cells.matrix[row][col];
+
+	/// <summary>A finger drags one cell's gem onto its neighbour, on the field (UICamera.fallThrough), as LevelPlayTests drags.</summary>
+	static void Drag(CellData from, CellData to)
+	{
+		GameObject field = UICamera.fallThrough;
+		PointAt(from);
+		field.SendMessage("OnPress", true);
+		PointAt(to);
+		field.SendMessage("OnDrag", Vector2.zero);
+		field.SendMessage("OnPress", false);
+	}
+
+	static void PointAt(CellData cell)
+	{
+		Vector3 panel = PlayPanel.instance.transform.localPosition;
+		Input.mousePosition = Camera.main.WorldToScreenPoint(new Vector3(panel.x + cell.col * PlayPanel.CELL_WIDTH, panel.y - cell.row * PlayPanel.CELL_HEIGHT));
+	}
+
+	[Fact]
+	public void TheFirstLevelShowsItsTutorialHintAndGoesOnWhenTheHintedSwapIsMade()
+	{
+		PlayLevel(1);
+		Engine.RunFor(1);
+		var tutorial = Assert.IsType<StandardTutorialLevel>(TutorialLevel.instance);
+		Assert.Equal(1, tutorial.currentTutorialStep);
+		Assert.Equal("Swap these two gems to make a line of three of one colour!", TutorialHint.instance.bubbleLabel.text);
+		Assert.True(TutorialLevel.IsTutorialCell(Cell(3, 4)) && TutorialLevel.IsTutorialCell(Cell(4, 4)));
+		Assert.NotNull(GameObject.Find("Arrow(Clone)"));
+		GemData[] line = { Cell(4, 2).gem, Cell(4, 3).gem, Cell(3, 4).gem };
+
+		// A swap off the hinted cells is refused, though it would make a line (library custom_fill: row 5).
+		GemData off = Cell(5, 3).gem;
+		Drag(Cell(5, 3), Cell(5, 4));
+		Engine.RunFor(1);
+		Assert.Same(off, Cell(5, 3).gem);
+		Assert.Equal(20, LevelScene.levelData.turnLeftCount);
+
+		// The hinted swap makes the line of three, and the next step's hint follows.
+		Drag(Cell(3, 4), Cell(4, 4));
+		Assert.True(Engine.RunUntil(() => tutorial.currentTutorialStep == 2, 10), "the tutorial did not go on");
+		Assert.All(line, g => Assert.DoesNotContain(g, LevelScene.levelData.gems.list));
+		Assert.Equal(19, LevelScene.levelData.turnLeftCount);
+		Engine.RunFor(1);
+		Assert.Equal("Well done! Collect the gems the goal asks for before your moves run out.", TutorialHint.instance.bubbleLabel.text);
+	}
+
+	[Fact]
+	public void AFirstWinReportsTheLevelToTheLeaderboardOfTheSignedInPlayer()
+	{
+		// The player signs in to Play Games from the settings' leaderboard button.
+		ToMap();
+		Click(Find("UI Root", "settingsBtn"));
+		Engine.Run(2);
+		Click(Window<SettingsWindowController>().transform.Find("_topBtn").gameObject);
+		Engine.Run(2);
+		Assert.True(Social.localUser.authenticated);
+		GooglePlayGames.PlayGamesPlatform.ReportedScores.Clear();
+
+		WinLevel9();
+		var score = Assert.Single(GooglePlayGames.PlayGamesPlatform.ReportedScores);
+		Assert.Equal(Main.leaderbordID, score.Key);
+		Assert.Equal(9, score.Value);
+
+		// Winning it again reports nothing.
+		WinLevel9();
+		Assert.Single(GooglePlayGames.PlayGamesPlatform.ReportedScores);
+	}
+
+	/// <summary>Level 9 won as LevelPlayTests wins it: seven of the ten of colour 1 collected, then its line of three.</summary>
+	void WinLevel9()
+	{
+		PlayLevel(9);
+		for (int i = 0; i < 7; i++)
+			LevelScene.levelData.IncrementColorCollection(ColorLibrary.instance.GetItem(1));
+		Drag(Cell(6, 2), Cell(7, 2));
+		Assert.True(Engine.RunUntil(() => LevelScene.playDone, 30), "the level did not end");
+		Engine.Run(2);
+		Assert.NotNull(Window<LevelWinWindowController>());
+	}
+}
