@@ -217,7 +217,8 @@ public static class Scenes
 		O("Tutorial/ArrowNGUI", typeof(TutorialNGUIArrowController)),
 		// WindowsManager's windows (ShowWindow paths, ShowWindowNew names under "Windows/Window").
 		O("Windows/WindowLoading", typeof(LoadingWindowController)),
-		O("Loading/loading", typeof(MovieClipController)),
+		// Its clip data is art that can't be had: a blank "loader" clip, the one the loading window asks for.
+		O("Loading/loading", typeof(MovieClipController)).Set("data", new MovieClipControllerData("{\"library\":[{\"name\":\"loader\",\"type\":\"clip\",\"totalFrames\":1}]}")),
 		O("Windows/WindowAlert", typeof(AlertWindowController), typeof(WindowAnimationFade), typeof(UIPanel)),
 		O("Windows/WindowConfirm", typeof(ConfirmWindowController), typeof(WindowAnimationFade), typeof(UIPanel)),
 		O("Windows/NotificationWindow", typeof(ConfirmWindowController)),

@@ -52,6 +52,8 @@ public class Main : MonoBehaviour
 		// Starts the device id, which the requests below send.
 		AppsFlyerHelper.TryInitialize();
 		Notification.Init();
+		// The home-screen shortcut, once per device (SETTINGS.shortcutCreated).
+		HomeIcon.Create(Application.identifier);
 		// Goes on only when no update is needed; otherwise the update alert stays up.
 		AppVersionChecker.Check(Sync);
 	}

@@ -114,6 +114,8 @@ public abstract class BootTest : GameTest
 		UserData.instance.Init();
 		UserData.instance.lastTale = Main.messageShowCount = 0;   // kept in memory for one run only
 		Garmerel.Native.Crossplatform.Cloud.CloudDelegate.RemoveAllListiners();
+		// HomeIcon's Java class goes with the process, and with it the receiver object it made.
+		typeof(HomeIcon).GetField("javaClass", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
 		log.Clear();
 		Application.logMessageReceived += (text, stack, type) => log.Add(text);
 		GameSetup.Install();

@@ -103,6 +103,18 @@ public class TutorialSettingsTests : LevelTest
 	}
 
 	[Fact]
+	public void TheFirstStartPutsTheShortcutOnTheHomeScreenOnce()
+	{
+		HomeIconJavaStandIn.Shortcuts.Clear();
+		UseServer(true);
+		BootToStart();
+		Assert.Equal(new[] { Application.identifier }, HomeIconJavaStandIn.Shortcuts);
+		Assert.Equal("true", SettingsManager.GetSettingValue(SettingsManager.SETTINGS.shortcutCreated));
+		BootToStart();
+		Assert.Single(HomeIconJavaStandIn.Shortcuts);
+	}
+
+	[Fact]
 	public void AGuestsCloudSaveIsTakenIntoUserDataOnAnotherDevice()
 	{
 		string cloud = Environment.GetEnvironmentVariable("GPG_SAVES_DIR");
