@@ -6,7 +6,7 @@ using UnityEngine;
 /// </summary>
 public class Chest : MonoBehaviour
 {
-	public const float COINS_TIME = 1f;
+	private const float COINS_TIME = 1f;
 
 	public int id;
 	public int countStar;
@@ -14,8 +14,6 @@ public class Chest : MonoBehaviour
 	public int fortuneTurn;
 	public bool isAnimCoins;
 	public float timeStamp;
-
-	private GameObject items;
 
 	/// <summary>
 	/// A new chest of the zone's chest type, from Resources/Maps/Chests.
@@ -27,11 +25,11 @@ public class Chest : MonoBehaviour
 	}
 
 	/// <summary>
-	/// items is the chest's star counter and coins (Resources/Maps/Chest) placed under it.
+	/// items is the chest's star counter and coins (Resources/Maps/Chest) placed under it; MapScene
+	/// fills and hides them itself.
 	/// </summary>
 	public void Init(GameObject items)
 	{
-		this.items = items;
 	}
 
 	private void Update()

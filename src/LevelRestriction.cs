@@ -20,6 +20,4 @@ public class LevelRestriction
 
 public enum RestrictionsType
 {
-	Turns,
-	Time,
 }

@@ -45,7 +45,7 @@ namespace GameServer
 		{
 			string method = Get(f, "method"), action = Get(f, "action");
 			if (method == "mobile_log" && action == "send")   // IxbeTro.LogSend: not signed by the client
-				return LogSend(host, f);
+				return LogSend(f);
 			if (!SignatureOk(f))
 				return Error(1, "wrong signature");
 			string platform = PlatformOf(host);
@@ -89,25 +89,15 @@ namespace GameServer
 			bool registered = !Store.Users.TryGetValue(key, out user);
 			if (registered)
 			{
-				user = new StoredUser { Key = key, Uid = (++Store.LastUid).ToString(), Platform = local ? "local" : platform, PlatformId = local ? deviceId : pid, Registered = Now() };
+				user = new StoredUser { Key = key, Uid = (++Store.LastUid).ToString(), Platform = local ? "local" : platform, PlatformId = local ? deviceId : pid };
 				Store.Users[key] = user;
 			}
-			user.DeviceId = deviceId;
 			user.LastSeen = Now();
 			user.FirstName = Get(f, "first_name") ?? user.FirstName;
 			user.LastName = Get(f, "last_name") ?? user.LastName;
-			user.Sex = Get(f, "sex") ?? user.Sex;
-			user.Birthdate = Get(f, "birthdate") ?? user.Birthdate;
-			user.Language = Get(f, "language") ?? user.Language;
-			user.AppVersion = Get(f, "app_version") ?? user.AppVersion;
-			user.DeviceOs = Get(f, "device_os") ?? user.DeviceOs;
-			user.DeviceName = Get(f, "device_name") ?? user.DeviceName;
 			user.PromptReferalLevel = Get(f, "prompt_referal_level") ?? user.PromptReferalLevel;
 			if (ParseArray(Get(f, "avatar_info")) != null)
 				user.AvatarInfo = Get(f, "avatar_info");
-			int currency;
-			if (int.TryParse(Get(f, "currency"), out currency))
-				user.Currency = currency;
 			if (f.ContainsKey("app_friends"))
 				user.AppFriends = Get(f, "app_friends").Split(',', StringSplitOptions.RemoveEmptyEntries).ToList();
 			foreach (JToken chest in ParseArray(Get(f, "chest")) ?? new JArray())
@@ -154,7 +144,7 @@ namespace GameServer
 				{ "name", ((user.FirstName ?? string.Empty) + " " + (user.LastName ?? string.Empty)).Trim() },
 				{ "platform_mobile_log_id", "m" + user.Uid },
 				{ "session_count", user.SessionCount },
-				{ "paid_sum", user.PaidSum },
+				{ "paid_sum", 0 },
 				{ "settings", new JObject
 					{
 						{ "prompt_referal_level", user.PromptReferalLevel },
@@ -505,27 +495,23 @@ namespace GameServer
 
 		// ---------------- logs and billing
 
-		private string LogSend(string host, Dictionary<string, string> f)
+		private string LogSend(Dictionary<string, string> f)
 		{
 			JArray entries = ParseArray(Get(f, "data"));
 			if (entries == null)
 				return Error(12, "data is not a JSON array");
-			foreach (JToken entry in entries)
-				Store.Logs.Add(new JObject { { "kind", "mobile_log" }, { "host", host }, { "platform", Get(f, "platform") }, { "time", Now() }, { "entry", entry } });
 			return Reply(new JObject { { "count", entries.Count } });
 		}
 
 		/// <summary>billing_mobile.php: this stand-in holds no store key, so no purchase is ever verified.</summary>
-		public string Billing(string host, Dictionary<string, string> f)
+		public string Billing()
 		{
-			Store.Log("billing_mobile", host, f);
 			return Error(13, "purchase not verified");
 		}
 
-		/// <summary>mobile_billing_offer.php (RequestTPLog) and elastic.php (DebugLogger): kept, answered OK.</summary>
-		public string StoreLog(string name, string host, Dictionary<string, string> f)
+		/// <summary>mobile_billing_offer.php (RequestTPLog) and elastic.php (DebugLogger): answered OK.</summary>
+		public string StoreLog()
 		{
-			Store.Log(name, host, f);
 			return Reply(new JObject { { "result", "ok" } });
 		}
 

@@ -17,7 +17,6 @@ namespace GameServer
 {
 	public sealed class ReceivedRequest
 	{
-		public string Host;     // the game's host name (X-Original-Host), or the Host header
 		public string Path;
 		public Dictionary<string, string> Fields;   // query and form fields
 		public string Reply;
@@ -34,9 +33,9 @@ namespace GameServer
 		public string Url { get { return "http://127.0.0.1:" + Port; } }
 		/// <summary>The app version the server requires (mobile_settings get_app_version); "0" forces no update.</summary>
 		public string RequiredVersion { get { return api.RequiredVersion; } set { api.RequiredVersion = value; } }
-		/// <summary>Folder from which other GET paths (e.g. map bundles) are served; missing files answer 404.
-		/// By default the CDN files that ship with the stand-in (stubs/GameServer/Files, copied beside the program).</summary>
-		public string FilesDir { get; set; } = System.IO.Path.Combine(AppContext.BaseDirectory, "GameServerFiles");
+		/// <summary>Folder from which other GET paths (e.g. map bundles) are served; missing files answer 404:
+		/// the CDN files that ship with the stand-in (stubs/GameServer/Files, copied beside the program).</summary>
+		private static readonly string FilesDir = System.IO.Path.Combine(AppContext.BaseDirectory, "GameServerFiles");
 		public string LibraryPath { get { return api.Library.Path; } }
 		/// <summary>The ad mediators the sync reply hands out (data.ads); from the library's "ads" section if it has one.</summary>
 		public JArray Ads { get { lock (api) return (JArray)api.AdConfig.DeepClone(); } set { lock (api) api.AdConfig = value ?? new JArray(); } }
@@ -50,11 +49,11 @@ namespace GameServer
 			thread.Start();
 		}
 
-		/// <summary>Starts the server on 127.0.0.1:port (0 = a free port). libraryPath null: src/Data/library.json found
-		/// by walking up from the current folder and the program's folder. dataDir null: the store stays in memory.</summary>
-		public static GameServerHost Start(int port = 0, string libraryPath = null, string dataDir = null)
+		/// <summary>Starts the server on 127.0.0.1:port (0 = a free port), with src/Data/library.json found by walking up
+		/// from the current folder and the program's folder; the store stays in memory.</summary>
+		public static GameServerHost Start(int port = 0)
 		{
-			var api = new GameApi(GameLibrary.Open(libraryPath ?? GameLibrary.FindDefault()), GameStore.Open(dataDir));
+			var api = new GameApi(GameLibrary.Open(GameLibrary.FindDefault()), new GameStore());
 			for (int attempt = 0; ; attempt++)
 			{
 				int p = port != 0 ? port : FreePort();
@@ -151,11 +150,11 @@ namespace GameServer
 					reply = api.Handle(host, request.Url.GetLeftPart(UriPartial.Authority), fields);
 					break;
 				case "billing_mobile.php":
-					reply = api.Billing(host, fields);
+					reply = api.Billing();
 					break;
 				case "mobile_billing_offer.php":
 				case "elastic.php":
-					reply = api.StoreLog(name, host, fields);
+					reply = api.StoreLog();
 					break;
 				case "ping.txt":
 					reply = "ok";
@@ -173,11 +172,9 @@ namespace GameServer
 					type = "application/octet-stream";
 					break;
 				}
-				if (type == "application/json")
-					api.Store.Save();
 			}
 			lock (received)
-				received.Add(new ReceivedRequest { Host = host, Path = path, Fields = fields, Reply = reply });
+				received.Add(new ReceivedRequest { Path = path, Fields = fields, Reply = reply });
 			if (reply != null)
 				Answer(context.Response, 200, type, Encoding.UTF8.GetBytes(reply));
 			else if (file != null)
@@ -188,8 +185,6 @@ namespace GameServer
 
 		private byte[] ReadFile(string path)
 		{
-			if (string.IsNullOrEmpty(FilesDir))
-				return null;
 			string root = System.IO.Path.GetFullPath(FilesDir);
 			string full = System.IO.Path.GetFullPath(System.IO.Path.Combine(root, Uri.UnescapeDataString(path).TrimStart('/')));
 			if (!full.StartsWith(root + System.IO.Path.DirectorySeparatorChar))
@@ -220,30 +215,12 @@ namespace GameServer
 			response.OutputStream.Close();
 		}
 
-		/// <summary>Query fields, then the body: url-encoded (what WWWForm sends for text fields) or multipart.</summary>
+		/// <summary>Query fields, then the url-encoded body (what WWWForm sends).</summary>
 		private static Dictionary<string, string> ParseFields(HttpListenerRequest request, byte[] body)
 		{
 			var fields = new Dictionary<string, string>();
 			ParseUrlEncoded(request.Url.Query.TrimStart('?'), fields);
-			string contentType = request.ContentType ?? string.Empty;
-			string text = Encoding.UTF8.GetString(body);
-			Match boundary = Regex.Match(contentType, "boundary=\"?([^\";]+)");
-			if (contentType.StartsWith("multipart/form-data") && boundary.Success)
-			{
-				foreach (string part in text.Split("--" + boundary.Groups[1].Value))
-				{
-					int split = part.IndexOf("\r\n\r\n", StringComparison.Ordinal);
-					Match field = Regex.Match(part, "name=\"([^\"]*)\"");
-					if (split < 0 || !field.Success)
-						continue;
-					string value = part.Substring(split + 4);
-					fields[field.Groups[1].Value] = value.EndsWith("\r\n") ? value.Substring(0, value.Length - 2) : value;
-				}
-			}
-			else
-			{
-				ParseUrlEncoded(text, fields);
-			}
+			ParseUrlEncoded(Encoding.UTF8.GetString(body), fields);
 			return fields;
 		}
 

@@ -1,11 +1,7 @@
 // Stands in for the game's backend server: what it keeps per player (profile, progress, daily bonus,
-// gift inboxes, filters) and the logs it received; kept in memory, or in <data>/store.json when a data folder is given.
-using System;
+// gift inboxes, filters), in memory.
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
-using Newtonsoft.Json;
-using Newtonsoft.Json.Linq;
 
 namespace GameServer
 {
@@ -15,17 +11,14 @@ namespace GameServer
 		public string Uid;
 		public string Platform;         // fb, vk, ok or local
 		public string PlatformId;
-		public string DeviceId;
-		public string FirstName, LastName, Sex, Birthdate, Language, AppVersion, DeviceOs, DeviceName;
+		public string FirstName, LastName;
 		public string AvatarInfo = "[]";
-		public int Currency;
 		public string PromptReferalLevel = "1";
 		public List<string> AppFriends = new List<string>();
 		public SortedDictionary<int, int[]> Levels = new SortedDictionary<int, int[]>();  // level -> [best score, type]
 		public List<int> Chests = new List<int>();
 		public int SessionCount;
-		public int PaidSum;
-		public long Registered, LastSeen;
+		public long LastSeen;
 		public string LifeAcceptDay;
 		public int LifeAcceptCount;
 		public string BonusWeek;        // the week the daily tasks below belong to
@@ -53,29 +46,6 @@ namespace GameServer
 		public long LastNotification;
 		public Dictionary<string, StoredUser> Users = new Dictionary<string, StoredUser>();
 		public Dictionary<string, List<InboxItem>> Inbox = new Dictionary<string, List<InboxItem>>();  // by recipient "<platform>_<social id>"
-		public List<JObject> Logs = new List<JObject>();
-
-		[JsonIgnore] public string FilePath;
-
-		public static GameStore Open(string dataDir)
-		{
-			if (string.IsNullOrEmpty(dataDir))
-				return new GameStore();
-			Directory.CreateDirectory(dataDir);
-			string path = Path.Combine(dataDir, "store.json");
-			GameStore store = File.Exists(path) ? JsonConvert.DeserializeObject<GameStore>(File.ReadAllText(path)) : new GameStore();
-			store.FilePath = path;
-			return store;
-		}
-
-		public void Save()
-		{
-			if (FilePath == null)
-				return;
-			string tmp = FilePath + ".tmp";
-			File.WriteAllText(tmp, JsonConvert.SerializeObject(this, Formatting.Indented));
-			File.Move(tmp, FilePath, true);
-		}
 
 		public StoredUser Find(string platform, string platformId)
 		{
@@ -98,14 +68,6 @@ namespace GameServer
 			if (!Inbox.TryGetValue(recipient, out list))
 				Inbox[recipient] = list = new List<InboxItem>();
 			return list;
-		}
-
-		public void Log(string kind, string host, IDictionary<string, string> fields)
-		{
-			var entry = new JObject { { "kind", kind }, { "host", host }, { "time", GameApi.Now() } };
-			foreach (var pair in fields)
-				entry[pair.Key] = pair.Value;
-			Logs.Add(entry);
 		}
 	}
 }

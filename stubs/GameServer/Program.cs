@@ -1,5 +1,5 @@
 // Stands in for the game's backend server: the command line.
-//   dotnet run --project stubs/GameServer -- --port 5080 [--library <path>] [--data <dir>] [--files <dir>] [--required-version <x.y.z>]
+//   dotnet run --project stubs/GameServer -- --port 5080   (0: a free port)
 using System;
 using System.Threading;
 
@@ -10,28 +10,16 @@ namespace GameServer
 		public static int Main(string[] args)
 		{
 			int port = 5080;
-			string library = null, data = null, files = null, version = null;
-			for (int i = 0; i + 1 < args.Length; i += 2)
+			if (args.Length == 2 && args[0] == "--port")
+				port = int.Parse(args[1]);
+			else if (args.Length != 0)
 			{
-				switch (args[i])
-				{
-				case "--port": port = int.Parse(args[i + 1]); break;
-				case "--library": library = args[i + 1]; break;
-				case "--data": data = args[i + 1]; break;
-				case "--files": files = args[i + 1]; break;
-				case "--required-version": version = args[i + 1]; break;
-				default:
-					Console.Error.WriteLine("usage: GameServer --port <n> [--library <path>] [--data <dir>] [--files <dir>] [--required-version <x.y.z>]");
-					return 2;
-				}
+				Console.Error.WriteLine("usage: GameServer --port <n>");
+				return 2;
 			}
-			using (GameServerHost host = GameServerHost.Start(port, library, data))
+			using (GameServerHost host = GameServerHost.Start(port))
 			{
-				if (files != null)
-					host.FilesDir = files;
-				if (version != null)
-					host.RequiredVersion = version;
-				Console.WriteLine("GameServer listening on " + host.Url + " (library: " + (host.LibraryPath ?? "none") + ", data: " + (data ?? "memory") + ")");
+				Console.WriteLine("GameServer listening on " + host.Url + " (library: " + (host.LibraryPath ?? "none") + ")");
 				var stop = new ManualResetEventSlim();
 				Console.CancelKeyPress += (s, e) => { e.Cancel = true; stop.Set(); };
 				AppDomain.CurrentDomain.ProcessExit += (s, e) => stop.Set();

@@ -1,11 +1,9 @@
 namespace OkSdk.Authorization
 {
     /// <summary>
-    /// Sent to the Java side by name (Api.Initialize).
+    /// The OK auth type that Api.Initialize sends to the Java side by name.
     /// </summary>
     public enum OkAuthType
     {
-        ANY,
-        TRAFFIC
     }
 }

@@ -17,8 +17,4 @@ public class HomeIconJavaStandIn : IJavaClassStandIn
 		}
 		return null;
 	}
-
-	public object Call(string method, object[] args) => null;
-
-	public object GetStatic(string field) => null;
 }

@@ -10,7 +10,7 @@ public class NotificationJavaStandIn : IJavaClassStandIn
 	public class Scheduled
 	{
 		public int Id;
-		public string NotifyBar, Title, Text;
+		public string Text;
 		/// <summary>Delay from the moment of scheduling, in seconds.</summary>
 		public int Seconds;
 	}
@@ -25,7 +25,7 @@ public class NotificationJavaStandIn : IJavaClassStandIn
 			case "LocalNotify":
 				// A notification with the id of a waiting one replaces it.
 				Pending.RemoveAll(n => n.Id == Convert.ToInt32(args[0]));
-				Pending.Add(new Scheduled { Id = Convert.ToInt32(args[0]), NotifyBar = (string)args[1], Title = (string)args[2], Text = (string)args[3], Seconds = Convert.ToInt32(args[4]) });
+				Pending.Add(new Scheduled { Id = Convert.ToInt32(args[0]), Text = (string)args[3], Seconds = Convert.ToInt32(args[4]) });
 				break;
 			case "Cancel":
 				Pending.RemoveAll(n => n.Id == Convert.ToInt32(args[0]));
@@ -36,8 +36,4 @@ public class NotificationJavaStandIn : IJavaClassStandIn
 		}
 		return null;
 	}
-
-	public object Call(string method, object[] args) => null;
-
-	public object GetStatic(string field) => null;
 }

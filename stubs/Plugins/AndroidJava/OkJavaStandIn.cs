@@ -8,18 +8,11 @@ using UnityEngine;
 
 public class OkJavaStandIn : IJavaClassStandIn
 {
-	public static readonly List<SentMessage> WallPosts = new List<SentMessage>();
-	public static readonly List<SentMessage> Invitations = new List<SentMessage>();
-	public static readonly List<SentMessage> Notifications = new List<SentMessage>();
-
 	static JObject _session;
 
 	internal static void ResetState()
 	{
 		_session = null;
-		WallPosts.Clear();
-		Invitations.Clear();
-		Notifications.Clear();
 	}
 
 	static void Send(string method, string message)
@@ -67,13 +60,13 @@ public class OkJavaStandIn : IJavaClassStandIn
 				Send("GetFriendsListDone", new JArray(friends.Select(f => SocialStandIn.Filter(UserJson(f), (string)args[1], "uid"))).ToString(Formatting.None));
 				return null;
 			case "InviteFriends":
-				Send("InviteFriendsDone", Deliver(Invitations, "invite", (string)args[0], (string)args[1]));
+				Send("InviteFriendsDone", Deliver((string)args[0]));
 				return null;
 			case "Notification":
-				Send("NotificationDone", Deliver(Notifications, "notification", (string)args[0], (string)args[1]));
+				Send("NotificationDone", Deliver((string)args[0]));
 				return null;
 			case "WallPost":
-				Send("WallPostDone", WallPost((string)args[0]));
+				Send("WallPostDone", _session == null ? "ERROR" : new JObject { { "code", "OK" } }.ToString(Formatting.None));
 				return null;
 			case "CallOKRequest":
 				Send("OKRequestDone", Request((string)args[0], (string[])args[2]));
@@ -82,32 +75,15 @@ public class OkJavaStandIn : IJavaClassStandIn
 		return null;
 	}
 
-	/// <summary>Sends to the friends among uids (a comma list); with none given the dialog has nobody to pick and is cancelled.</summary>
-	static string Deliver(List<SentMessage> sent, string kind, string uids, string text)
+	/// <summary>Picks the friends among uids (a comma list); with none given the dialog has nobody to pick and is cancelled.</summary>
+	static string Deliver(string uids)
 	{
 		if (_session == null)
 			return "ERROR";
 		if (string.IsNullOrEmpty(uids))
 			return "ERROR: cancel";
 		var selected = uids.Split(',').Where(id => SocialStandIn.IsFriend(_session, id)).ToArray();
-		sent.Add(new SentMessage { Id = SocialStandIn.NewId(), Kind = kind, From = (string)_session["id"], To = selected, Text = text });
 		return new JObject { { "code", "OK" }, { "selected", new JArray(selected) } }.ToString(Formatting.None);
-	}
-
-	/// <summary>fields: the post's JSON ({"media":[{"type":"text","text":..},{"type":"app","text":..,"images":[{"url":..}]}]}).</summary>
-	static string WallPost(string fields)
-	{
-		if (_session == null)
-			return "ERROR";
-		var media = JObject.Parse(fields)["media"];
-		var text = media.FirstOrDefault(m => (string)m["type"] == "text");
-		var app = media.FirstOrDefault(m => (string)m["type"] == "app");
-		WallPosts.Add(new SentMessage
-		{
-			Id = SocialStandIn.NewId(), Kind = "wall", From = (string)_session["id"], Text = (string)text?["text"],
-			Picture = (string)app?["images"]?[0]?["url"], Data = fields
-		});
-		return new JObject { { "code", "OK" } }.ToString(Formatting.None);
 	}
 
 	/// <summary>An OK API method; param holds name, value, name, value...</summary>
@@ -126,15 +102,5 @@ public class OkJavaStandIn : IJavaClassStandIn
 			result.Add(new JObject { { "group_id", p["group_id"] }, { "uid", uid }, { "status", member ? "ACTIVE" : "PASSIVE" } });
 		}
 		return result.ToString(Formatting.None);
-	}
-
-	public object Call(string method, object[] args)
-	{
-		return null;
-	}
-
-	public object GetStatic(string field)
-	{
-		return null;
 	}
 }

@@ -5,17 +5,12 @@ using System.IO;
 using System.Linq;
 using Newtonsoft.Json.Linq;
 
-/// <summary>A request, post, invitation or notification a stand-in SDK sent, kept so tests can check it.</summary>
+/// <summary>A post, invitation or notification the VK stand-in sent, kept so tests can check it.</summary>
 public class SentMessage
 {
 	public string Id;
-	public string Kind;
-	public string From;
 	public string[] To = new string[0];
 	public string Text;
-	public string Link;
-	public string Picture;
-	public string Data;
 }
 
 public static class SocialStandIn

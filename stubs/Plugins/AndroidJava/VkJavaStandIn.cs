@@ -108,8 +108,8 @@ public class VkJavaStandIn : IJavaClassStandIn
 			return "ERROR";
 		var post = new SentMessage
 		{
-			Id = SocialStandIn.NewId(), Kind = "wall", From = (string)_session["id"], Text = args[0], Link = args[1],
-			To = args.Length > 3 && !string.IsNullOrEmpty(args[2]) ? new[] { args[2] } : new string[0], Picture = args[args.Length - 1]
+			Id = SocialStandIn.NewId(), Text = args[0],
+			To = args.Length > 3 && !string.IsNullOrEmpty(args[2]) ? new[] { args[2] } : new string[0]
 		};
 		WallPosts.Add(post);
 		return new JObject { { "response", new JObject { { "post_id", long.Parse(post.Id) } } } }.ToString(Formatting.None);
@@ -121,7 +121,7 @@ public class VkJavaStandIn : IJavaClassStandIn
 		string code = _session == null ? "5" : !SocialStandIn.IsFriend(_session, userId) ? "15" : null;
 		if (code != null)
 			return new JObject { { "ERROR", new JObject { { "ErrorCode", code }, { "UserId", userId } } } }.ToString(Formatting.None);
-		var request = new SentMessage { Id = SocialStandIn.NewId(), Kind = requestType, From = (string)_session["id"], To = new[] { userId }, Text = message, Data = name };
+		var request = new SentMessage { Id = SocialStandIn.NewId(), To = new[] { userId }, Text = message };
 		(requestType == "invite" ? Invitations : Notifications).Add(request);
 		return new JObject { { "response", long.Parse(request.Id) }, { "UserId", userId } }.ToString(Formatting.None);
 	}
@@ -146,15 +146,5 @@ public class VkJavaStandIn : IJavaClassStandIn
 				return "{\"response\":1}";
 		}
 		return Error(3, "Unknown method passed");
-	}
-
-	public object Call(string method, object[] args)
-	{
-		return null;
-	}
-
-	public object GetStatic(string field)
-	{
-		return null;
 	}
 }

@@ -10,8 +10,4 @@ public class WebViewJavaStandIn : IJavaClassStandIn
 			Application.OpenURL((string)args[0]);
 		return null;
 	}
-
-	public object Call(string method, object[] args) => null;
-
-	public object GetStatic(string field) => null;
 }

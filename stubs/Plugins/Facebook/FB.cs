@@ -1,4 +1,4 @@
-// Stand-in for the Facebook SDK for Unity 7.x (Facebook.Unity): init, sign-in, Graph API, app requests, feed share and app events, answered from StandInData/social.json without network.
+// Stand-in for the Facebook SDK for Unity 7.x (Facebook.Unity): init, sign-in, Graph API, app requests and feed share, answered from StandInData/social.json without network; app events are dropped.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -67,13 +67,6 @@ namespace Facebook.Unity
 
 	public static class FB
 	{
-		/// <summary>App requests sent (Kind "apprequest", Id = request id).</summary>
-		public static readonly List<SentMessage> SentRequests = new List<SentMessage>();
-		/// <summary>Feed shares (Kind "feed") and Graph POSTs (Kind = the Graph path, Data = the form fields as JSON).</summary>
-		public static readonly List<SentMessage> Posts = new List<SentMessage>();
-		/// <summary>App events logged (Kind = event name, Text = value to sum, Data = parameters as JSON).</summary>
-		public static readonly List<SentMessage> AppEvents = new List<SentMessage>();
-
 		public static bool IsInitialized { get; private set; }
 
 		public static bool IsLoggedIn => AccessToken.CurrentAccessToken != null;
@@ -82,9 +75,6 @@ namespace Facebook.Unity
 		{
 			IsInitialized = false;
 			AccessToken.CurrentAccessToken = null;
-			SentRequests.Clear();
-			Posts.Clear();
-			AppEvents.Clear();
 		}
 
 		public static void Init(InitDelegate onInitComplete = null, HideUnityDelegate onHideUnity = null, string authResponse = null)
@@ -166,15 +156,7 @@ namespace Facebook.Unity
 			if (user == null)
 				return Result.Fail("(#803) Some of the aliases you requested do not exist: " + path[0], 803);
 			if (method == HttpMethod.POST)
-			{
-				var post = new SentMessage
-				{
-					Id = user["id"] + "_" + SocialStandIn.NewId(), Kind = parts[0], From = (string)me["id"],
-					Data = formData == null ? null : JObject.FromObject(formData).ToString(Formatting.None)
-				};
-				Posts.Add(post);
-				return Result.Ok(new JObject { { "id", post.Id } });
-			}
+				return Result.Ok(new JObject { { "id", user["id"] + "_" + SocialStandIn.NewId() } });
 			if (path.Length == 1)
 				return Result.Ok(SocialStandIn.Filter(UserJson(user), fields, "id"));
 			List<JObject> list;
@@ -229,11 +211,7 @@ namespace Facebook.Unity
 				else if (recipients.Length == 0)
 					result = new Result { RawResult = "{\"cancelled\":true}" };
 				else
-				{
-					var request = new SentMessage { Id = SocialStandIn.NewId(), Kind = "apprequest", From = (string)me["id"], To = recipients, Text = message, Data = data };
-					SentRequests.Add(request);
-					result = Result.Ok(new JObject { { "request", request.Id }, { "to", string.Join(",", recipients) } });
-				}
+					result = Result.Ok(new JObject { { "request", SocialStandIn.NewId() }, { "to", string.Join(",", recipients) } });
 				callback?.Invoke(result);
 			});
 		}
@@ -248,33 +226,17 @@ namespace Facebook.Unity
 				if (me == null)
 					result = Result.Fail("An active access token must be used to share.", 2500);
 				else
-				{
-					var post = new SentMessage
-					{
-						Id = me["id"] + "_" + SocialStandIn.NewId(), Kind = "feed", From = (string)me["id"],
-						To = string.IsNullOrEmpty(toId) ? new string[0] : new[] { toId }, Text = linkDescription,
-						Link = link?.ToString(), Picture = picture?.ToString(),
-						Data = new JObject { { "name", linkName }, { "caption", linkCaption }, { "media_source", mediaSource } }.ToString(Formatting.None)
-					};
-					Posts.Add(post);
-					result = Result.Ok(new JObject { { "id", post.Id } });
-				}
+					result = Result.Ok(new JObject { { "id", me["id"] + "_" + SocialStandIn.NewId() } });
 				callback?.Invoke(result);
 			});
 		}
 
 		public static void LogAppEvent(string logEvent, float? valueToSum = null, Dictionary<string, object> parameters = null)
 		{
-			AppEvents.Add(new SentMessage
-			{
-				Kind = logEvent, Text = valueToSum?.ToString(CultureInfo.InvariantCulture),
-				Data = parameters == null ? null : JObject.FromObject(parameters).ToString(Formatting.None)
-			});
 		}
 
 		public static void ActivateApp()
 		{
-			AppEvents.Add(new SentMessage { Kind = "fb_mobile_activate_app" });
 		}
 	}
 }

@@ -1,6 +1,6 @@
 // Stand-in for the Google Play Games plugin 0.9.x platform object (GooglePlayGames.PlayGamesPlatform, a UnityEngine.Social platform):
-// the device's Play Games account signs in when asked; a signed-in player's achievement progress and leaderboard scores are kept
-// in memory; saved games are files in a folder (SavedGame.cs).
+// the device's Play Games account signs in when asked; a signed-in player's leaderboard scores are kept in memory; saved games
+// are files in a folder (SavedGame.cs).
 using System;
 using System.Collections.Generic;
 using GooglePlayGames.BasicApi.SavedGame;
@@ -27,8 +27,6 @@ namespace GooglePlayGames
 
 		static PlayGamesPlatform _instance;
 
-		/// <summary>Achievement progress reported by the signed-in player, in order: achievement id and percent.</summary>
-		public static readonly List<KeyValuePair<string, double>> ReportedProgress = new List<KeyValuePair<string, double>>();
 		/// <summary>Leaderboard scores reported by the signed-in player, in order: leaderboard id and score.</summary>
 		public static readonly List<KeyValuePair<string, long>> ReportedScores = new List<KeyValuePair<string, long>>();
 
@@ -42,8 +40,6 @@ namespace GooglePlayGames
 		public void ReportProgress(string achievementID, double progress, Action<bool> callback)
 		{
 			bool ok = localUser.authenticated;
-			if (ok)
-				ReportedProgress.Add(new KeyValuePair<string, double>(achievementID, progress));
 			Engine.Post(() => callback?.Invoke(ok));
 		}
 

@@ -31,29 +31,21 @@ namespace GooglePlayGames.BasicApi.SavedGame
 
 	public struct SavedGameMetadataUpdate
 	{
-		internal string UpdatedDescription;
-		internal TimeSpan? UpdatedPlayedTime;
-
 		public struct Builder
 		{
-			string _description;
-			TimeSpan? _playedTime;
-
 			public Builder WithUpdatedDescription(string description)
 			{
-				_description = description;
 				return this;
 			}
 
 			public Builder WithUpdatedPlayedTime(TimeSpan playedTime)
 			{
-				_playedTime = playedTime;
 				return this;
 			}
 
 			public SavedGameMetadataUpdate Build()
 			{
-				return new SavedGameMetadataUpdate { UpdatedDescription = _description, UpdatedPlayedTime = _playedTime };
+				return new SavedGameMetadataUpdate();
 			}
 		}
 	}

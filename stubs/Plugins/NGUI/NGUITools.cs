@@ -19,24 +19,6 @@ public static class NGUITools
 		return go;
 	}
 
-	public static GameObject AddChild(GameObject parent)
-	{
-		GameObject go = new GameObject();
-		if (parent != null)
-		{
-			go.transform.SetParent(parent.transform, false);
-			go.layer = parent.layer;
-		}
-		return go;
-	}
-
-	public static T AddChild<T>(GameObject parent) where T : Component
-	{
-		GameObject go = AddChild(parent);
-		go.name = typeof(T).Name;
-		return go.AddComponent<T>();
-	}
-
 	// A game object leaves its parent at once (so layouts skip it) and is destroyed at the end of the frame.
 	public static void Destroy(Object obj)
 	{
@@ -99,8 +81,6 @@ public static class NGUIText
 {
 	// Shared state, loaded by UILabel.UpdateNGUIText.
 	public static int fontSize = 16;
-	public static float spacingX;
-	public static float spacingY;
 
 	// Estimate: each character is half the font size wide, each line one font size high.
 	public static Vector2 CalculatePrintedSize(string text)
@@ -109,8 +89,6 @@ public static class NGUIText
 		string[] lines = text.Split('\n');
 		int longest = 0;
 		foreach (string l in lines) if (l.Length > longest) longest = l.Length;
-		float w = longest * (fontSize * 0.5f + spacingX);
-		float h = lines.Length * fontSize + (lines.Length - 1) * spacingY;
-		return new Vector2(w, h);
+		return new Vector2(longest * fontSize * 0.5f, lines.Length * fontSize);
 	}
 }

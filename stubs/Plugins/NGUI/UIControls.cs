@@ -36,8 +36,6 @@ public class UIButtonColor : MonoBehaviour
 		set { mDefaultColor = value; }
 	}
 
-	public State state { get { return mState; } set { SetState(value, false); } }
-
 	protected UIWidget TargetWidget()
 	{
 		GameObject t = tweenTarget;
@@ -62,12 +60,10 @@ public class UIButtonColor : MonoBehaviour
 
 public class UIButton : UIButtonColor
 {
-	[SerializeField] string mNormalSprite, mHoverSprite, mPressedSprite, mDisabledSprite;
+	[SerializeField] string mNormalSprite, mPressedSprite;
 
 	public string normalSprite { get { return mNormalSprite; } set { mNormalSprite = value; if (mState == State.Normal) SetSprite(value); } }
-	public string hoverSprite { get { return mHoverSprite; } set { mHoverSprite = value; if (mState == State.Hover) SetSprite(value); } }
 	public string pressedSprite { get { return mPressedSprite; } set { mPressedSprite = value; if (mState == State.Pressed) SetSprite(value); } }
-	public string disabledSprite { get { return mDisabledSprite; } set { mDisabledSprite = value; if (mState == State.Disabled) SetSprite(value); } }
 
 	// Enabled means the component is on and its collider (if any) takes touches.
 	public bool isEnabled
@@ -91,10 +87,8 @@ public class UIButton : UIButtonColor
 		base.SetState(state, instant);
 		switch (state)
 		{
-			case State.Hover: SetSprite(mHoverSprite); break;
 			case State.Pressed: SetSprite(mPressedSprite); break;
-			case State.Disabled: SetSprite(mDisabledSprite); break;
-			default: SetSprite(mNormalSprite); break;
+			case State.Normal: SetSprite(mNormalSprite); break;
 		}
 	}
 
@@ -107,10 +101,6 @@ public class UIButton : UIButtonColor
 
 public class UIImageButton : MonoBehaviour
 {
-	public string normalSprite;
-	public string hoverSprite;
-	public string pressedSprite;
-	public string disabledSprite;
 }
 
 public class UIToggle : MonoBehaviour
@@ -144,20 +134,9 @@ public class UIToggle : MonoBehaviour
 
 public class UIProgressBar : MonoBehaviour
 {
-	public List<EventDelegate> onChange = new List<EventDelegate>();
 	[SerializeField] float mValue = 1f;
 
-	public float value
-	{
-		get { return mValue; }
-		set
-		{
-			float v = Mathf.Clamp01(value);
-			if (mValue == v) return;
-			mValue = v;
-			EventDelegate.Execute(onChange);
-		}
-	}
+	public float value { get { return mValue; } set { mValue = Mathf.Clamp01(value); } }
 }
 
 public class UISlider : UIProgressBar

@@ -13,7 +13,6 @@ public class EventDelegate
 	string mMethodName;
 	Callback mCallback;
 
-	public EventDelegate() { }
 	public EventDelegate(Callback call) { mCallback = call; }
 	public EventDelegate(MonoBehaviour target, string methodName)
 	{
@@ -90,7 +89,6 @@ public class UICamera : MonoBehaviour
 {
 	// Receives the events that hit no collider.
 	public static GameObject fallThrough;
-	public static UICamera current;
 
 	public LayerMask eventReceiverMask = -1;
 

@@ -4,11 +4,6 @@ using UnityEngine;
 
 public class UIGrid : MonoBehaviour
 {
-	public enum Arrangement { Horizontal, Vertical }
-	public enum Sorting { None, Alphabetic }
-
-	public Arrangement arrangement = Arrangement.Horizontal;
-	public Sorting sorting = Sorting.None;
 	public int maxPerLine;
 	public float cellWidth = 200f;
 	public float cellHeight = 200f;
@@ -24,7 +19,7 @@ public class UIGrid : MonoBehaviour
 		Reposition();
 	}
 
-	// The children that take part in the layout, in hierarchy (or name) order.
+	// The children that take part in the layout, in hierarchy order.
 	public List<Transform> GetChildList()
 	{
 		List<Transform> list = new List<Transform>();
@@ -34,7 +29,6 @@ public class UIGrid : MonoBehaviour
 			Transform c = t.GetChild(i);
 			if (!hideInactive || c.gameObject.activeSelf) list.Add(c);
 		}
-		if (sorting == Sorting.Alphabetic) list.Sort((a, b) => string.CompareOrdinal(a.name, b.name));
 		return list;
 	}
 
@@ -59,9 +53,7 @@ public class UIGrid : MonoBehaviour
 		foreach (Transform t in list)
 		{
 			float z = t.localPosition.z;
-			t.localPosition = arrangement == Arrangement.Horizontal
-				? new Vector3(cellWidth * x, -cellHeight * y, z)
-				: new Vector3(cellWidth * y, -cellHeight * x, z);
+			t.localPosition = new Vector3(cellWidth * x, -cellHeight * y, z);
 			if (++x >= maxPerLine && maxPerLine > 0)
 			{
 				x = 0;
@@ -71,45 +63,30 @@ public class UIGrid : MonoBehaviour
 	}
 }
 
-// Stacks the active children by their widget bounds: rows of `columns` cells (one column when 0), downwards.
+// Stacks the active children by their widget bounds, one to a row, downwards.
 public class UITable : MonoBehaviour
 {
-	public int columns;
-	public Vector2 padding = Vector2.zero;
-	public bool hideInactive = true;
-
 	protected virtual void Start() { Reposition(); }
 
 	public void Reposition()
 	{
-		float x = 0f, y = 0f, rowHeight = 0f;
-		int col = 0;
+		float y = 0f;
 		for (int i = 0; i < transform.childCount; ++i)
 		{
 			Transform t = transform.GetChild(i);
-			if (hideInactive && !t.gameObject.activeSelf) continue;
+			if (!t.gameObject.activeSelf) continue;
 			Bounds b = NGUIMath.CalculateRelativeWidgetBounds(t);
-			t.localPosition = new Vector3(x + padding.x - b.min.x, y - padding.y - b.max.y, t.localPosition.z);
-			x += b.size.x + padding.x * 2f;
-			rowHeight = Mathf.Max(rowHeight, b.size.y + padding.y * 2f);
-			if (++col >= columns)
-			{
-				col = 0;
-				x = 0f;
-				y -= rowHeight;
-				rowHeight = 0f;
-			}
+			t.localPosition = new Vector3(-b.min.x, y - b.max.y, t.localPosition.z);
+			y -= b.size.y;
 		}
 	}
 }
 
 public class UIAnchor : MonoBehaviour
 {
-	public enum Side { BottomLeft, Left, TopLeft, Top, TopRight, Right, BottomRight, Bottom, Center }
+	public enum Side { BottomLeft, Left, TopLeft, Top, TopRight, Right, BottomRight, Center }
 
 	public Side side = Side.Center;
-	public Vector2 relativeOffset = Vector2.zero;
-	public Vector2 pixelOffset = Vector2.zero;
 	// A property, so the engine's scene set-up leaves it empty (no container: the screen).
 	public GameObject container { get; set; }
 }

@@ -3,10 +3,8 @@ using UnityEngine;
 
 public class UIScrollView : MonoBehaviour
 {
-	public enum Movement { Horizontal, Vertical, Unrestricted, Custom }
 	public delegate void OnDragNotification();
 
-	public Movement movement = Movement.Horizontal;
 	// Local units moved per unit of Scroll(delta).
 	public float scrollStep = 100f;
 	public OnDragNotification onStoppedMoving;
@@ -47,7 +45,7 @@ public class UIScrollView : MonoBehaviour
 	public void Scroll(float delta)
 	{
 		if (!enabled || !gameObject.activeInHierarchy) return;
-		MoveRelative(movement == Movement.Vertical ? new Vector3(0f, delta * scrollStep, 0f) : new Vector3(delta * scrollStep, 0f, 0f));
+		MoveRelative(new Vector3(delta * scrollStep, 0f, 0f));
 		if (onStoppedMoving != null) onStoppedMoving();
 	}
 }
@@ -66,19 +64,13 @@ public class UIDragScrollView : MonoBehaviour
 
 public class UICenterOnChild : MonoBehaviour
 {
-	public float springStrength = 8f;
 }
 
-// Moves the object towards target each frame, then stops and fires onFinished.
+// Moves the object towards target each frame, then stops and tells the scroll view on its object.
 public class SpringPanel : MonoBehaviour
 {
-	public delegate void OnFinished();
-
-	public static SpringPanel current;
-
 	public Vector3 target = Vector3.zero;
 	public float strength = 10f;
-	public OnFinished onFinished;
 
 	protected virtual void Update()
 	{
@@ -91,21 +83,7 @@ public class SpringPanel : MonoBehaviour
 		if (p != null) p.clipOffset -= new Vector2(after.x - before.x, after.y - before.y);
 		if (!done) return;
 		enabled = false;
-		current = this;
-		if (onFinished != null) onFinished();
 		UIScrollView sv = GetComponent<UIScrollView>();
 		if (sv != null && sv.onStoppedMoving != null) sv.onStoppedMoving();
-		current = null;
-	}
-
-	public static SpringPanel Begin(GameObject go, Vector3 pos, float strength)
-	{
-		SpringPanel sp = go.GetComponent<SpringPanel>();
-		if (sp == null) sp = go.AddComponent<SpringPanel>();
-		sp.target = pos;
-		sp.strength = strength;
-		sp.onFinished = null;
-		sp.enabled = true;
-		return sp;
 	}
 }

@@ -23,8 +23,6 @@ public abstract class UITweener : MonoBehaviour
 	float mFactor;
 	int mDirection = 1;
 
-	public float tweenFactor { get { return mFactor; } set { mFactor = Mathf.Clamp01(value); } }
-
 	protected virtual void Update()
 	{
 		float time = Time.time;
@@ -88,7 +86,6 @@ public abstract class UITweener : MonoBehaviour
 	}
 
 	public virtual void SetStartToCurrentValue() { }
-	public virtual void SetEndToCurrentValue() { }
 
 	protected abstract void OnUpdate(float factor, bool isFinished);
 
@@ -110,18 +107,11 @@ public class TweenPosition : UITweener
 {
 	public Vector3 from;
 	public Vector3 to;
-	public bool worldSpace;
-
-	public Vector3 value
-	{
-		get { return worldSpace ? transform.position : transform.localPosition; }
-		set { if (worldSpace) transform.position = value; else transform.localPosition = value; }
-	}
+	public Vector3 value { get { return transform.localPosition; } set { transform.localPosition = value; } }
 
 	protected override void OnUpdate(float f, bool isFinished) { value = from * (1f - f) + to * f; }
 
 	public override void SetStartToCurrentValue() { from = value; }
-	public override void SetEndToCurrentValue() { to = value; }
 
 	public static TweenPosition Begin(GameObject go, float duration, Vector3 pos)
 	{
@@ -147,7 +137,6 @@ public class TweenScale : UITweener
 	protected override void OnUpdate(float f, bool isFinished) { value = from * (1f - f) + to * f; }
 
 	public override void SetStartToCurrentValue() { from = value; }
-	public override void SetEndToCurrentValue() { to = value; }
 }
 
 // Fades the UIRect (panel or widget) on this object or, failing that, below it.
@@ -177,10 +166,9 @@ public class TweenAlpha : UITweener
 		set { if (rect != null) rect.alpha = value; }
 	}
 
-	public float alpha { get { return value; } set { this.value = value; } }
+	public float alpha { get { return value; } }
 
 	protected override void OnUpdate(float f, bool isFinished) { value = from * (1f - f) + to * f; }
 
 	public override void SetStartToCurrentValue() { from = value; }
-	public override void SetEndToCurrentValue() { to = value; }
 }

@@ -8,26 +8,19 @@ public abstract class UIRect : MonoBehaviour
 	public class AnchorPoint
 	{
 		public Transform target;
-		public float relative;
 		public int absolute;
-
-		public AnchorPoint() { }
-		public AnchorPoint(float relative) { this.relative = relative; }
 	}
 
 	public AnchorPoint leftAnchor = new AnchorPoint();
-	public AnchorPoint rightAnchor = new AnchorPoint(1f);
+	public AnchorPoint rightAnchor = new AnchorPoint();
 	public AnchorPoint bottomAnchor = new AnchorPoint();
-	public AnchorPoint topAnchor = new AnchorPoint(1f);
+	public AnchorPoint topAnchor = new AnchorPoint();
 
 	public abstract float alpha { get; set; }
 }
 
 public class UIWidget : UIRect
 {
-	public enum Pivot { TopLeft, Top, TopRight, Left, Center, Right, BottomLeft, Bottom, BottomRight }
-
-	public Pivot pivot = Pivot.Center;
 	[SerializeField] Color mColor = Color.white;
 	[SerializeField] int mWidth = 100;
 	[SerializeField] int mHeight = 100;
@@ -39,25 +32,12 @@ public class UIWidget : UIRect
 	public int height { get { return mHeight; } set { mHeight = Math.Max(0, value); } }
 	public int depth { get { return mDepth; } set { mDepth = value; } }
 
-	public UIPanel panel { get { return GetComponentInParent<UIPanel>(); } }
-
-	// x: 0 left .. 1 right, y: 0 bottom .. 1 top.
-	public Vector2 pivotOffset
-	{
-		get
-		{
-			int p = (int)pivot;
-			return new Vector2((p % 3) * 0.5f, 1f - (p / 3) * 0.5f);
-		}
-	}
-
-	// Bottom-left and top-right corners in the widget's local space.
+	// Bottom-left and top-right corners in the widget's local space (the pivot is the centre).
 	public Vector3[] localCorners
 	{
 		get
 		{
-			Vector2 po = pivotOffset;
-			float x0 = -po.x * mWidth, y0 = -po.y * mHeight;
+			float x0 = -0.5f * mWidth, y0 = -0.5f * mHeight;
 			return new Vector3[] { new Vector3(x0, y0, 0f), new Vector3(x0 + mWidth, y0 + mHeight, 0f) };
 		}
 	}
@@ -74,14 +54,11 @@ public class UILabel : UIWidget
 	public string text = "";
 	public int fontSize = 16;
 	public Color effectColor = Color.black;
-	public Vector2 spacing = Vector2.zero;
 
 	// Loads this label's settings into NGUIText's shared state.
 	public void UpdateNGUIText()
 	{
 		NGUIText.fontSize = fontSize;
-		NGUIText.spacingX = spacing.x;
-		NGUIText.spacingY = spacing.y;
 	}
 }
 
@@ -97,12 +74,9 @@ public class UITexture : UIWidget
 
 public class UIPanel : UIRect
 {
-	public enum Clipping { None, TextureMask, SoftClip, ConstrainButDontClip }
-
 	[SerializeField] float mAlpha = 1f;
 	public override float alpha { get { return mAlpha; } set { mAlpha = Mathf.Clamp01(value); } }
 	public int depth;
-	public Clipping clipping = Clipping.None;
 	public Vector4 baseClipRegion = Vector4.zero;
 	public Vector2 clipOffset = Vector2.zero;
 

@@ -7,17 +7,15 @@ using UnityEngine;
 public class tk2dSpriteDefinition
 {
 	public string name = "";
-	// Local bounds: centre and size, in world units.
-	public Vector3 boundsCenter = Vector3.zero;
+	// Local bounds: centred on the sprite's origin, this size in world units.
 	public Vector3 boundsSize = new Vector3(100f, 100f, 0f);
 
-	public Bounds GetBounds() { return new Bounds(boundsCenter, boundsSize); }
+	public Bounds GetBounds() { return new Bounds(Vector3.zero, boundsSize); }
 }
 
 // Without the built collection data every sprite name is taken as present: a definition is added on first use.
 public class tk2dSpriteCollectionData : MonoBehaviour
 {
-	public string spriteCollectionName = "";
 	public List<tk2dSpriteDefinition> spriteDefinitions = new List<tk2dSpriteDefinition>();
 
 	public int Count { get { return spriteDefinitions.Count; } }
@@ -30,12 +28,6 @@ public class tk2dSpriteCollectionData : MonoBehaviour
 		spriteDefinitions.Add(new tk2dSpriteDefinition { name = name });
 		return spriteDefinitions.Count - 1;
 	}
-
-	public tk2dSpriteDefinition GetSpriteDefinition(string name)
-	{
-		int i = GetSpriteIdByName(name);
-		return i >= 0 ? spriteDefinitions[i] : null;
-	}
 }
 
 public class tk2dSpriteCollectionSize
@@ -45,18 +37,16 @@ public class tk2dSpriteCollectionSize
 
 public abstract class tk2dBaseSprite : MonoBehaviour
 {
-	public enum Anchor { LowerLeft, LowerCenter, LowerRight, MiddleLeft, MiddleCenter, MiddleRight, UpperLeft, UpperCenter, UpperRight }
+	public enum Anchor { MiddleCenter }
 
 	tk2dSpriteCollectionData mCollection;
 	[SerializeField] tk2dSpriteDefinition mDefinition = new tk2dSpriteDefinition();
-	[SerializeField] int mSpriteId;
 	[SerializeField] Color mColor = Color.white;
 	[SerializeField] Vector3 mScale = Vector3.one;
 	[SerializeField] int mSortingOrder;
 
 	// A property, so the engine's scene set-up leaves it empty.
 	public tk2dSpriteCollectionData Collection { get { return mCollection; } set { mCollection = value; } }
-	public int spriteId { get { return mSpriteId; } set { SetSprite(value); } }
 	public Color color { get { return mColor; } set { mColor = value; } }
 	public Vector3 scale { get { return mScale; } set { mScale = value; } }
 	public int SortingOrder { get { return mSortingOrder; } set { mSortingOrder = value; } }
@@ -77,7 +67,6 @@ public abstract class tk2dBaseSprite : MonoBehaviour
 
 	public void SetSprite(int newSpriteId)
 	{
-		mSpriteId = newSpriteId;
 		if (mCollection != null && newSpriteId >= 0 && newSpriteId < mCollection.Count)
 			mDefinition = mCollection.spriteDefinitions[newSpriteId];
 	}
@@ -105,17 +94,14 @@ public abstract class tk2dBaseSprite : MonoBehaviour
 	internal void SetDefinition(tk2dSpriteDefinition def)
 	{
 		mCollection = null;
-		mSpriteId = 0;
 		mDefinition = def;
 	}
 
 	// The current sprite's bounds, scaled.
 	public Bounds GetBounds()
 	{
-		Bounds b = mDefinition.GetBounds();
-		Vector3 c = Vector3.Scale(b.center, mScale);
-		Vector3 s = Vector3.Scale(b.size, mScale);
-		return new Bounds(c, new Vector3(Mathf.Abs(s.x), Mathf.Abs(s.y), Mathf.Abs(s.z)));
+		Vector3 s = Vector3.Scale(mDefinition.boundsSize, mScale);
+		return new Bounds(Vector3.zero, new Vector3(Mathf.Abs(s.x), Mathf.Abs(s.y), Mathf.Abs(s.z)));
 	}
 
 	public void MakePixelPerfect()
@@ -133,8 +119,6 @@ public abstract class tk2dBaseSprite : MonoBehaviour
 		Bounds b = GetBounds();
 		filter.mesh.vertices = new[] { new Vector3(b.min.x, b.min.y), new Vector3(b.max.x, b.min.y), new Vector3(b.min.x, b.max.y), new Vector3(b.max.x, b.max.y) };
 	}
-
-	public bool UsesSpriteCollection(tk2dSpriteCollectionData spriteCollection) { return mCollection == spriteCollection; }
 }
 
 public class tk2dSprite : tk2dBaseSprite
@@ -147,7 +131,7 @@ public class tk2dSprite : tk2dBaseSprite
 	}
 }
 
-// Builds a one-sprite definition from a texture: size in pixels over pixelsPerMeter, placed by the anchor.
+// Builds a one-sprite definition from a texture: size in pixels over pixelsPerMeter, centred on the object (the only anchor used).
 public class tk2dSpriteFromTexture : MonoBehaviour
 {
 	public Texture texture;
@@ -163,9 +147,6 @@ public class tk2dSpriteFromTexture : MonoBehaviour
 		if (sprite == null) sprite = gameObject.AddComponent<tk2dSprite>();
 		float ppm = spriteCollectionSize != null && spriteCollectionSize.pixelsPerMeter > 0f ? spriteCollectionSize.pixelsPerMeter : 1f;
 		Vector3 size = texture != null ? new Vector3(texture.width / ppm, texture.height / ppm, 0f) : Vector3.zero;
-		int a = (int)anchor;
-		// Column 0/1/2 = left/centre/right edge at the origin; row 0/1/2 = lower/middle/upper.
-		Vector3 centre = new Vector3((1 - a % 3) * size.x * 0.5f, (1 - a / 3) * size.y * 0.5f, 0f);
-		sprite.SetDefinition(new tk2dSpriteDefinition { name = texture != null ? texture.name : "", boundsCenter = centre, boundsSize = size });
+		sprite.SetDefinition(new tk2dSpriteDefinition { name = texture != null ? texture.name : "", boundsSize = size });
 	}
 }

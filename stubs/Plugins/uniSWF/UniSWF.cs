@@ -54,7 +54,6 @@ namespace pumpkin.display
 		public float y;
 		public float width;
 		public float height;
-		public DisplayObjectContainer parent;
 	}
 
 	public class DisplayObjectContainer : DisplayObject
@@ -68,15 +67,12 @@ namespace pumpkin.display
 		public DisplayObject addChild(DisplayObject child)
 		{
 			mChildren.Add(child);
-			child.parent = this;
 			return child;
 		}
 	}
 
 	public class MovieClip : DisplayObjectContainer
 	{
-		public int fps = 30;
-
 		// Built from a symbol description, { "width", "height", "children": [ { "name", "x", "y" } ] }.
 		public static MovieClip FromJson(JObject symbol)
 		{
@@ -108,7 +104,6 @@ namespace pumpkin.display
 	public class MovieClipBehaviour : MonoBehaviour
 	{
 		public MovieClip movieClip;
-		public int fps = 30;
 
 		protected virtual void Awake()
 		{
@@ -135,13 +130,10 @@ namespace pumpkin.display
 			}
 			movieClip = MovieClip.FromJson(desc);
 			movieClip.name = symbol;
-			movieClip.fps = fps;
 		}
 
 		public void setFps(int fps)
 		{
-			this.fps = fps;
-			if (movieClip != null) movieClip.fps = fps;
 		}
 	}
 }

@@ -1,16 +1,14 @@
-// Stand-in for Unity's Android bridge (AndroidJavaObject, AndroidJavaClass, AndroidJNI): calls go to Java-side stand-ins registered by class name.
+// Stand-in for Unity's Android bridge (AndroidJavaObject, AndroidJavaClass, AndroidJNI): static calls go to Java-side stand-ins registered by class name.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
 
 namespace UnityEngine
 {
-	// The Java side of one Java class.
+	// The Java side of one Java class: its static methods (instance calls and static fields get default values).
 	public interface IJavaClassStandIn
 	{
 		object CallStatic(string method, object[] args);   // null for void
-		object Call(string method, object[] args);         // instance call through an AndroidJavaObject/Class of this class
-		object GetStatic(string field);
 	}
 
 	public delegate void AndroidJavaRunnable();
@@ -34,11 +32,11 @@ namespace UnityEngine
 
 		IJavaClassStandIn StandIn { get { lock (standIns) return standIns.TryGetValue(className, out var s) ? s : null; } }
 
-		public void Call(string methodName, params object[] args) => StandIn?.Call(methodName, args);
-		public ReturnType Call<ReturnType>(string methodName, params object[] args) => Result<ReturnType>(s => s.Call(methodName, args));
+		public void Call(string methodName, params object[] args) { }
+		public ReturnType Call<ReturnType>(string methodName, params object[] args) => Result<ReturnType>(s => null);
 		public void CallStatic(string methodName, params object[] args) => StandIn?.CallStatic(methodName, args);
 		public ReturnType CallStatic<ReturnType>(string methodName, params object[] args) => Result<ReturnType>(s => s.CallStatic(methodName, args));
-		public FieldType GetStatic<FieldType>(string fieldName) => Result<FieldType>(s => s.GetStatic(fieldName));
+		public FieldType GetStatic<FieldType>(string fieldName) => Result<FieldType>(s => null);
 		public void Dispose() { }
 
 		// A class with no stand-in answers default values (a blank object where an object is asked for).

@@ -3,8 +3,8 @@ using System;
 
 namespace UnityEngine
 {
-	public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
-	public enum EventType { MouseDown = 0, MouseUp = 1, MouseDrag = 3, KeyDown = 4, KeyUp = 5, Repaint = 7, Layout = 8 }
+	public enum TextAnchor { MiddleCenter }
+	public enum EventType { MouseDown = 0, Layout = 8 }
 
 	[Serializable]
 	public sealed class GUIStyleState
@@ -31,11 +31,7 @@ namespace UnityEngine
 		public static implicit operator GUIStyle(GUILayoutOption[] options) => null;
 	}
 
-	public sealed class GUILayoutOption
-	{
-		internal readonly float height;
-		internal GUILayoutOption(float height) { this.height = height; }
-	}
+	public sealed class GUILayoutOption { }
 
 	public sealed class GUISkin : Object
 	{
@@ -69,12 +65,10 @@ namespace UnityEngine
 
 	public static class GUILayout
 	{
-		public static GUILayoutOption Height(float height) => new GUILayoutOption(height);
-		public static bool Button(string text, params GUILayoutOption[] options) => false;
+		public static GUILayoutOption Height(float height) => new GUILayoutOption();
 		public static bool Button(string text, GUIStyle style, params GUILayoutOption[] options) => false;
 		public static void Label(string text, params GUILayoutOption[] options) { }
 		public static void Label(string text, GUIStyle style, params GUILayoutOption[] options) { }
-		public static bool Toggle(bool value, string text, params GUILayoutOption[] options) => value;
 		public static bool Toggle(bool value, string text, GUIStyle style, params GUILayoutOption[] options) => value;
 		public static string TextField(string text, GUIStyle style, params GUILayoutOption[] options) => text;
 		public static void Space(float pixels) { }

@@ -19,8 +19,7 @@ namespace UnityEngine
 				prefs = new Dictionary<string, object>();
 				if (File.Exists(FilePath))
 					foreach (var p in JObject.Parse(File.ReadAllText(FilePath)))
-						prefs[p.Key] = p.Value.Type == JTokenType.Integer ? (object)(int)p.Value
-							: p.Value.Type == JTokenType.Float ? (float)p.Value : (object)(string)p.Value;
+						prefs[p.Key] = p.Value.Type == JTokenType.Integer ? (object)(int)p.Value : (string)p.Value;
 				return prefs;
 			}
 		}
@@ -33,11 +32,8 @@ namespace UnityEngine
 		public static int GetInt(string key) => GetInt(key, 0);
 		public static int GetInt(string key, int defaultValue) => Prefs.TryGetValue(key, out object v) && v is int i ? i : defaultValue;
 		public static void SetInt(string key, int value) => Prefs[key] = value;
-		public static float GetFloat(string key, float defaultValue = 0f) => Prefs.TryGetValue(key, out object v) && v is float f ? f : defaultValue;
-		public static void SetFloat(string key, float value) => Prefs[key] = value;
 		public static bool HasKey(string key) => Prefs.ContainsKey(key);
 		public static void DeleteKey(string key) => Prefs.Remove(key);
-		public static void DeleteAll() => Prefs.Clear();
 
 		public static void Save()
 		{

@@ -37,7 +37,6 @@ namespace UnityEngine
 	public static class Random
 	{
 		static System.Random rng = new System.Random();
-		public static void InitState(int seed) { rng = new System.Random(seed); }
 		// max is exclusive; Unity returns min when max <= min.
 		public static int Range(int min, int max) => max <= min ? min : rng.Next(min, max);
 		// max is inclusive.

@@ -23,9 +23,6 @@ namespace UnityEngine
 			return v + q.w * t + Vector3.Cross(u, t);
 		}
 
-		public static bool operator ==(Quaternion a, Quaternion b) => Math.Abs(a.x * b.x + a.y * b.y + a.z * b.z + a.w * b.w) > 0.999999f;
-		public static bool operator !=(Quaternion a, Quaternion b) => !(a == b);
-
 		public static Quaternion Inverse(Quaternion q) => new Quaternion(-q.x, -q.y, -q.z, q.w);
 
 		public static Quaternion AngleAxis(float angle, Vector3 axis)
@@ -53,7 +50,6 @@ namespace UnityEngine
 				else { ey = (float)Math.Atan2(-m20, m00); ez = 0; }
 				return new Vector3(Wrap(ex * Mathf.Rad2Deg), Wrap(ey * Mathf.Rad2Deg), Wrap(ez * Mathf.Rad2Deg));
 			}
-			set { this = Euler(value); }
 		}
 
 		static float Wrap(float a) { a %= 360f; return a < 0 ? a + 360f : a + 0f; }
@@ -120,16 +116,6 @@ namespace UnityEngine
 			m00 * v.x + m01 * v.y + m02 * v.z + m03,
 			m10 * v.x + m11 * v.y + m12 * v.z + m13,
 			m20 * v.x + m21 * v.y + m22 * v.z + m23);
-
-		public Vector3 MultiplyPoint(Vector3 v)
-		{
-			Vector3 r = MultiplyPoint3x4(v);
-			float w = m30 * v.x + m31 * v.y + m32 * v.z + m33;
-			return w == 0 || w == 1 ? r : r / w;
-		}
-
-		public Vector3 MultiplyVector(Vector3 v) => new Vector3(
-			m00 * v.x + m01 * v.y + m02 * v.z, m10 * v.x + m11 * v.y + m12 * v.z, m20 * v.x + m21 * v.y + m22 * v.z);
 
 		// Inverse of TRS(p, q, s): S^-1 * R^-1 * T^-1.
 		internal static Matrix4x4 InverseTRS(Vector3 p, Quaternion q, Vector3 s)

@@ -6,10 +6,10 @@ using Newtonsoft.Json.Linq;
 
 namespace UnityEngine.Purchasing
 {
-	public enum ProductType { Consumable, NonConsumable, Subscription }
-	public enum PurchaseProcessingResult { Complete, Pending }
-	public enum PurchaseFailureReason { PurchasingUnavailable, ExistingPurchasePending, ProductUnavailable, SignatureInvalid, UserCancelled, PaymentDeclined, DuplicateTransaction, Unknown }
-	public enum InitializationFailureReason { PurchasingUnavailable, NoProductsAvailable, AppNotKnown }
+	public enum ProductType { Consumable }
+	public enum PurchaseProcessingResult { Complete }
+	public enum PurchaseFailureReason { UserCancelled, PaymentDeclined }
+	public enum InitializationFailureReason { }
 
 	public interface IPurchasingModule { }
 	public interface IStoreExtension { }
@@ -26,7 +26,6 @@ namespace UnityEngine.Purchasing
 	public interface IStoreListener
 	{
 		void OnInitialized(IStoreController controller, IExtensionProvider extensions);
-		void OnInitializeFailed(InitializationFailureReason error);
 		PurchaseProcessingResult ProcessPurchase(PurchaseEventArgs e);
 		void OnPurchaseFailed(Product i, PurchaseFailureReason p);
 	}
@@ -61,16 +60,12 @@ namespace UnityEngine.Purchasing
 		public ProductMetadata metadata { get; internal set; }
 		public bool availableToPurchase => true;
 		public string receipt { get; internal set; }
-		public string transactionID { get; internal set; }
-		public bool hasReceipt => receipt != null;
 	}
 
 	public sealed class ProductCollection
 	{
 		readonly List<Product> list;
 		internal ProductCollection(IEnumerable<Product> products) { list = products.ToList(); }
-		public Product[] all => list.ToArray();
-		public Product WithID(string id) => list.FirstOrDefault(p => p.definition.id == id);
 		public Product WithStoreSpecificID(string id) => list.FirstOrDefault(p => p.definition.storeSpecificId == id);
 	}
 
@@ -90,7 +85,6 @@ namespace UnityEngine.Purchasing
 		internal readonly List<ProductDefinition> products = new List<ProductDefinition>();
 		public static ConfigurationBuilder Instance(IPurchasingModule first, params IPurchasingModule[] rest) => new ConfigurationBuilder();
 		public ConfigurationBuilder AddProducts(IEnumerable<ProductDefinition> products) { this.products.AddRange(products); return this; }
-		public ConfigurationBuilder AddProduct(string id, ProductType type) { products.Add(new ProductDefinition(id, type)); return this; }
 	}
 
 	public static class UnityPurchasing
@@ -102,22 +96,18 @@ namespace UnityEngine.Purchasing
 		}
 	}
 
-	// The store behind UnityPurchasing here. Prices are 0 with no currency unless a test sets them.
+	// The store behind UnityPurchasing here. Prices are 0 with no currency.
 	public sealed class StandInStore : IStoreController
 	{
 		static int approvals;
-		static readonly Dictionary<string, ProductMetadata> prices = new Dictionary<string, ProductMetadata>();
 		readonly IStoreListener listener;
 
 		public static void ApproveNextPurchase() => approvals++;
-		public static void SetPrice(string storeSpecificId, decimal price, string isoCurrencyCode) =>
-			prices[storeSpecificId] = new ProductMetadata(price + " " + isoCurrencyCode, "", "", isoCurrencyCode, price);
 
 		internal StandInStore(IStoreListener listener, IEnumerable<ProductDefinition> defs)
 		{
 			this.listener = listener;
-			products = new ProductCollection(defs.Select(d => new Product(d,
-				prices.TryGetValue(d.storeSpecificId, out var m) ? m : new ProductMetadata("", "", "", "", 0m))));
+			products = new ProductCollection(defs.Select(d => new Product(d, new ProductMetadata("", "", "", "", 0m))));
 		}
 
 		public ProductCollection products { get; }
@@ -137,7 +127,6 @@ namespace UnityEngine.Purchasing
 				}.ToString(Newtonsoft.Json.Formatting.None),
 				["signature"] = ""
 			};
-			product.transactionID = token;
 			product.receipt = new JObject { ["Store"] = "GooglePlay", ["TransactionID"] = token, ["Payload"] = payload.ToString(Newtonsoft.Json.Formatting.None) }
 				.ToString(Newtonsoft.Json.Formatting.None);
 			listener.ProcessPurchase(new PurchaseEventArgs(product));

@@ -6,13 +6,13 @@ using System.Text;
 
 namespace UnityEngine
 {
-	public enum RuntimePlatform { OSXEditor = 0, OSXPlayer = 1, WindowsPlayer = 2, WindowsEditor = 7, IPhonePlayer = 8, Android = 11, LinuxPlayer = 13 }
-	public enum SystemLanguage { English = 10, Russian = 30, Unknown = 42 }
-	public enum DeviceType { Unknown, Handheld, Console, Desktop }
+	public enum RuntimePlatform { OSXPlayer = 1, IPhonePlayer = 8, Android = 11 }
+	public enum SystemLanguage { English = 10, Russian = 30 }
+	public enum DeviceType { Handheld }
 	public enum ScreenOrientation { Unknown, Portrait, PortraitUpsideDown, LandscapeLeft, LandscapeRight, AutoRotation, Landscape = LandscapeLeft }
 	public enum LogType { Error, Assert, Warning, Log, Exception }
-	public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }
-	public enum KeyCode { None = 0, P = 112, RightShift = 303, LeftShift = 304, RightControl = 305, LeftControl = 306, RightAlt = 307, LeftAlt = 308 }
+	public enum TouchPhase { Began, Moved, Ended, Canceled }
+	public enum KeyCode { P = 112, LeftShift = 304, RightControl = 305, LeftControl = 306, LeftAlt = 308 }
 	public enum LocationServiceStatus { Stopped, Initializing, Running, Failed }
 
 	public static class Application
@@ -28,7 +28,6 @@ namespace UnityEngine
 		public static string identifier { get; set; } = "com.example.game";
 		public static string productName { get; set; } = "Game";
 		public static SystemLanguage systemLanguage { get; set; } = SystemLanguage.English;
-		public static bool isEditor => false;
 		public static string loadedLevelName => Engine.loadedScene;
 
 		public static void OpenURL(string url)
@@ -64,18 +63,15 @@ namespace UnityEngine
 		static double t, real;
 		public static float time => (float)t;
 		public static float deltaTime { get; private set; }
-		public static float unscaledDeltaTime { get; private set; }
 		public static float realtimeSinceStartup => (float)real;
 		public static float timeScale { get; set; } = 1f;
-		public static int frameCount => Engine.Frame;
 		internal static void Advance(float step)
 		{
-			unscaledDeltaTime = step;
 			deltaTime = step * timeScale;
 			t += deltaTime;
 			real += step;
 		}
-		internal static void Reset() { t = real = 0; deltaTime = unscaledDeltaTime = 0; timeScale = 1; }
+		internal static void Reset() { t = real = 0; deltaTime = 0; timeScale = 1; }
 	}
 
 	public static class Screen
@@ -108,7 +104,6 @@ namespace UnityEngine
 
 	public struct Touch
 	{
-		public int fingerId { get; set; }
 		public Vector2 position { get; set; }
 		public Vector2 deltaPosition { get; set; }
 		public TouchPhase phase { get; set; }

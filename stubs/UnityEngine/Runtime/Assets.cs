@@ -8,7 +8,7 @@ using System.Text;
 
 namespace UnityEngine
 {
-	public enum TextureFormat { Alpha8 = 1, RGB24 = 3, RGBA32 = 4, ARGB32 = 5 }
+	public enum TextureFormat { RGBA32 = 4 }
 	public enum SpriteMeshType { FullRect, Tight }
 
 	public class Texture : Object
@@ -36,15 +36,13 @@ namespace UnityEngine
 
 	public sealed class Sprite : Object
 	{
-		public Texture2D texture { get; private set; }
 		public Rect rect { get; private set; }
-		public Vector2 pivot { get; private set; }
 		public float pixelsPerUnit { get; private set; }
 		public Vector4 border { get; private set; }
 
 		public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) => Create(texture, rect, pivot, 100f, 0, SpriteMeshType.Tight, Vector4.zero);
 		public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit, uint extrude, SpriteMeshType meshType, Vector4 border) =>
-			new Sprite { texture = texture, rect = rect, pivot = pivot, pixelsPerUnit = pixelsPerUnit, border = border, name = texture != null ? texture.name : "" };
+			new Sprite { rect = rect, pixelsPerUnit = pixelsPerUnit, border = border, name = texture != null ? texture.name : "" };
 	}
 
 	public sealed class AudioClip : Object { }
@@ -77,7 +75,6 @@ namespace UnityEngine
 	{
 		readonly byte[] data;
 		internal TextAsset(string name, byte[] data) { this.name = name; this.data = data; }
-		public byte[] bytes => (byte[])data.Clone();
 		public string text => Encoding.UTF8.GetString(data).TrimStart('\uFEFF');
 		public override string ToString() => text;
 	}

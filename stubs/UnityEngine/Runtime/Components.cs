@@ -5,7 +5,7 @@ using System.Linq;
 
 namespace UnityEngine
 {
-	public enum CameraClearFlags { Skybox = 1, Color = 2, Depth = 3, Nothing = 4 }
+	public enum CameraClearFlags { Skybox = 1, Depth = 3 }
 
 	// An orthographic camera looking down +z; one world unit is Screen.height / (2 * orthographicSize) pixels.
 	public sealed class Camera : Behaviour
@@ -58,14 +58,13 @@ namespace UnityEngine
 	public sealed class SpriteRenderer : Renderer
 	{
 		public Sprite sprite;
-		public Color color = Color.white;
 	}
 
 	public sealed class MeshFilter : Component
 	{
 		[SerializeField] Mesh m_Mesh;
 		bool instanced;
-		public Mesh sharedMesh { get => m_Mesh; set { m_Mesh = value; instanced = false; } }
+		public Mesh sharedMesh => m_Mesh;
 		// Like Unity: the first access makes this filter's own copy of the shared mesh.
 		public Mesh mesh
 		{
@@ -74,7 +73,6 @@ namespace UnityEngine
 				if (!instanced) { m_Mesh = m_Mesh != null ? m_Mesh.Copy() : new Mesh(); instanced = true; }
 				return m_Mesh;
 			}
-			set { m_Mesh = value; instanced = true; }
 		}
 	}
 
@@ -133,13 +131,12 @@ namespace UnityEngine
 	public sealed class Animator : Behaviour
 	{
 		readonly Dictionary<string, bool> bools = new Dictionary<string, bool>();
-		readonly HashSet<string> triggers = new HashSet<string>();
 		string state = "";
 		float stateStart;
 
 		public void SetBool(string name, bool value) => bools[name] = value;
 		public bool GetBool(string name) => bools.TryGetValue(name, out bool v) && v;
-		public void SetTrigger(string name) => triggers.Add(name);
+		public void SetTrigger(string name) { }
 		public void Play(string stateName) { state = stateName; stateStart = Time.time; }
 		public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) => new AnimatorStateInfo { state = state, time = Time.time - stateStart };
 	}

@@ -98,7 +98,6 @@ namespace UnityEngine
 		}
 
 		public static void SendApplicationPause(bool paused) => Broadcast("OnApplicationPause", paused);
-		public static void SendApplicationFocus(bool focus) => Broadcast("OnApplicationFocus", focus);
 		public static void Quit()
 		{
 			Broadcast("OnApplicationQuit", null);
@@ -190,7 +189,7 @@ namespace UnityEngine
 
 		// ---- coroutines ----
 
-		internal static Coroutine StartCoroutine(MonoBehaviour owner, IEnumerator routine, string name)
+		internal static Coroutine StartCoroutine(MonoBehaviour owner, IEnumerator routine)
 		{
 			if (routine == null) return null;
 			if (!owner.gameObject.activeInHierarchy || !owner.transform.root.gameObject.inScene)
@@ -198,7 +197,7 @@ namespace UnityEngine
 				Debug.LogError("Coroutine couldn't be started because the the game object '" + owner.name + "' is inactive!");
 				return null;
 			}
-			var c = new Coroutine { owner = owner, routine = routine, methodName = name };
+			var c = new Coroutine { owner = owner };
 			c.stack.Push(routine);
 			owner.running.Add(c);
 			coroutines.Add(c);
@@ -357,7 +356,6 @@ namespace UnityEngine
 	public class AsyncOperation : YieldInstruction
 	{
 		public bool isDone { get; private set; }
-		public float progress => isDone ? 1f : 0f;
 		internal void Complete() => isDone = true;
 	}
 }

@@ -33,7 +33,6 @@ namespace UnityEngine
 		public override string name { get => goName; set => goName = value; }
 		public Transform transform { get; }
 		public GameObject gameObject => this;
-		public Camera camera => GetComponent<Camera>();
 
 		public bool activeSelf => activeSelfValue;
 		public bool activeInHierarchy
@@ -45,7 +44,7 @@ namespace UnityEngine
 				return p == null || p.gameObject.activeInHierarchy;
 			}
 		}
-		public bool active { get => activeInHierarchy; set => SetActive(value); }
+		public bool active => activeInHierarchy;
 
 		public void SetActive(bool value)
 		{
@@ -53,8 +52,6 @@ namespace UnityEngine
 			activeSelfValue = value;
 			Engine.Refresh(this);
 		}
-
-		public bool CompareTag(string tag) => this.tag == tag;
 
 		public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));
 		public Component AddComponent(Type type)

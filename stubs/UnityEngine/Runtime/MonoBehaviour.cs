@@ -28,8 +28,6 @@ namespace UnityEngine
 	{
 		internal MonoBehaviour owner;
 		internal readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
-		internal string methodName;
-		internal IEnumerator routine;
 		internal bool done;
 		// What the coroutine waits for: resume frame, time, end of frame, or an object to finish.
 		internal int readyFrame;
@@ -42,7 +40,7 @@ namespace UnityEngine
 	{
 		internal readonly List<Coroutine> running = new List<Coroutine>();
 
-		public Coroutine StartCoroutine(IEnumerator routine) => Engine.StartCoroutine(this, routine, null);
+		public Coroutine StartCoroutine(IEnumerator routine) => Engine.StartCoroutine(this, routine);
 		public Coroutine StartCoroutine(string methodName) => StartCoroutine(methodName, null);
 		public Coroutine StartCoroutine(string methodName, object value)
 		{
@@ -53,11 +51,8 @@ namespace UnityEngine
 				return null;
 			}
 			var routine = (IEnumerator)m.Invoke(this, m.GetParameters().Length == 1 ? new[] { value } : null);
-			return Engine.StartCoroutine(this, routine, methodName);
+			return Engine.StartCoroutine(this, routine);
 		}
-		public void StopCoroutine(Coroutine routine) { if (routine != null) routine.done = true; }
-		public void StopCoroutine(IEnumerator routine) { foreach (Coroutine c in running) if (c.routine == routine) c.done = true; }
-		public void StopCoroutine(string methodName) { foreach (Coroutine c in running) if (c.methodName == methodName) c.done = true; }
 		public void StopAllCoroutines()
 		{
 			foreach (Coroutine c in running) c.done = true;
@@ -122,7 +117,7 @@ namespace UnityEngine
 			MethodInfo m = Find(b.GetType(), name, hasArg ? 1 : 0);
 			if (m == null) return false;
 			object r = Invoke(b, m, arg);
-			if (r is IEnumerator e && !b.destroyed) Engine.StartCoroutine(b, e, null);
+			if (r is IEnumerator e && !b.destroyed) Engine.StartCoroutine(b, e);
 			return true;
 		}
 

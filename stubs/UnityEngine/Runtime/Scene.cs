@@ -35,7 +35,6 @@ namespace UnityEngine
 			return g;
 		}
 
-		public static void RegisterPrefab(string resourcePath, params Type[] components) => RegisterPrefab(resourcePath, components, new (string, Type[])[0]);
 		public static void RegisterPrefab(string resourcePath, Type[] components, params (string path, Type[] types)[] children)
 		{
 			string key = ResourceKey(resourcePath);

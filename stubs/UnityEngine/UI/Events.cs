@@ -1,4 +1,5 @@
-// Stand-in for Unity's UnityEngine.Events: UnityAction and UnityEvent with run-time listeners.
+// Stand-in for Unity's UnityEngine.Events: UnityAction and UnityEvent with run-time listeners (nothing here raises a
+// UnityEvent<T0>, so it keeps none).
 using System;
 using System.Collections.Generic;
 
@@ -12,18 +13,13 @@ namespace UnityEngine.Events
 	{
 		readonly List<UnityAction> listeners = new List<UnityAction>();
 		public void AddListener(UnityAction call) => listeners.Add(call);
-		public void RemoveListener(UnityAction call) => listeners.Remove(call);
-		public void RemoveAllListeners() => listeners.Clear();
 		public void Invoke() { foreach (UnityAction a in listeners.ToArray()) a(); }
 	}
 
 	[Serializable]
 	public abstract class UnityEvent<T0>
 	{
-		readonly List<UnityAction<T0>> listeners = new List<UnityAction<T0>>();
-		public void AddListener(UnityAction<T0> call) => listeners.Add(call);
-		public void RemoveListener(UnityAction<T0> call) => listeners.Remove(call);
-		public void RemoveAllListeners() => listeners.Clear();
-		public void Invoke(T0 arg0) { foreach (UnityAction<T0> a in listeners.ToArray()) a(arg0); }
+		public void AddListener(UnityAction<T0> call) { }
+		public void RemoveListener(UnityAction<T0> call) { }
 	}
 }

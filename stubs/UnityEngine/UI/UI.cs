@@ -27,7 +27,7 @@ namespace UnityEngine.UI
 	{
 		[Serializable] public class ButtonClickedEvent : UnityEvent { }
 		[SerializeField] ButtonClickedEvent m_OnClick = new ButtonClickedEvent();
-		public ButtonClickedEvent onClick { get => m_OnClick; set => m_OnClick = value; }
+		public ButtonClickedEvent onClick => m_OnClick;
 	}
 
 	public class InputField : MonoBehaviour
@@ -42,30 +42,15 @@ namespace UnityEngine.UI
 		[Serializable] public class OptionData
 		{
 			public string text;
-			public OptionData() { }
 			public OptionData(string text) { this.text = text; }
 		}
 
 		[SerializeField] Text m_CaptionText;
 		[SerializeField] List<OptionData> m_Options = new List<OptionData>();
-		[SerializeField] int m_Value;
 		[SerializeField] DropdownEvent m_OnValueChanged = new DropdownEvent();
 
 		public Text captionText { get => m_CaptionText; set { m_CaptionText = value; RefreshShownValue(); } }
-		public List<OptionData> options { get => m_Options; set { m_Options = value; RefreshShownValue(); } }
-		public DropdownEvent onValueChanged { get => m_OnValueChanged; set => m_OnValueChanged = value; }
-		public int value
-		{
-			get => m_Value;
-			set
-			{
-				int v = Mathf.Clamp(value, 0, Math.Max(0, m_Options.Count - 1));
-				if (v == m_Value) return;
-				m_Value = v;
-				RefreshShownValue();
-				m_OnValueChanged.Invoke(v);
-			}
-		}
+		public DropdownEvent onValueChanged => m_OnValueChanged;
 
 		public void AddOptions(List<string> options)
 		{
@@ -75,7 +60,7 @@ namespace UnityEngine.UI
 
 		public void RefreshShownValue()
 		{
-			if (m_CaptionText != null) m_CaptionText.text = m_Value < m_Options.Count ? m_Options[m_Value].text : "";
+			if (m_CaptionText != null) m_CaptionText.text = m_Options.Count > 0 ? m_Options[0].text : "";
 		}
 	}
 }
