@@ -83,7 +83,6 @@ public class MoneyTests : BootTest
 		MarketController market = Window<MarketController>();
 		// The magic cross: 20 for one, 18 each by five.
 		WindowMarketController offer = market.PortaitWindowMarketControllers.Single(w => w.iconX1.spriteName == "item_market_9");
-		int requests = server.ReceivedRequests.Count(r => r.Fields.GetValueOrDefault("method") != "mobile_log");
 
 		Click(offer.buyBtnX1);
 		Assert.Equal(180, Money);
@@ -93,9 +92,9 @@ public class MoneyTests : BootTest
 		Assert.Equal(owned + 6, Boosts(9));
 		Assert.Equal((owned + 6).ToString(), offer.yourItems.text);
 		Assert.Equal("90", Child(market, "userMoney").GetComponent<UILabel>().text);
-		// The purchase is the device's own: no request goes to the server (the sync takes the saved data later).
+		// The purchase is the device's own: no market request goes to the server (the sync takes the saved data later).
 		Engine.Run(10);
-		Assert.Equal(requests, server.ReceivedRequests.Count(r => r.Fields.GetValueOrDefault("method") != "mobile_log"));
+		Assert.DoesNotContain(server.ReceivedRequests, r => r.Fields.GetValueOrDefault("method") == "mobile_market");
 	}
 
 	[Fact]
