@@ -112,7 +112,22 @@ public static class Scenes
 			O("HUD", typeof(HUDDelegate))
 				.Child("nodesPanel/ConsoleNode", typeof(ConsoleNode)).Ref("nodesPanel/ConsoleNode/widgetPrefab", "HUD/ConsoleWidget")
 				.Child("nodesPanel/AddMoneyNode", typeof(AddMoneyNode)).Set("nodesPanel/AddMoneyNode/nodeType", NodeType.Button)
-				.Child("nodesPanel/LevelUpNode", typeof(LevelUpNode)).Ref("nodesPanel/LevelUpNode/widgetPrefab", "HUD/LevelUpWidget"),
+				.Child("nodesPanel/LevelUpNode", typeof(LevelUpNode)).Ref("nodesPanel/LevelUpNode/widgetPrefab", "HUD/LevelUpWidget")
+				.Child("nodesPanel/LevelDownNode", typeof(LevelDownNode)).Ref("nodesPanel/LevelDownNode/widgetPrefab", "HUD/LevelDownWidget")
+				.Child("nodesPanel/OpenLevelNode", typeof(OpenLevelNode)).Ref("nodesPanel/OpenLevelNode/widgetPrefab", "HUD/OpenLevelWidget")
+				.Child("nodesPanel/LevelWinNode", typeof(LevelWinNode)).Ref("nodesPanel/LevelWinNode/widgetPrefab", "HUD/LevelWinWidget")
+				.Child("nodesPanel/LevelFailNode", typeof(LevelFailNode)).Ref("nodesPanel/LevelFailNode/widgetPrefab", "HUD/LevelFailWidget")
+				.Child("nodesPanel/TransformGemsNode", typeof(TransformGemsNode)).Ref("nodesPanel/TransformGemsNode/widgetPrefab", "HUD/TransformGemsWidget")
+				.Child("nodesPanel/DecrementTurnNode", typeof(DecrementTurnNode)).Set("nodesPanel/DecrementTurnNode/nodeType", NodeType.Button)
+				.Child("nodesPanel/ShuffleNode", typeof(ShuffleNode)).Set("nodesPanel/ShuffleNode/nodeType", NodeType.Button)
+				.Child("nodesPanel/EraseCloudNode", typeof(EraseCloudNode)).Set("nodesPanel/EraseCloudNode/nodeType", NodeType.Button)
+				.Child("nodesPanel/SaveLocalNode", typeof(SaveLocalNode)).Set("nodesPanel/SaveLocalNode/nodeType", NodeType.Button)
+				.Child("nodesPanel/RequestModeSetterNode", typeof(RequestModeSetterNode)).Set("nodesPanel/RequestModeSetterNode/nodeType", NodeType.Button)
+				.Child("nodesPanel/HacksNode", typeof(HacksNode)).Child("nodesPanel/FpsNode", typeof(FpsNode)).Child("nodesPanel/HeapNode", typeof(HeapNode))
+				.Child("nodesPanel/SystemNode", typeof(SystemNode)).Child("nodesPanel/OrientationNode", typeof(OrientationNode))
+				.Child("nodesPanel/MemoryNode", typeof(MemoryNode)).Ref("nodesPanel/MemoryNode/widgetPrefab", "HUD/MemoryWidget")
+				.Child("nodesPanel/ScreenInfoNode", typeof(ScreenInfoNode)).Ref("nodesPanel/ScreenInfoNode/widgetPrefab", "HUD/ScreenInfoWidget")
+				.Child("nodesPanel/RemoteNode", typeof(RemoteNode)).Ref("nodesPanel/RemoteNode/widgetPrefab", "HUD/RemoteWidget"),
 			// The boot's own interface (no UI script): the version check's update alert opens under it.
 			O("UI Root", typeof(UIRoot)).Tag("MainUI").Child("Panel", typeof(UIPanel)).Child("Camera", typeof(Camera), typeof(UICamera)),
 		},
@@ -129,7 +144,9 @@ public static class Scenes
 			UI(typeof(MapUI)).Child("lives/lifeTimeLabel", typeof(UILabel)).Child("lives", typeof(TweenPosition))
 				.Child("_integrationButtonGridController", typeof(IntegrationButtonsGridController), typeof(UIGrid))
 				.Ref("_integrationButtonGridController/_gridItemPrefab", "Map/IntegrationButton")
-				.Child("_supersaleButton", typeof(SupersaleButtonController)).Child("specialOfferBtn", typeof(MapSpecialOffer)),
+				.Child("_supersaleButton", typeof(SupersaleButtonController)).Child("specialOfferBtn", typeof(MapSpecialOffer))
+				// The next-zone button wires itself (NextZoneButtonController on it).
+				.Child("nextZoneBtn", typeof(NextZoneButtonController)).Link("nextZoneBtn/_nextZoneBtn", "nextZoneBtn"),
 		},
 		["LevelScene"] = new[]
 		{
@@ -186,6 +203,8 @@ public static class Scenes
 		O("SpecialEffects/polosatic_3Fire"),
 		O("SpecialEffects/ColorBomb_Ray"),
 		O("SpecialEffects/2CBombBoom").Child("BombBoom", typeof(tk2dTweenAlpha)),
+		// The clock a gem carrying extra seconds wears (time levels).
+		O("SpecialEffects/extraTime/ExtraTime"),
 		O("CellElements/CellView", typeof(CellView)).Child("shell", typeof(tk2dSprite)).Child("block", typeof(tk2dSprite)).Child("ice", typeof(tk2dSprite))
 			.Parts("shell_parts").Parts("block_parts").Parts("ice_parts").Child("receiver").Child("stupor").Child("generator").Child("fog"),
 		// A goal's counter (BaseConditionItem), a boost's button in the level's boosts panel.
@@ -219,14 +238,15 @@ public static class Scenes
 		O("Windows/WindowLoading", typeof(LoadingWindowController)),
 		// Its clip data is art that can't be had: a blank "loader" clip, the one the loading window asks for.
 		O("Loading/loading", typeof(MovieClipController)).Set("data", new MovieClipControllerData("{\"library\":[{\"name\":\"loader\",\"type\":\"clip\",\"totalFrames\":1}]}")),
-		O("Windows/WindowAlert", typeof(AlertWindowController), typeof(WindowAnimationFade), typeof(UIPanel)),
+		// The full-lives alert shows its text on the "Full" panel beside the text label.
+		O("Windows/WindowAlert", typeof(AlertWindowController), typeof(WindowAnimationFade), typeof(UIPanel)).Child("Full/Desc", typeof(UILabel)).Off("Full"),
 		O("Windows/WindowConfirm", typeof(ConfirmWindowController), typeof(WindowAnimationFade), typeof(UIPanel)),
 		O("Windows/NotificationWindow", typeof(ConfirmWindowController)),
 		O("Windows/WindowAuth", typeof(AuthWindowController), typeof(WindowAnimationFade), typeof(UIPanel)),
-		O("Windows/WindowAuth2", typeof(Auth2WindowController)),
+		O("Windows/WindowAuth2", typeof(Auth2WindowController), typeof(WindowAnimationFade), typeof(UIPanel)),
 		O("Windows/WindowAuth3", typeof(AuthWindowController), typeof(WindowAnimationFade), typeof(UIPanel)),
 		O("Windows/WindowSettings", typeof(SettingsWindowController), typeof(WindowAnimationFade), typeof(UIPanel)).Child("_soundTriger", typeof(UISprite)).Child("_musicTriger", typeof(UISprite))
-			.Child("_joinGroupAuth/Label", typeof(UILabel)),
+			.Child("_joinGroupAuth/Label", typeof(UILabel)).Child("_joinGroupAuth/fb").Child("_joinGroupAuth/vk").Child("_joinGroupAuth/ok"),
 		// The win window's result panels stay hidden until the friends' results pick one (the best shows the top three).
 		O("Windows/WindowLevelWin", typeof(LevelWinWindowController), typeof(WindowAnimationFade), typeof(UIPanel))
 			.Child("bestPanel/Gold", typeof(FriendScorePanel)).Child("bestPanel/Silver", typeof(FriendScorePanel)).Child("bestPanel/Bronze", typeof(FriendScorePanel))
@@ -234,7 +254,9 @@ public static class Scenes
 		// The spinner a friend's avatar shows while it downloads (DownloadTexTop).
 		O("Loader/LoaderPrefab"),
 		// A row of the friends window's lists (a few friends) and a friend in it; a gift in the inbox.
-		O("Friends/FriendsRow", typeof(InfiniteItemBehaviorPF), typeof(TabFriendContainer)).Child("grid", typeof(UIGrid)).Ref("friendItemPrefab", "Friends/Friend"),
+		// Its listPopulator is set by the list that makes the row: the blank one the stand-in fills it with stays off.
+		O("Friends/FriendsRow", typeof(InfiniteItemBehaviorPF), typeof(TabFriendContainer)).Child("grid", typeof(UIGrid)).Ref("friendItemPrefab", "Friends/Friend")
+			.Off("listPopulator"),
 		O("Friends/Friend", typeof(FriendPanel)),
 		O("Mail/MessageItem", typeof(MessageController)).Child("avatarIconGO", typeof(DownloadTexture), typeof(UITexture)),
 		O("Windows/WindowDailyTaskLevelWin", typeof(DailyTaskLevelWinWindowController)),
@@ -257,7 +279,8 @@ public static class Scenes
 			.Child("starsController/5/empty_star/gold_star", typeof(TweenAlpha)).Child("starsController", typeof(RateAppStarsController))
 			.Link("starsController/stars", "starsController/1", "starsController/2", "starsController/3", "starsController/4", "starsController/5"),
 		O("Windows/WindowConfirmRateApp", typeof(ConfirmWindowController), typeof(WindowAnimationFade), typeof(UIPanel)),
-		O("Windows/WindowWeeklyInvite", typeof(WeeklyInviteWindowController)),
+		// Its invite button stays off (UIImageButton) until a friend to invite is found.
+		O("Windows/WindowWeeklyInvite", typeof(WeeklyInviteWindowController)).Child("inviteButton", typeof(UIImageButton)),
 		O("Windows/WindowInvite", typeof(InviteWindowController)),
 		O("Windows/WindowBonusReceived", typeof(BonusReceivedWindowController)),
 		// The take buttons' colliders go off with them; the amount label is the first child of each boost sprite; each task
@@ -277,7 +300,9 @@ public static class Scenes
 		O("Windows/WindowPopup", typeof(WindowPopupController)),
 		O("Windows/WindowCloud", typeof(CloudWindowController), typeof(WindowAnimationFade), typeof(UIPanel)),
 		O("Windows/WindowReturnFriend", typeof(ReturnFriendWindowController)),
-		O("Windows/WindowJoinGroups", typeof(JoinGroupsController)),
+		// Each group button: its label and the tick of a member.
+		O("Windows/WindowJoinGroups", typeof(JoinGroupsController)).Child("_joinVkGroupBtn/Label", typeof(UILabel)).Child("_joinVkGroupBtn/Tick")
+			.Child("_joinFairytaleGroupBtn/Label", typeof(UILabel)).Child("_joinFairytaleGroupBtn/Tick").Off("_joinVkGroupBtn/Tick").Off("_joinFairytaleGroupBtn/Tick"),
 		O("Windows/WindowNotification", typeof(NotificationWindowController)),
 		O("Windows/PurchaseWindow", typeof(PurchaseWindowController)),
 		O("Windows/WindowVKBanner", typeof(VKBannerWindowController)),
@@ -295,5 +320,13 @@ public static class Scenes
 		// The debug HUD's widgets (HUDNode.widgetPrefab).
 		O("HUD/ConsoleWidget", typeof(ConsoleWidget)),
 		O("HUD/LevelUpWidget", typeof(LevelUpWidget)),
+		O("HUD/LevelDownWidget", typeof(LevelDownWidget)),
+		O("HUD/OpenLevelWidget", typeof(OpenLevelWidget)),
+		O("HUD/LevelWinWidget", typeof(LevelWinWidget)),
+		O("HUD/LevelFailWidget", typeof(LevelFailWidget)),
+		O("HUD/TransformGemsWidget", typeof(TransformGemsWidget)),
+		O("HUD/MemoryWidget", typeof(MemoryWidget)),
+		O("HUD/ScreenInfoWidget", typeof(ScreenInfoWidget)),
+		O("HUD/RemoteWidget", typeof(RemoteWidget)),
 	};
 }

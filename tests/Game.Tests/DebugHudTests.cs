@@ -8,7 +8,7 @@ namespace Game.Tests;
 
 /// <summary>The debug HUD (LoadScene's "HUD": HUDDelegate with its nodes and widget prefabs, as the example places it), the
 /// console, the crash reports (DebugLogger) and the usage log (LogTable, IxbeTro).</summary>
-public class DebugHudTests : BootTest
+public class DebugHudTests : LevelTest
 {
 	public DebugHudTests()
 	{
@@ -121,6 +121,33 @@ public class DebugHudTests : BootTest
 		Assert.True(widget == null, "the widget stays open");
 		Assert.False(HUDDelegate.Instance.nodesPanel.activeSelf);
 		Assert.True(Engine.RunUntil(() => Application.loadedLevelName == "MapScene" && !SceneManager.instance.SplashVisible(), 20));
+	}
+
+	[Fact]
+	public void TheLevelWinWidgetScoresTheThreeStarThresholdRecordsTheWinAndOpensTheWinWindow()
+	{
+		PlayLevel(2);
+		OpenHud();
+		Assert.True(Node<LevelWinNode>().gameObject.activeSelf);
+		Tap(Node<LevelWinNode>());
+		HUDDelegate.Instance.GetComponentInChildren<LevelWinWidget>().WinClick();
+
+		Assert.Equal(LevelScene.levelLib.gradingPoints[2], LevelScene.levelData.score);
+		Assert.Equal(3, UserData.instance.levelStatistics.GetStatistics(LevelScene.levelLib.id).bestStarCount);
+		Assert.False(HUDDelegate.Instance.nodesPanel.activeSelf);
+		Assert.True(Engine.RunUntil(() => UnityEngine.Object.FindObjectOfType<LevelWinWindowController>() != null, 30), "no win window");
+	}
+
+	[Fact]
+	public void TheLevelFailWidgetTakesTheTurnsLeftAndOffersExtraMoves()
+	{
+		PlayLevel(2);
+		OpenHud();
+		Tap(Node<LevelFailNode>());
+		HUDDelegate.Instance.GetComponentInChildren<LevelFailWidget>().LoseClick();
+
+		Assert.Equal(0, LevelScene.levelData.turnLeftCount);
+		Assert.True(Engine.RunUntil(() => UnityEngine.Object.FindObjectOfType<AdditionalMovesWindowController>()?.IsOpened() == true, 30), "no extra moves offer");
 	}
 
 	[Fact]
