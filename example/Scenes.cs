@@ -155,12 +155,16 @@ public static class Scenes
 			O("LevelScene", typeof(LevelScene)).Child("background", typeof(tk2dSprite)).Child("PlayPanel", typeof(PlayPanel))
 				.Child("PlayPanel/gemsLayer", typeof(GemsLayer)).Ref("PlayPanel/gemsLayer/gemViewPrefab", "Gems/GemView")
 				.Child("PlayPanel/cellsLayer", typeof(CellsLayer)).Ref("PlayPanel/cellsLayer/cellViewPrefab", "CellElements/CellView")
-				.Child("PlayPanel/fieldLayer", typeof(FieldLayer)).Ref("PlayPanel/fieldLayer/fieldBG", "CellElements/FieldBG"),
+				.Child("PlayPanel/fieldLayer", typeof(FieldLayer)).Ref("PlayPanel/fieldLayer/fieldBG", "CellElements/FieldBG")
+				// The NGUI camera the panel maps the boosts panel's points through (the nut cracker's flight).
+				.Child("PlayPanel/nguiCamera", typeof(Camera), typeof(UICamera)),
 			// The level's interface: LevelUI turns on the part for the screen's orientation, each with its goals and boosts;
 			// the turns (or time) left, the score with its stars.
 			// A tutorial hint on the lower left is anchored to the first child of the bottom (portrait) or left panel's anchor.
 			LevelPart(LevelPart(UI(typeof(LevelUI)), "portrait"), "landscape").Child("portraitUI/BottomPanelAnchor/Container")
-				.Child("landscapeUI/LeftPanelAnchor/Container"),
+				.Child("landscapeUI/LeftPanelAnchor/Container")
+				// The settings button wires itself (LevelSettingsBtnController on it).
+				.Child("settingsBtn", typeof(LevelSettingsBtnController)).Link("settingsBtn/settingsBtn", "settingsBtn"),
 		},
 		// The gifts inbox: MessageUI adds a row (itemPrefab) per gift to its grid.
 		["MessageScene"] = new[] { UI(typeof(MessageUI)).Ref("itemPrefab", "Mail/MessageItem").Child("backPortait", typeof(UITexture), typeof(BoxCollider))
@@ -198,6 +202,10 @@ public static class Scenes
 		O("Gems/nut_parts_first_grade"),
 		O("Gems/nut_parts_second_grade"),
 		O("Mechanics/NutFly", typeof(ConditionBird)),
+		// A timer bomb's face (its colour's icon, the turns label) and its blast; a rune flying off its receiver to the goal.
+		O("Gems/TimerBomb").Child("TimerBombIcon", typeof(SpriteRenderer)).Child("timerBomb Panel/Label", typeof(UILabel)),
+		O("Gems/TimerBoom"),
+		O("Sprites/Rune", typeof(ConditionRune)),
 		// The blasts of line, bomb and colour bomb gems.
 		O("SpecialEffects/polosatic_Fire"),
 		O("SpecialEffects/polosatic_3Fire"),
@@ -205,6 +213,13 @@ public static class Scenes
 		O("SpecialEffects/2CBombBoom").Child("BombBoom", typeof(tk2dTweenAlpha)),
 		// The clock a gem carrying extra seconds wears (time levels).
 		O("SpecialEffects/extraTime/ExtraTime"),
+		// The boosts' effects on the field (SpecialEffectsContent.InitBoosts), the nut cracker flying over it.
+		O("SpecialEffects/GhostFire", typeof(SpriteRenderer)),
+		O("SpecialEffects/MovindGems"),
+		O("SpecialEffects/FireDrops", typeof(TweenPosition), typeof(Animator)),
+		O("SpecialEffects/MagicWave", typeof(Animator)),
+		O("SpecialEffects/Kommet"),
+		O("Mechanics/NutCracker", typeof(TweenPosition), typeof(Animator), typeof(TweenScale)).Off("", typeof(TweenScale)),
 		O("CellElements/CellView", typeof(CellView)).Child("shell", typeof(tk2dSprite)).Child("block", typeof(tk2dSprite)).Child("ice", typeof(tk2dSprite))
 			.Parts("shell_parts").Parts("block_parts").Parts("ice_parts").Child("receiver").Child("stupor").Child("generator").Child("fog"),
 		// A goal's counter (BaseConditionItem), a boost's button in the level's boosts panel.
@@ -259,19 +274,21 @@ public static class Scenes
 			.Off("listPopulator"),
 		O("Friends/Friend", typeof(FriendPanel)),
 		O("Mail/MessageItem", typeof(MessageController)).Child("avatarIconGO", typeof(DownloadTexture), typeof(UITexture)),
-		O("Windows/WindowDailyTaskLevelWin", typeof(DailyTaskLevelWinWindowController)),
+		O("Windows/WindowDailyTaskLevelWin", typeof(DailyTaskLevelWinWindowController), typeof(WindowAnimationFade), typeof(UIPanel)),
 		O("Windows/WindowLevelLost", typeof(LevelFailWindowController), typeof(WindowAnimationFade), typeof(UIPanel)),
-		O("Windows/WindowLevelAbort", typeof(AbortLevelWindowController)),
+		O("Windows/WindowLevelAbort", typeof(AbortLevelWindowController), typeof(WindowAnimationFade), typeof(UIPanel)),
 		O("Windows/WindowLevelConditions", typeof(PrestartLevelWindowController), typeof(WindowAnimationFade), typeof(UIPanel)).Ref("conditionItemPrefab", "Windows/LevelConditionItem"),
 		O("Windows/LevelConditionItem", typeof(LevelConditionItemController)).Child("item/Sprite", typeof(UISprite)).Child("item/Label", typeof(UILabel)),
 		O("Windows/WindowLevelBuyBoost", typeof(LevelBuyBoostController)),
-		O("Windows/WindowAdditionalMoves", typeof(AdditionalMovesWindowController), typeof(WindowAnimationFade), typeof(UIPanel)),
-		O("Windows/WindowFreeMoves", typeof(FreeMovesWindowController)),
+		// Its icon shows a bomb when the moves are offered for a timer bomb gone off, else a turn.
+		O("Windows/WindowAdditionalMoves", typeof(AdditionalMovesWindowController), typeof(WindowAnimationFade), typeof(UIPanel))
+			.Child("buyIconMoves/Bomb").Child("buyIconMoves/Turn"),
+		O("Windows/WindowFreeMoves", typeof(FreeMovesWindowController), typeof(WindowAnimationFade), typeof(UIPanel)),
 		O("Windows/WindowTutorialHelp", typeof(TutorialHelpWindowController)),
 		O("Windows/WindowNoLives", typeof(NoLivesWindowController), typeof(WindowAnimationFade), typeof(UIPanel)).Child("Ask").Child("Buy"),
-		O("Windows/WindowAskBoost", typeof(AskBoostWindowController)),
+		O("Windows/WindowAskBoost", typeof(AskBoostWindowController), typeof(WindowAnimationFade), typeof(UIPanel)),
 		O("Windows/WindowSpell", typeof(SpellWindowController)),
-		O("Windows/WindowOpenTale", typeof(OpenTaleController)),
+		O("Windows/WindowOpenTale", typeof(OpenTaleController), typeof(WindowAnimationFade), typeof(UIPanel)),
 		// The rating window: five stars named by their mark, each with the gold star it lights; its buttons' controller.
 		O("Windows/WindowRateApp", typeof(RateAppWindowController), typeof(RateAppButtonsConroller), typeof(WindowAnimationFade), typeof(UIPanel))
 			.Child("starsController/1/empty_star/gold_star", typeof(TweenAlpha)).Child("starsController/2/empty_star/gold_star", typeof(TweenAlpha))
@@ -288,7 +305,10 @@ public static class Scenes
 		O("Windows/WindowDailyBonus", typeof(WindowDailyBonusController), typeof(WindowAnimationFade), typeof(UIPanel))
 			.Child("dailyBonusBtnP", typeof(UIButton), typeof(BoxCollider)).Child("dailyBonusBtnL", typeof(UIButton), typeof(BoxCollider))
 			.Child("dailyBonusBoostSpriteP/amount", typeof(UILabel)).Child("dailyBonusBoostSpriteL/amount", typeof(UILabel))
-			.Ref("taskWindowPrefab", "Windows/WindowDailyTask"),
+			.Ref("taskWindowPrefab", "Windows/WindowDailyTask")
+			// The day and week ratings: a place per player (by index), saved hidden until a player fills it.
+			.Child("dayRatingGO/1", typeof(RatingPlace)).Child("dayRatingGO/2", typeof(RatingPlace)).Off("dayRatingGO/1").Off("dayRatingGO/2")
+			.Child("weekRatingGO/1", typeof(RatingPlace)).Child("weekRatingGO/2", typeof(RatingPlace)).Off("weekRatingGO/1").Off("weekRatingGO/2"),
 		O("Windows/WindowDailyTask", typeof(WindowDailyTaskController)).Child("dragP", typeof(UIDragScrollView)).Child("dragL", typeof(UIDragScrollView))
 			.Child("condP", typeof(UISprite)).Child("condP/value", typeof(UILabel)).Child("condL", typeof(UISprite)).Child("condL/value", typeof(UILabel))
 			.Link("condSpritesP", "condP").Link("condSpritesL", "condL"),
@@ -303,7 +323,9 @@ public static class Scenes
 		// Each group button: its label and the tick of a member.
 		O("Windows/WindowJoinGroups", typeof(JoinGroupsController)).Child("_joinVkGroupBtn/Label", typeof(UILabel)).Child("_joinVkGroupBtn/Tick")
 			.Child("_joinFairytaleGroupBtn/Label", typeof(UILabel)).Child("_joinFairytaleGroupBtn/Tick").Off("_joinVkGroupBtn/Tick").Off("_joinFairytaleGroupBtn/Tick"),
-		O("Windows/WindowNotification", typeof(NotificationWindowController)),
+		// A toggle panel per layout (the window turns on the one for the screen).
+		O("Windows/WindowNotification", typeof(NotificationWindowController), typeof(WindowAnimationFade), typeof(UIPanel))
+			.Child("uiLandscape", typeof(NotificationPanel)).Child("uiPortrait", typeof(NotificationPanel)),
 		O("Windows/PurchaseWindow", typeof(PurchaseWindowController)),
 		O("Windows/WindowVKBanner", typeof(VKBannerWindowController)),
 		Market(O("Windows/Market/WindowMarket", typeof(MarketController), typeof(WindowAnimationFade), typeof(UIPanel))),

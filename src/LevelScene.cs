@@ -393,7 +393,7 @@ public class LevelScene : BaseScene
             // moves are offered.
             if (PlayPanel.instance.IsShuffleOverturn())
             {
-                WindowsManager.instance.ShowLevelLost();
+                WindowsManager.instance.ShowLevelFail(levelData);
             }
 			else
 			{
@@ -516,6 +516,7 @@ public class LevelScene : BaseScene
             if (!playDone)
             {
                 UserData.instance.life.quitTimestamp = ZalmeNex.PFExtension.GetTimestamp();
+                UserData.instance.Save();
             }
         }
         else
@@ -572,6 +573,7 @@ public class LevelScene : BaseScene
         if (!playDone)
         {
             UserData.instance.life.quitTimestamp = ZalmeNex.PFExtension.GetTimestamp();
+            UserData.instance.Save();
         }
     }
 }

@@ -234,4 +234,28 @@ public class LevelEndTests : LevelTest
 		Press(Find(Window<LevelFailWindowController>().name, "replayBtn"));
 		Assert.True(Engine.RunUntil(() => Application.loadedLevelName == "LevelScene" && Level.turnLeftCount == 30 && Window<LevelFailWindowController>() == null, 10), "no replay");
 	}
+
+	[Fact]
+	public void QuittingALevelFromItsSettingsCostsALifeSavedAndGoesToTheMap()
+	{
+		PlayLevel(9);
+		Click(Find("UI Root", "settingsBtn"));
+		Engine.Run(2);
+		Press(Find(Window<SettingsWindowController>().name, "_exitBtn"));
+		Assert.True(Engine.RunUntil(() => Window<AbortLevelWindowController>() != null, 5), "no abort window");
+		Engine.Run(2);
+		Click(Find(Window<AbortLevelWindowController>().name, "confirmButton"));
+		Assert.True(Engine.RunUntil(() => Application.loadedLevelName == "MapScene" && Window<MapUI>() != null, 20), "no map");
+		Assert.Equal(4, UserData.instance.life.count);
+		string account = SettingsManager.GetSettingValue(SettingsManager.SETTINGS.platform) + "_" + SettingsManager.GetSettingValue(SettingsManager.SETTINGS.id);
+		Assert.Equal(4, (int)JObject.Parse(PlayerPrefs.GetString(account))["life"]["count"]);
+	}
+
+	[Fact]
+	public void LeavingTheAppInTheMiddleOfALevelCostsALifeOnTheNextStart()
+	{
+		PlayLevel(9);
+		BootToStart();
+		Assert.Equal(4, UserData.instance.life.count);
+	}
 }

@@ -249,4 +249,22 @@ public class SocialTests : BootTest
 		// The sync tells the server the bonus is taken.
 		Assert.True(Engine.RunUntil(() => (string)server.GetUser("vk", "210001")["PromptReferalLevel"] == "1", 10), "not synced");
 	}
+
+	[Fact]
+	public void AGuestWhoSharesANewTaleSignsInFirstThenThePostIsMadeAndTheTalesMapOpens()
+	{
+		Boot();
+		UserData.instance.postIdTales.Clear();   // no tale shared yet
+		WindowsManager.instance.ShowOpenTale(2);   // as the next-zone button or a tales book card opens it
+		Engine.Run(2);
+		var tale = Window<OpenTaleController>();
+		Child(tale, "_toggle").GetComponent<UIToggle>().value = true;
+		Click(Child(tale, "_okBtn"));
+		Engine.Run(1);
+		SocialStandIn.SetCurrentUser("vk", "210001");
+		Click(Child(Window<AuthWindowController>(), "vkButton"));
+		Assert.True(Engine.RunUntil(() => VkJavaStandIn.WallPosts.Count > 0, 10), "not shared");
+		Assert.Equal("I have opened a new tale!", Assert.Single(VkJavaStandIn.WallPosts).Text);
+		Assert.True(Engine.RunUntil(() => Application.loadedLevelName == "MapScene" && MapScene.currentZoneID == 2, 20), "no map of the tale");
+	}
 }

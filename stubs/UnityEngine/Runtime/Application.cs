@@ -133,7 +133,10 @@ namespace UnityEngine
 		public static Vector3 mousePosition { get; set; }
 		public static bool GetMouseButton(int button) => false;
 		public static bool GetMouseButtonDown(int button) => false;
-		public static bool GetMouseButtonUp(int button) => false;
+		public static bool GetMouseButtonUp(int button) => button == releasedButton && Engine.Frame == releasedFrame;
+		// A test lets go of a mouse button (a finger's tap ends): GetMouseButtonUp answers true for it through the next frame.
+		public static void ReleaseMouseButton(int button) { releasedButton = button; releasedFrame = Engine.Frame + 1; }
+		static int releasedButton = -1, releasedFrame = -1;
 		public static bool GetKeyDown(KeyCode key) => false;
 		public static bool GetKeyUp(KeyCode key) => false;
 		public static LocationService location { get; } = new LocationService();

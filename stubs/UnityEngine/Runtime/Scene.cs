@@ -91,22 +91,29 @@ namespace UnityEngine
 				if (!(c is Transform)) Fill(c, new HashSet<Type> { c.GetType() }, 0);
 		}
 
-		static void Fill(Component c, HashSet<Type> path, int depth)
+		static void Fill(Component c, HashSet<Type> path, int depth) => Fill(c, c, path, depth);
+
+		// The fields of c, or of a [Serializable] class object o that c holds (its references are c's blank children too).
+		static void Fill(Component c, object o, HashSet<Type> path, int depth)
 		{
-			foreach (FieldInfo f in Cloner.SerializedFields(c.GetType()))
+			foreach (FieldInfo f in Cloner.SerializedFields(o.GetType()))
 			{
 				Type ft = f.FieldType;
-				object v = f.GetValue(c);
+				object v = f.GetValue(o);
 				if (ft == typeof(GameObject) || ft == typeof(Transform))
 				{
 					if ((Object)v == null && Blank(c, f.Name, null, path, depth) is Transform bt)
-						f.SetValue(c, ft == typeof(Transform) ? (object)bt : bt.gameObject);
+						f.SetValue(o, ft == typeof(Transform) ? (object)bt : bt.gameObject);
 				}
 				else if (typeof(Component).IsAssignableFrom(ft))
 				{
-					if ((Object)v == null && (Existing(c, ft) ?? Blank(c, f.Name, ft, path, depth)) is Component r) f.SetValue(c, r);
+					if ((Object)v == null && (Existing(c, ft) ?? Blank(c, f.Name, ft, path, depth)) is Component r) f.SetValue(o, r);
 				}
-				else if (!typeof(Object).IsAssignableFrom(ft) && v == null) f.SetValue(c, EmptyValue(ft, 0));
+				else if (!typeof(Object).IsAssignableFrom(ft))
+				{
+					if (v == null) f.SetValue(o, v = EmptyValue(ft, 0));
+					if (v != null && !ft.IsValueType && !(v is string) && !(v is IList) && depth < MaxFillDepth) Fill(c, v, path, depth + 1);
+				}
 			}
 		}
 
