@@ -236,6 +236,7 @@ public static class Scenes
 		O("Map/Pillow", typeof(Pillow), typeof(Animator), typeof(BoxCollider)).Off(""),
 		O("Map/IntegrationButton", typeof(IntegratioButtonController)),
 		O("Map/MapFriend", typeof(MapFriend)),
+		O("Sprites/FogOfWar", typeof(SpriteRenderer)),
 		O("Maps/Chests/chest_1", typeof(Chest), typeof(Animator), typeof(BoxCollider)),
 		O("Maps/Chest").Child("StarCount/Count", typeof(UILabel)).Child("StarCount/Stars", typeof(UISprite)),
 		// The tales book's card of a zone (TalesUI), a layout per orientation.
@@ -284,7 +285,9 @@ public static class Scenes
 		O("Windows/WindowAdditionalMoves", typeof(AdditionalMovesWindowController), typeof(WindowAnimationFade), typeof(UIPanel))
 			.Child("buyIconMoves/Bomb").Child("buyIconMoves/Turn"),
 		O("Windows/WindowFreeMoves", typeof(FreeMovesWindowController), typeof(WindowAnimationFade), typeof(UIPanel)),
-		O("Windows/WindowTutorialHelp", typeof(TutorialHelpWindowController)),
+		// The help window's cat: a blank "cat" clip of its tutorialCat's clip library.
+		O("Windows/WindowTutorialHelp", typeof(TutorialHelpWindowController), typeof(WindowAnimationFade), typeof(UIPanel)).Child("tutorialCat", typeof(MovieClipController))
+			.Set("tutorialCat/data", new MovieClipControllerData("{\"library\":[{\"name\":\"cat\",\"type\":\"clip\",\"totalFrames\":1}]}")),
 		O("Windows/WindowNoLives", typeof(NoLivesWindowController), typeof(WindowAnimationFade), typeof(UIPanel)).Child("Ask").Child("Buy"),
 		O("Windows/WindowAskBoost", typeof(AskBoostWindowController), typeof(WindowAnimationFade), typeof(UIPanel)),
 		O("Windows/WindowSpell", typeof(SpellWindowController)),

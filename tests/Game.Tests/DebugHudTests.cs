@@ -218,4 +218,24 @@ public class DebugHudTests : LevelTest
 		Assert.Contains(JArray.Parse(sent.Fields["data"]), e => (string)e["table"] == "log_user");
 		Assert.Empty(JArray.Parse(File.ReadAllText(file)));
 	}
+
+	[Fact]
+	public void TheTransformGemsWidgetTurnsATappedGemIntoItsModesSpecialUntilItCloses()
+	{
+		PlayLevel(9);
+		OpenHud();
+		Tap(Node<TransformGemsNode>());
+		TransformGemsWidget widget = HUDDelegate.Instance.GetComponentInChildren<TransformGemsWidget>();
+		Assert.False(HUDDelegate.Instance.nodesPanel.activeSelf);
+		widget.dropdown.onValueChanged.Invoke(2);   // the tester picks the bomb mode
+		CellData cell = LevelScene.levelData.cells.matrix[0][0];
+		Vector3 panel = PlayPanel.instance.transform.localPosition;
+		Input.mousePosition = Camera.main.WorldToScreenPoint(new Vector3(panel.x, panel.y));
+		UICamera.fallThrough.SendMessage("OnPress", true);
+		UICamera.fallThrough.SendMessage("OnPress", false);
+		Assert.Same(GemLibrary.instance.bombItem, cell.gem.libItem);
+
+		widget.Close();
+		Assert.False(PlayPanel.instance.isALTPressed || PlayPanel.instance.isSHIFTPressed || PlayPanel.instance.isCTRLPressed);
+	}
 }

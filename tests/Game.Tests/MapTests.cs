@@ -162,4 +162,19 @@ public class MapTests : BootTest
 		Assert.Equal(new[] { 1, 2, 3, 4, 5 }, Pillows.Select(p => p.level.id).OrderBy(i => i));
 		Assert.Single(server.ReceivedRequests, r => r.Path == bundle);
 	}
+
+	[Fact]
+	public void TheZoneUnderConstructionLiesUnderFogFromItsFirstLevelToItsLast()
+	{
+		UseServer(true);
+		BootToStart();
+		Controls.instance.underConstructionTriggerLevel = 6;   // zone 2 (levels 6..9) is the one under construction
+		for (int id = 1; id <= 5; id++)
+			UserData.instance.levelStatistics.AddCompletionResult(LevelLibrary.instance.GetItem(id), 1200);
+		UserData.instance.tutorial.PassScenario(12);
+		SceneManager.instance.ShowMap(2);
+		WaitForMap();
+		// Pieces 415 wide from level 6's pillow (x 300) to level 9's (x 1500).
+		Assert.Equal(3, UnityEngine.Object.FindObjectsOfType<SpriteRenderer>().Count(r => r.name.StartsWith("Fog object")));
+	}
 }

@@ -116,6 +116,8 @@ public abstract class BootTest : GameTest
 		Garmerel.Native.Crossplatform.Cloud.CloudDelegate.RemoveAllListiners();
 		// HomeIcon's Java class goes with the process, and with it the receiver object it made.
 		typeof(HomeIcon).GetField("javaClass", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
+		// So does AppsFlyerHelper's start, which reads the device id kept on the device (else the sync sends none).
+		typeof(AppsFlyerHelper).GetField("_isInited", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, false);
 		log.Clear();
 		Application.logMessageReceived += (text, stack, type) => log.Add(text);
 		GameSetup.Install();

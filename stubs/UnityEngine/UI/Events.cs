@@ -1,5 +1,5 @@
-// Stand-in for Unity's UnityEngine.Events: UnityAction and UnityEvent with run-time listeners (nothing here raises a
-// UnityEvent<T0>, so it keeps none).
+// Stand-in for Unity's UnityEngine.Events: UnityAction and UnityEvent with run-time listeners (a UnityEvent<T0> is raised
+// by the control that owns it, e.g. a Dropdown when the player picks an option).
 using System;
 using System.Collections.Generic;
 
@@ -19,7 +19,9 @@ namespace UnityEngine.Events
 	[Serializable]
 	public abstract class UnityEvent<T0>
 	{
-		public void AddListener(UnityAction<T0> call) { }
-		public void RemoveListener(UnityAction<T0> call) { }
+		readonly List<UnityAction<T0>> listeners = new List<UnityAction<T0>>();
+		public void AddListener(UnityAction<T0> call) => listeners.Add(call);
+		public void RemoveListener(UnityAction<T0> call) => listeners.Remove(call);
+		public void Invoke(T0 arg0) { foreach (UnityAction<T0> a in listeners.ToArray()) a(arg0); }
 	}
 }
