@@ -67,6 +67,9 @@ public static class Scenes
 		return cell;
 	}
 
+	// A bird gem of a colour (BirdGemViewState): its pose, its hint and its flight off the field.
+	static Obj Bird(int color) => O("Gems/bird_" + color).Child("normal").Child("hint", typeof(tk2dSpriteAnimator)).Child("fly", typeof(tk2dSpriteAnimator)).Off("hint").Off("fly");
+
 	// The level interface's part for one orientation (LevelUI's portraitUI / landscapeUI, saved inactive): its goals, its boosts
 	// panel with the scroll buttons, the turns (or time) left, the score with its stars.
 	static Obj LevelPart(Obj ui, string side)
@@ -206,6 +209,18 @@ public static class Scenes
 		O("Gems/TimerBomb").Child("TimerBombIcon", typeof(SpriteRenderer)).Child("timerBomb Panel/Label", typeof(UILabel)),
 		O("Gems/TimerBoom"),
 		O("Sprites/Rune", typeof(ConditionRune)),
+		// The goals' pieces: birds, pearls, ravels and their flights to the goal; the good and bad pets; the mouse (its step tween off) and cheese.
+		Bird(1), Bird(2), Bird(3), Bird(4), Bird(5), Bird(6), O("Sprites/Bird", typeof(ConditionBird)),
+		O("SpecialTiles/pearl_sprite").Child("pearl/anim", typeof(tk2dSpriteAnimator)),
+		O("Mechanics/pearl_flyer", typeof(PearlFlyer), typeof(Ballistics)),
+		O("Mechanics/ravel", typeof(RavelController), typeof(Animator)),
+		O("Mechanics/ravel_flyer", typeof(RavelFlyer), typeof(Ballistics)),
+		O("Mechanics/GoodPet").Child("pet", typeof(tk2dSpriteAnimator)),
+		O("Mechanics/BadPet").Child("pet", typeof(tk2dSpriteAnimator)),
+		O("Mechanics/badGood", typeof(BadGoodAnimatedPart)).Child("sprite", typeof(tk2dSprite)),
+		O("Mechanics/mouse", typeof(MouseView), typeof(TweenPosition)).Off("", typeof(TweenPosition)),
+		O("Mechanics/MouseMechanicsCheese", typeof(MouseMechanicsCheese)).Child("skew", typeof(tk2dSprite), typeof(MeshFilter), typeof(Skew))
+			.Set("skew/playUse", Skew.AnimationComponent.Animation).Set("skew/type", Skew.AnimationType.Bubble),
 		// The blasts of line, bomb and colour bomb gems.
 		O("SpecialEffects/polosatic_Fire"),
 		O("SpecialEffects/polosatic_3Fire"),
@@ -221,7 +236,8 @@ public static class Scenes
 		O("SpecialEffects/Kommet"),
 		O("Mechanics/NutCracker", typeof(TweenPosition), typeof(Animator), typeof(TweenScale)).Off("", typeof(TweenScale)),
 		O("CellElements/CellView", typeof(CellView)).Child("shell", typeof(tk2dSprite)).Child("block", typeof(tk2dSprite)).Child("ice", typeof(tk2dSprite))
-			.Parts("shell_parts").Parts("block_parts").Parts("ice_parts").Child("receiver").Child("stupor").Child("generator").Child("fog"),
+			.Parts("shell_parts").Parts("block_parts").Parts("ice_parts").Child("receiver").Child("stupor").Child("generator").Child("fog")
+			.Child("ivyLeg", typeof(tk2dSprite), typeof(tk2dSpriteAnimator)).Child("ivyBody"),
 		// A goal's counter (BaseConditionItem), a boost's button in the level's boosts panel.
 		O("Sprites/Condition", typeof(ConditionController)).Child("Icon", typeof(UISprite)).Link("icon", "Icon")
 			.Child("ItemsCount", typeof(UILabel)).Child("ItemsCount/TotalCount", typeof(UILabel)),

@@ -1,3 +1,4 @@
+using Newtonsoft.Json.Linq;
 using UnityEngine;
 
 namespace Game.Tests;
@@ -162,5 +163,39 @@ public class LevelPlayTests : LevelTest
 		Assert.True(Engine.RunUntil(() => TutorialLevel.instance.tutorialComplete, 5), "the hint stayed");
 		Swap(Cell(5, 2), Cell(6, 2));
 		Assert.Equal(24, Level.turnLeftCount);
+	}
+
+	/// <summary>Level 9 with one goal of this type and the piece it counts beside the line of three at the bottom left (a gem,
+	/// or cell elements): the prestart window shows the goal, the line made there meets it and its counter shows it.</summary>
+	[Theory]
+	[InlineData("{\"type\":6,\"value\":1}", "ico_condition_02", "{\"row\":7,\"col\":0,\"gem\":5,\"color\":1}", 7)]   // a bird flies off
+	[InlineData("{\"type\":15,\"value\":1}", "ico_condition_pearl", null, 7, 9, 15)]   // a pearl's shell breaks
+	[InlineData("{\"type\":14,\"value\":1}", "ico_conditions_ravel_60x60", null, 6, 28)]   // a ravel beside the line
+	[InlineData("{\"type\":8,\"value\":1}", "ico_condition_49", null, 7, 26)]   // a sphere goes to its pet
+	public void AGoalsPieceOnTheFieldIsCountedWhenTheLineBesideItGoesOff(string goal, string icon, string fill, int row, params int[] elements)
+	{
+		UseServer(true);
+		BootToStart();
+		LevelLibItem level = LevelLibrary.instance.FindLevel(LevelLibItem.TYPE_USUAL, 9);
+		level.conditions = new LevelConditions(JObject.Parse("{\"conditions\":[" + goal + "]}"));
+		if (fill != null)
+		{
+			level.customFillColors.RemoveAll(c => c.row == 7 && c.col == 0);
+			level.customFillColors.Add(new CustomFillColorStruct(JToken.Parse(fill)));
+		}
+		level.cells.Single(c => c.row == row && c.col == 0).elements.AddRange(elements);
+		if (elements.Contains(26))
+			level.cells.Single(c => c.row == 5 && c.col == 5).elements.Add(24);   // the sphere's pet
+		for (int dot = 1; dot < 9; dot++)
+			UserData.instance.levelStatistics.AddCompletionResult(LevelLibrary.instance.FindLevel(LevelLibItem.TYPE_USUAL, dot), 1200);
+		SceneManager.instance.ShowLevel(level, null);
+		Assert.True(Engine.RunUntil(() => UnityEngine.Object.FindObjectOfType<PrestartLevelWindowController>()?.IsOpened() == true, 20), "no prestart window");
+		Assert.Contains(UnityEngine.Object.FindObjectOfType<PrestartLevelWindowController>().GetComponentsInChildren<UISprite>(), s => s.spriteName == icon);
+		Assert.True(Engine.RunUntil(() => UnityEngine.Object.FindObjectOfType<PrestartLevelWindowController>() == null && PlayPanel.instance.interactionAllowed, 10), "the level did not start");
+		Assert.False(Level.CheckAllCondition());
+		Drag(Cell(6, 2), Cell(7, 2));
+		Assert.True(Engine.RunUntil(() => PlayPanel.instance.interactionAllowed, 10), "the field did not calm down");
+		Assert.True(Level.CheckAllCondition());
+		Assert.Equal("1", Label("portraitConditionPanel/conditionsGrid/" + icon + "/ItemsCount"));
 	}
 }
