@@ -76,7 +76,7 @@ public static class Scenes
 	{
 		string part = side + "UI", boosts = part + "/" + side + "BoostsPanel", progress = part + "/ProgressPanel";
 		return ui.Off(part).Child(part + "/" + side + "ConditionPanel", typeof(ConditionsPanelController))
-			.Child(boosts, typeof(BoostsPanelController), typeof(UIGrid)).Ref(boosts + "/boostPrefab", "Level/BoostItem")
+			.Child(boosts, typeof(BoostsPanelController), typeof(UIGrid)).Ref(boosts + "/boostPrefab", "Level/BoostItem").Set(boosts + "/isLandscape", side == "landscape")
 			.Child(boosts + "/_rightTopBtn", typeof(BoxCollider), typeof(UIButton)).Child(boosts + "/_rightTopBtn/Arror", typeof(UISprite))
 			.Child(boosts + "/_leftBottomBtn", typeof(BoxCollider), typeof(UIButton)).Child(boosts + "/_leftBottomBtn/Arror", typeof(UISprite))
 			.Child(part + "/RestrictionPanel", typeof(RestrictionPanelController))
@@ -137,7 +137,8 @@ public static class Scenes
 		["StartScene"] = new[]
 		{
 			O("StartScene", typeof(StartScene)),
-			UI(typeof(StartUI)),
+			// The backgrounds are saved hidden: StartUI shows the one for the screen.
+			UI(typeof(StartUI)).Child("back_h", typeof(UITexture)).Child("back_v", typeof(UITexture)).Off("back_h").Off("back_v"),
 			O("StartPanel", typeof(StartPanel)).Child("firstInput/Content/Count", typeof(UILabel)),
 		},
 		["MapScene"] = new[]
@@ -160,7 +161,9 @@ public static class Scenes
 				.Child("PlayPanel/cellsLayer", typeof(CellsLayer)).Ref("PlayPanel/cellsLayer/cellViewPrefab", "CellElements/CellView")
 				.Child("PlayPanel/fieldLayer", typeof(FieldLayer)).Ref("PlayPanel/fieldLayer/fieldBG", "CellElements/FieldBG")
 				// The NGUI camera the panel maps the boosts panel's points through (the nut cracker's flight).
-				.Child("PlayPanel/nguiCamera", typeof(Camera), typeof(UICamera)),
+				.Child("PlayPanel/nguiCamera", typeof(Camera), typeof(UICamera))
+				// The right panel's anchor that the field lines up beside in landscape (a scene object, not the field's child).
+				.Child("RightPanelAnchor/Container").Link("PlayPanel/RightPanelAnchor", "RightPanelAnchor"),
 			// The level's interface: LevelUI turns on the part for the screen's orientation, each with its goals and boosts;
 			// the turns (or time) left, the score with its stars.
 			// A tutorial hint on the lower left is anchored to the first child of the bottom (portrait) or left panel's anchor.
@@ -171,7 +174,7 @@ public static class Scenes
 		},
 		// The gifts inbox: MessageUI adds a row (itemPrefab) per gift to its grid.
 		["MessageScene"] = new[] { UI(typeof(MessageUI)).Ref("itemPrefab", "Mail/MessageItem").Child("backPortait", typeof(UITexture), typeof(BoxCollider))
-			.Child("backLandscape", typeof(UITexture), typeof(BoxCollider)) },
+			.Child("backLandscape", typeof(UITexture), typeof(BoxCollider)).Off("backPortait").Off("backLandscape") },
 		["TalesScene"] = new[] { UI(typeof(TalesUI)).Child("scrollView", typeof(UIScrollView), typeof(UIPanel)).Child("scrollView/Grid", typeof(UIGrid)) },
 		// The referral bonus: a button per step (ticked off when done) and the reward button.
 		["BonusScene"] = new[] { UI(typeof(BonusUI)).Child("Owl"), TickButtons(O("BonusPanel", typeof(BonusPanel)), "_authBtn", "_rateBtn", "_shareFriends", "_rewardBtn") },
@@ -247,6 +250,10 @@ public static class Scenes
 		O("SpecialTiles/portal_blue"),
 		O("SpecialTiles/portal_red"),
 		O("SpecialTiles/portal_grey"),
+		// A chameleon cell's background (its colour runner), a tornado's with its turns counter, fog a tornado carries.
+		O("SpecialTiles/chameleon_background", typeof(ColorRunner)),
+		O("SpecialTiles/tornado_background", typeof(UILabel)),
+		O("SpecialTiles/fog_sprite"),
 		// The map's taps raycast (MapScene.OnClick) onto these colliders. The pillow is saved inactive: MapScene loads each
 		// copy, then activates them all (Pillow.Awake reads the loaded level).
 		O("Map/Pillow", typeof(Pillow), typeof(Animator), typeof(BoxCollider)).Off(""),
@@ -282,7 +289,13 @@ public static class Scenes
 		// The win window's result panels stay hidden until the friends' results pick one (the best shows the top three).
 		O("Windows/WindowLevelWin", typeof(LevelWinWindowController), typeof(WindowAnimationFade), typeof(UIPanel))
 			.Child("bestPanel/Gold", typeof(FriendScorePanel)).Child("bestPanel/Silver", typeof(FriendScorePanel)).Child("bestPanel/Bronze", typeof(FriendScorePanel))
-			.Child("outrunPanel").Child("levelOutrunPanel").Off("bestPanel").Off("outrunPanel").Off("levelOutrunPanel"),
+			.Child("outrunPanel").Child("levelOutrunPanel").Off("bestPanel").Off("outrunPanel").Off("levelOutrunPanel")
+			// The friends' top of a synced player: a board per place, its avatar two levels down and its points in "Stars/Count".
+			.Child("topPanel", typeof(TopPanelController)).Child("topPanel/toggle", typeof(UIToggle))
+			.Child("topPanel/gold/avatar/picGold", typeof(UITexture), typeof(DownloadTexTop)).Child("topPanel/gold/Stars/Count", typeof(UILabel))
+			.Child("topPanel/silver/avatar/picSilver", typeof(UITexture), typeof(DownloadTexTop)).Child("topPanel/silver/Stars/Count", typeof(UILabel))
+			.Child("topPanel/bronze/avatar/picBronze", typeof(UITexture), typeof(DownloadTexTop)).Child("topPanel/bronze/Stars/Count", typeof(UILabel))
+			.Child("topPanel/blue/avatar/picBlue", typeof(UITexture), typeof(DownloadTexTop)).Child("topPanel/blue/Stars/Count", typeof(UILabel)),
 		// The spinner a friend's avatar shows while it downloads (DownloadTexTop).
 		O("Loader/LoaderPrefab"),
 		// A row of the friends window's lists (a few friends) and a friend in it; a gift in the inbox.

@@ -257,9 +257,6 @@ public class GemsLayer : MonoBehaviour
         gemFallProcessor.Start();
     }
 
-    /// <summary>
-    /// The colour transform argument is not passed on; the portal processor gets null for it.
-    /// </summary>
     public void DropPortalGem(CellData sourceCell, CellData targetCell, Action<CellData> colorTransformFunc, Action<CellData> callback = null, CellData callbackCellData = null)
     {
         Action animationsToFinish = () =>
@@ -269,7 +266,7 @@ public class GemsLayer : MonoBehaviour
 
         var gemView = gemViews[targetCell.gem];
 
-        var processor = new GemPortalFallProcessor(sourceCell, targetCell, gemView, null, animationsToFinish, PlayPanel.instance.scene);
+        var processor = new GemPortalFallProcessor(sourceCell, targetCell, gemView, colorTransformFunc, animationsToFinish, PlayPanel.instance.scene);
 
         processor.Start();
     }

@@ -258,4 +258,28 @@ public class LevelEndTests : LevelTest
 		BootToStart();
 		Assert.Equal(4, UserData.instance.life.count);
 	}
+
+	[Fact]
+	public void ASyncedPlayersWinShowsTheFriendsTopWithTheirScoreLaidOutForTheScreen()
+	{
+		// The player signed in with VK before (as the sign-in leaves the settings); the device is held in landscape.
+		SettingsManager.SetSettingValue(SettingsManager.SETTINGS.platform, "vk");
+		SettingsManager.SetSettingValue(SettingsManager.SETTINGS.id, "1001");
+		SettingsManager.SetSettingValue(SettingsManager.SETTINGS.isSynchronized, "true");
+		PlayerPrefs.Save();
+		Screen.orientation = ScreenOrientation.LandscapeLeft;
+		try
+		{
+			WinLevel9();
+			// The friends' top (only the player here): the player's score on the first board, the boards in a column.
+			Transform top = Window<LevelWinWindowController>().transform.Find("topPanel");
+			Assert.True(Engine.RunUntil(() => top.Find("gold/Stars/Count").GetComponent<UILabel>().text == Level.score.ToString(), 5), "no top");
+			Assert.Equal(0, top.Find("gold").localPosition.x);
+			// Turned to portrait: the boards in a row.
+			Screen.orientation = ScreenOrientation.Portrait;
+			Engine.Run(1);
+			Assert.Equal(-630, top.Find("gold").localPosition.y);
+		}
+		finally { Screen.orientation = ScreenOrientation.Portrait; }
+	}
 }

@@ -198,4 +198,30 @@ public class LevelPlayTests : LevelTest
 		Assert.True(Level.CheckAllCondition());
 		Assert.Equal("1", Label("portraitConditionPanel/conditionsGrid/" + icon + "/ItemsCount"));
 	}
+
+	/// <summary>Level 9 with a hole under (3,0) that a portal bridges to (5,0), whose exit recolours (cell element 21): the gem
+	/// above the hole, of a colour the level does not deal, falls through when the line below goes off and comes out recoloured.</summary>
+	[Fact]
+	public void AGemThroughAColourConverterPortalComesOutInAnotherColour()
+	{
+		UseServer(true);
+		BootToStart();
+		LevelLibItem level = LevelLibrary.instance.FindLevel(LevelLibItem.TYPE_USUAL, 9);
+		int At(int row) => level.cells.FindIndex(c => c.row == row && c.col == 0);
+		level.cells[At(3)] = new FieldCellStruct(JToken.Parse("{\"row\":3,\"col\":0,\"portal\":{\"id\":1,\"input\":true}}"));
+		level.cells[At(5)] = new FieldCellStruct(JToken.Parse("{\"row\":5,\"col\":0,\"elements\":[21],\"portal\":{\"id\":1,\"input\":false}}"));
+		level.cells.RemoveAt(At(4));
+		level.customFillColors.RemoveAll(c => c.row == 4 && c.col == 0);
+		level.customFillColors.Add(new CustomFillColorStruct(JToken.Parse("{\"row\":3,\"col\":0,\"color\":6}")));
+		level.colors.Remove(6);
+		for (int dot = 1; dot < 9; dot++)
+			UserData.instance.levelStatistics.AddCompletionResult(LevelLibrary.instance.FindLevel(LevelLibItem.TYPE_USUAL, dot), 1200);
+		SceneManager.instance.ShowLevel(level, null);
+		Assert.True(Engine.RunUntil(() => UnityEngine.Object.FindObjectOfType<PrestartLevelWindowController>() == null && PlayPanel.IsAvailable() && PlayPanel.instance.interactionAllowed, 20), "the level did not start");
+		GemData gem = Cell(3, 0).gem;
+		Assert.Equal(6, gem.color.id);
+		Swap(Cell(6, 2), Cell(7, 2));
+		// Recoloured, it may have gone off in a line where it landed (a gone gem has no colour).
+		Assert.NotEqual(6, gem.color?.id);
+	}
 }
