@@ -331,7 +331,8 @@ public static class Scenes
 		// Its invite button stays off (UIImageButton) until a friend to invite is found.
 		O("Windows/WindowWeeklyInvite", typeof(WeeklyInviteWindowController)).Child("inviteButton", typeof(UIImageButton)),
 		O("Windows/WindowInvite", typeof(InviteWindowController)),
-		O("Windows/WindowBonusReceived", typeof(BonusReceivedWindowController)),
+		O("Windows/WindowBonusReceived", typeof(BonusReceivedWindowController), typeof(WindowAnimationFade), typeof(UIPanel)),
+		O("Panels/DailyBonusDropItem", typeof(DailyBonusDropItem)),
 		// The take buttons' colliders go off with them; the amount label is the first child of each boost sprite; each task
 		// card scrolls the list from its first two children and shows goals on its condition sprites (value label first).
 		O("Windows/WindowDailyBonus", typeof(WindowDailyBonusController), typeof(WindowAnimationFade), typeof(UIPanel))
@@ -345,15 +346,15 @@ public static class Scenes
 			.Child("condP", typeof(UISprite)).Child("condP/value", typeof(UILabel)).Child("condL", typeof(UISprite)).Child("condL/value", typeof(UILabel))
 			.Link("condSpritesP", "condP").Link("condSpritesL", "condL"),
 		O("Windows/WindowNews", typeof(NewsWindowController)),
-		O("Windows/ErrorWindow", typeof(ErrorWindowController)),
+		O("Windows/ErrorWindow", typeof(ErrorWindowController), typeof(WindowAnimationFade), typeof(UIPanel)),
 		O("Windows/WindowSpecialOffer", typeof(WindowSpecialOfferController), typeof(WindowAnimationFade), typeof(UIPanel)),
 		O("Windows/WindowSupersaleOffer", typeof(WindowSupersaleOfferController), typeof(WindowAnimationFade), typeof(UIPanel)),
 		O("Windows/WindowFriends", typeof(FriendsWindowController)),
 		O("Windows/WindowPopup", typeof(WindowPopupController)),
 		O("Windows/WindowCloud", typeof(CloudWindowController), typeof(WindowAnimationFade), typeof(UIPanel)),
-		O("Windows/WindowReturnFriend", typeof(ReturnFriendWindowController)),
+		O("Windows/WindowReturnFriend", typeof(ReturnFriendWindowController), typeof(WindowAnimationFade), typeof(UIPanel)),
 		// Each group button: its label and the tick of a member.
-		O("Windows/WindowJoinGroups", typeof(JoinGroupsController)).Child("_joinVkGroupBtn/Label", typeof(UILabel)).Child("_joinVkGroupBtn/Tick")
+		O("Windows/WindowJoinGroups", typeof(JoinGroupsController), typeof(WindowAnimationFade), typeof(UIPanel)).Child("_joinVkGroupBtn/Label", typeof(UILabel)).Child("_joinVkGroupBtn/Tick")
 			.Child("_joinFairytaleGroupBtn/Label", typeof(UILabel)).Child("_joinFairytaleGroupBtn/Tick").Off("_joinVkGroupBtn/Tick").Off("_joinFairytaleGroupBtn/Tick"),
 		// A toggle panel per layout (the window turns on the one for the screen).
 		O("Windows/WindowNotification", typeof(NotificationWindowController), typeof(WindowAnimationFade), typeof(UIPanel))

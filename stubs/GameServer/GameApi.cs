@@ -60,15 +60,12 @@ namespace GameServer
 			case "mobile_daily_bonus/set": return DailyBonusSet(platform, f);
 			case "mobile_daily_bonus/top": return DailyBonusTop(platform, f);
 			case "mobile_virality/ask_life":
-			case "mobile_virality/give_life":
-			case "mobile_virality/ask_unlock": return ViralitySend(platform, f);
+			case "mobile_virality/give_life": return ViralitySend(platform, f);
 			case "mobile_virality/get": return ViralityGet(platform, f);
 			case "mobile_virality/accept":
 			case "mobile_virality/cancel": return ViralityRemove(platform, f, action == "accept");
-			case "mobile_virality/set_filter": return SetFilter(f);
 			case "mobile_virality/get_filter": return GetFilter(platform, f);
-			case "mobile_market/daily_bonus":
-			case "mobile_market/weekly_bonus": return MarketBonus(f, action == "weekly_bonus");
+			case "mobile_market/weekly_bonus": return WeeklyBonus(f);
 			}
 			return Error(2, "unknown method " + method + "/" + action);
 		}
@@ -347,7 +344,7 @@ namespace GameServer
 
 		// ---------------- mobile_virality
 
-		/// <summary>ask_life (virality 1), give_life (20), ask_unlock: one inbox entry per recipient social id.</summary>
+		/// <summary>ask_life (virality 1), give_life (20): one inbox entry per recipient social id.</summary>
 		private string ViralitySend(string platform, Dictionary<string, string> f)
 		{
 			StoredUser sender = Store.FindByUid(Get(f, "uid"));
@@ -430,20 +427,7 @@ namespace GameServer
 			return user.LifeAcceptCount;
 		}
 
-		/// <summary>set_filter id_filter=N pids=...: the player marks these friends (e.g. invited) under filter N.</summary>
-		private string SetFilter(Dictionary<string, string> f)
-		{
-			StoredUser user = Store.FindByUid(Get(f, "uid"));
-			if (user == null)
-				return Error(4, "unknown user");
-			string filter = Get(f, "id_filter") ?? "0";
-			List<string> ids = user.Filters.GetValueOrDefault(filter) ?? new List<string>();
-			ids.AddRange((Get(f, "pids") ?? string.Empty).Split(',', StringSplitOptions.RemoveEmptyEntries).Except(ids));
-			user.Filters[filter] = ids;
-			return Reply(new JObject { { "pids", string.Join(",", ids) } });
-		}
-
-		/// <summary>get_filter: up to "count" of the sent friend ids not yet under the filter; NOT_APP_FRIEND wants ones
+		/// <summary>get_filter: up to "count" of the sent friend ids; NOT_APP_FRIEND wants ones
 		/// who don't play ({"pids": "a,b"}, WeeklyInviteWindowController), the others ones who play ([ids], MapUI).</summary>
 		private string GetFilter(string platform, Dictionary<string, string> f)
 		{
@@ -453,9 +437,8 @@ namespace GameServer
 				return Error(4, "unknown user or filter");
 			if (!int.TryParse(Get(f, "count"), out count))
 				count = 1;
-			List<string> done = user.Filters.GetValueOrDefault(filter.ToString()) ?? new List<string>();
 			List<string> ids = (Get(f, "offline_pids") ?? string.Empty).Split(',', StringSplitOptions.RemoveEmptyEntries)
-				.Where(id => !done.Contains(id) && Store.Users.ContainsKey(platform + "_" + id) == (filter != FILTER_NOT_APP_FRIEND))
+				.Where(id => Store.Users.ContainsKey(platform + "_" + id) == (filter != FILTER_NOT_APP_FRIEND))
 				.Take(count).ToList();
 			if (filter != FILTER_NOT_APP_FRIEND)
 				return Reply(new JArray(ids));
@@ -464,33 +447,19 @@ namespace GameServer
 
 		// ---------------- mobile_market
 
-		/// <summary>daily_bonus once a day, weekly_bonus once a week: {"drops": [drops]}.</summary>
-		private string MarketBonus(Dictionary<string, string> f, bool weekly)
+		/// <summary>weekly_bonus once a week: {"drops": [the gift of the weekly-invite virality (ViralityLibType.WEEK_INVITE = 12)]}.</summary>
+		private string WeeklyBonus(Dictionary<string, string> f)
 		{
 			StoredUser user = Store.FindByUid(Get(f, "uid"));
 			if (user == null)
 				return Error(4, "unknown user");
-			string period = weekly ? WeekKey() : DateTime.Now.ToString("yyyy-MM-dd");
-			if ((weekly ? user.WeeklyBonusWeek : user.MarketBonusDay) == period)
+			if (user.WeeklyBonusWeek == WeekKey())
 				return Error(10, "bonus already taken");
-			JToken drops = MarketBonusDrops(weekly);
+			JToken drops = Library.ViralityOfType(12)?["drops"];
 			if (drops == null)
 				return Error(11, "no bonus in the library");
-			if (weekly)
-				user.WeeklyBonusWeek = period;
-			else
-				user.MarketBonusDay = period;
+			user.WeeklyBonusWeek = WeekKey();
 			return Reply(new JObject { { "drops", new JArray(drops) } });
-		}
-
-		/// <summary>Weekly: the gift of the weekly-invite virality (ViralityLibType.WEEK_INVITE = 12); daily: today's
-		/// daily bonus pack.</summary>
-		private JToken MarketBonusDrops(bool weekly)
-		{
-			if (weekly)
-				return Library.ViralityOfType(12)?["drops"];
-			int? pack = Library.DailyBonusDrop(DayIndex());
-			return pack == null ? null : Library.DailyBonusPack(pack.Value)?["drops"];
 		}
 
 		// ---------------- logs and billing

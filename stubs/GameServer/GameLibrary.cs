@@ -130,10 +130,5 @@ namespace GameServer
 		{
 			get { return (int?)root["controls"]?["viralityLifetime"] ?? 0; }
 		}
-
-		public JObject DailyBonusPack(int id)
-		{
-			return Items("daily_bonus").FirstOrDefault(p => (int?)p["id"] == id);
-		}
 	}
 }

@@ -24,8 +24,7 @@ namespace GameServer
 		public string BonusWeek;        // the week the daily tasks below belong to
 		public List<DailyTask> Tasks = new List<DailyTask>();
 		public List<DailyDrop> Drops = new List<DailyDrop>();
-		public string WeeklyBonusWeek, MarketBonusDay;
-		public Dictionary<string, List<string>> Filters = new Dictionary<string, List<string>>();
+		public string WeeklyBonusWeek;
 	}
 
 	public sealed class DailyTask { public int Day, LevelId, Count, Point; }
