@@ -18,15 +18,6 @@ public class DebugHudTests : LevelTest
 			.SetValue(null, Application.persistentDataPath + "/LogTable.bin");
 	}
 
-	void BootToMap()
-	{
-		UseServer(true);
-		BootToStart();
-		UserData.instance.levelStatistics.AddCompletionResult(LevelLibrary.instance.GetItem(1), 1200);
-		Click(Find("StartPanel", "playBtn"));
-		Assert.True(Engine.RunUntil(() => Application.loadedLevelName == "MapScene" && !SceneManager.instance.SplashVisible(), 20), "no map");
-	}
-
 	/// <summary>A tap on the HUD's open button, and a frame for the nodes.</summary>
 	static void OpenHud()
 	{
@@ -228,11 +219,8 @@ public class DebugHudTests : LevelTest
 		TransformGemsWidget widget = HUDDelegate.Instance.GetComponentInChildren<TransformGemsWidget>();
 		Assert.False(HUDDelegate.Instance.nodesPanel.activeSelf);
 		widget.dropdown.onValueChanged.Invoke(2);   // the tester picks the bomb mode
-		CellData cell = LevelScene.levelData.cells.matrix[0][0];
-		Vector3 panel = PlayPanel.instance.transform.localPosition;
-		Input.mousePosition = Camera.main.WorldToScreenPoint(new Vector3(panel.x, panel.y));
-		UICamera.fallThrough.SendMessage("OnPress", true);
-		UICamera.fallThrough.SendMessage("OnPress", false);
+		CellData cell = Cell(0, 0);
+		Touch(cell);
 		Assert.Same(GemLibrary.instance.bombItem, cell.gem.libItem);
 
 		widget.Close();

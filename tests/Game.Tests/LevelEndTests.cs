@@ -7,46 +7,7 @@ namespace Game.Tests;
 /// <summary>A level's end (prestart goals, win, lose and extra moves), boosts on the field, and lives.</summary>
 public class LevelEndTests : LevelTest
 {
-	/// <summary>Boots against the server and opens the map of zone 1 (level 1 won, as the start's Play leads there then).</summary>
-	void BootToMap()
-	{
-		UseServer(true);
-		BootToStart();
-		UserData.instance.levelStatistics.AddCompletionResult(LevelLibrary.instance.GetItem(1), 1200);
-		Click(Find("StartPanel", "playBtn"));
-		Assert.True(Engine.RunUntil(() => Application.loadedLevelName == "MapScene" && UnityEngine.Object.FindObjectOfType<MapUI>() != null, 20), "no map");
-		Engine.Run(2);
-	}
-
 	static string Label(string objectName, string childPath) => Find(objectName, childPath).GetComponent<UILabel>().text;
-
-	static void Press(GameObject button) => UIEventListener.Get(button).onPress(button, true);
-
-	static T Window<T>() where T : Component => UnityEngine.Object.FindObjectOfType<T>();
-
-	static LevelData Level => LevelScene.levelData;
-	static CellData Cell(int row, int col) => Level.cells.matrix[row][col];
-
-	/// <summary>A finger on a cell's centre (as the field's camera sees it), pressed, moved onto another cell, released:
-	/// NGUI hands touches that hit no widget to UICamera.fallThrough, the field.</summary>
-	static void Touch(CellData cell, CellData dragTo = null)
-	{
-		GameObject field = UICamera.fallThrough;
-		PointAt(cell);
-		field.SendMessage("OnPress", true);
-		if (dragTo != null)
-		{
-			PointAt(dragTo);
-			field.SendMessage("OnDrag", Vector2.zero);
-		}
-		field.SendMessage("OnPress", false);
-	}
-
-	static void PointAt(CellData c)
-	{
-		Vector3 panel = PlayPanel.instance.transform.localPosition;
-		Input.mousePosition = Camera.main.WorldToScreenPoint(new Vector3(panel.x + c.col * PlayPanel.CELL_WIDTH, panel.y - c.row * PlayPanel.CELL_HEIGHT));
-	}
 
 	static void SetMoney(int coins) => UserData.instance.money.AddCount("currency", coins - UserData.instance.money.GetCount("currency"));
 

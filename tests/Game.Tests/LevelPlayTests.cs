@@ -7,17 +7,8 @@ namespace Game.Tests;
 /// Level 9's start (library custom_fill) holds a line of three of colour 1 to make at the bottom left, a line of four in row 4.</summary>
 public class LevelPlayTests : LevelTest
 {
-	static LevelData Level => LevelScene.levelData;
-	static CellData Cell(int row, int col) => Level.cells.matrix[row][col];
 	static ColorLibItem Colour(int id) => ColorLibrary.instance.GetItem(id);
 	static string Label(string path) => Find("UI Root", "portraitUI/" + path).GetComponent<UILabel>().text;
-
-	/// <summary>The pointer on a cell's centre as the field's camera sees it.</summary>
-	static void PointAt(CellData cell)
-	{
-		Vector3 panel = PlayPanel.instance.transform.localPosition;
-		Input.mousePosition = Camera.main.WorldToScreenPoint(new Vector3(panel.x + cell.col * PlayPanel.CELL_WIDTH, panel.y - cell.row * PlayPanel.CELL_HEIGHT));
-	}
 
 	/// <summary>A swap, then frames until the field is calm.</summary>
 	static void Swap(CellData from, CellData to)
@@ -26,16 +17,10 @@ public class LevelPlayTests : LevelTest
 		Assert.True(Engine.RunUntil(Calm, 10), "the field did not calm down");
 	}
 
-	/// <summary>A finger drags one cell's gem onto its neighbour (NGUI hands touches that hit no widget to UICamera.fallThrough,
-	/// the field).</summary>
+	/// <summary>A finger drags one cell's gem onto its neighbour, and a swap starts.</summary>
 	static void Drag(CellData from, CellData to)
 	{
-		GameObject field = UICamera.fallThrough;
-		PointAt(from);
-		field.SendMessage("OnPress", true);
-		PointAt(to);
-		field.SendMessage("OnDrag", Vector2.zero);
-		field.SendMessage("OnPress", false);
+		Touch(from, to);
 		Assert.False(PlayPanel.instance.interactionAllowed, "no swap started");
 	}
 

@@ -52,8 +52,6 @@ public class MapTests : BootTest
 
 	static string Label(Component owner, string field) => owner.transform.Find(field).GetComponent<UILabel>().text;
 
-	static T Window<T>() where T : Component => UnityEngine.Object.FindObjectOfType<T>();
-
 	static int Coins => UserData.instance.money.GetCount(CurrencyLibrary.instance.GetItem(2));
 
 	[Fact]

@@ -13,22 +13,14 @@ public class MoneyTests : BootTest
 
 	/// <summary>A fresh app start (the game's singletons gone too) against the server stand-in, as a player who has won levels
 	/// 1..won (as LevelScene records a win); beforeMap runs on the start scene; then the start's Play opens the map.</summary>
-	void BootToMap(int won = 1, Action beforeMap = null)
+	new void BootToMap(int won = 1, Action beforeMap = null)
 	{
 		foreach (Type t in new[] { typeof(IAPManager), typeof(SaleManager), typeof(SupersaleManager), typeof(DailyBonus),
 			typeof(AdvertisementManager), typeof(IntegrationController), typeof(IntegrationsManager) })
 			t.GetField("_instance", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
 		// The cloud saves of this device's player only (the stand-in keeps them in a folder).
 		Environment.SetEnvironmentVariable("GPG_SAVES_DIR", Path.Combine(dataPath, "gpg"));
-		if (server == null)
-			UseServer(true);
-		BootToStart();
-		for (int id = 1; id <= won; id++)
-			UserData.instance.levelStatistics.AddCompletionResult(LevelLibrary.instance.GetItem(id), 1200);
-		beforeMap?.Invoke();
-		Click(Find("StartPanel", "playBtn"));
-		Assert.True(Engine.RunUntil(() => Application.loadedLevelName == "MapScene" && Window<MapUI>() != null, 20), "no map");
-		Engine.Run(2);
+		base.BootToMap(won, beforeMap);
 	}
 
 	/// <summary>The player signed in with VK on this device before (as the sign-in leaves the settings).</summary>
@@ -39,12 +31,6 @@ public class MoneyTests : BootTest
 		SettingsManager.SetSettingValue(SettingsManager.SETTINGS.isSynchronized, "true");
 		PlayerPrefs.Save();
 	}
-
-	static T Window<T>() where T : Component => UnityEngine.Object.FindObjectOfType<T>();
-
-	static GameObject Child(Component window, string path) => window.transform.Find(path).gameObject;
-
-	static void Press(GameObject button) => UIEventListener.Get(button).onPress(button, true);
 
 	static int Money
 	{
@@ -72,17 +58,23 @@ public class MoneyTests : BootTest
 
 	// ---------------- Market
 
+	/// <summary>Opens the market from the map's button: the magic cross's offer in it.</summary>
+	static WindowMarketController OpenMarketAtTheMagicCross()
+	{
+		Click(Find("UI Root", "marketBtn"));
+		Engine.Run(2);
+		return Window<MarketController>().PortaitWindowMarketControllers.Single(w => w.iconX1.spriteName == "item_market_9");
+	}
+
 	[Fact]
 	public void TheMarketSellsABoostForCurrencyOnTheDeviceAlone()
 	{
 		BootToMap();
 		Money = 200;
 		int owned = Boosts(9);
-		Click(Find("UI Root", "marketBtn"));
-		Engine.Run(2);
-		MarketController market = Window<MarketController>();
 		// The magic cross: 20 for one, 18 each by five.
-		WindowMarketController offer = market.PortaitWindowMarketControllers.Single(w => w.iconX1.spriteName == "item_market_9");
+		WindowMarketController offer = OpenMarketAtTheMagicCross();
+		MarketController market = Window<MarketController>();
 
 		Click(offer.buyBtnX1);
 		Assert.Equal(180, Money);
@@ -103,9 +95,7 @@ public class MoneyTests : BootTest
 		BootToMap();
 		Money = 19;
 		int owned = Boosts(9);
-		Click(Find("UI Root", "marketBtn"));
-		Engine.Run(2);
-		Click(Window<MarketController>().PortaitWindowMarketControllers.Single(w => w.iconX1.spriteName == "item_market_9").buyBtnX1);
+		Click(OpenMarketAtTheMagicCross().buyBtnX1);
 		Engine.Run(2);
 		Assert.Equal(19, Money);
 		Assert.Equal(owned, Boosts(9));

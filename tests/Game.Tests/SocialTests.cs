@@ -29,10 +29,6 @@ public class SocialTests : BootTest
 		Environment.SetEnvironmentVariable("GPG_SAVES_DIR", null);
 	}
 
-	static T Window<T>() where T : Component => UnityEngine.Object.FindObjectOfType<T>();
-
-	static GameObject Child(Component owner, string path) => owner.transform.Find(path).gameObject;
-
 	/// <summary>Signs in as this user through the sign-in window (as the start panel, the map and the others open it); with
 	/// keepLocal, the account has a cloud save and the player keeps this device's progress.</summary>
 	void SignIn(string network, string id, bool keepLocal = false)

@@ -140,6 +140,29 @@ public abstract class BootTest : GameTest
 	/// <summary>The child at this path of the scene object of this name.</summary>
 	protected static GameObject Find(string objectName, string childPath) => GameObject.Find(objectName).transform.Find(childPath).gameObject;
 
+	/// <summary>A press on a button the way NGUI sends it: the UIEventListener's onPress, down.</summary>
+	protected static void Press(GameObject button) => UIEventListener.Get(button).onPress(button, true);
+
+	/// <summary>The open object of this type (a window, a scene's interface).</summary>
+	protected static T Window<T>() where T : Component => UnityEngine.Object.FindObjectOfType<T>();
+
+	protected static GameObject Child(Component owner, string path) => owner.transform.Find(path).gameObject;
+
+	/// <summary>Boots (on the server stand-in unless one runs already) with levels 1..won won (as LevelScene records a win);
+	/// beforeMap runs on the start scene; then the start's Play opens the map, and frames run until it is up.</summary>
+	protected void BootToMap(int won = 1, Action beforeMap = null)
+	{
+		if (server == null)
+			UseServer(true);
+		BootToStart();
+		for (int id = 1; id <= won; id++)
+			UserData.instance.levelStatistics.AddCompletionResult(LevelLibrary.instance.GetItem(id), 1200);
+		beforeMap?.Invoke();
+		Click(Find("StartPanel", "playBtn"));
+		Assert.True(Engine.RunUntil(() => Application.loadedLevelName == "MapScene" && Window<MapUI>() != null && !SceneManager.instance.SplashVisible(), 20), "no map");
+		Engine.Run(2);
+	}
+
 	public override void Dispose()
 	{
 		Quit();
@@ -152,6 +175,31 @@ public abstract class BootTest : GameTest
 /// <summary>A level played as the game opens it: a player who has won the levels before it (as LevelScene records a win).</summary>
 public abstract class LevelTest : BootTest
 {
+	protected static LevelData Level => LevelScene.levelData;
+	protected static CellData Cell(int row, int col) => Level.cells.matrix[row][col];
+
+	/// <summary>The pointer on a cell's centre as the field's camera sees it.</summary>
+	static void PointAt(CellData cell)
+	{
+		Vector3 panel = PlayPanel.instance.transform.localPosition;
+		Input.mousePosition = Camera.main.WorldToScreenPoint(new Vector3(panel.x + cell.col * PlayPanel.CELL_WIDTH, panel.y - cell.row * PlayPanel.CELL_HEIGHT));
+	}
+
+	/// <summary>A finger on a cell, pressed, moved onto another cell when given (a drag), released: NGUI hands touches that
+	/// hit no widget to UICamera.fallThrough, the field.</summary>
+	protected static void Touch(CellData cell, CellData dragTo = null)
+	{
+		GameObject field = UICamera.fallThrough;
+		PointAt(cell);
+		field.SendMessage("OnPress", true);
+		if (dragTo != null)
+		{
+			PointAt(dragTo);
+			field.SendMessage("OnDrag", Vector2.zero);
+		}
+		field.SendMessage("OnPress", false);
+	}
+
 	/// <summary>Boots (on the server stand-in unless UseServer(false) ran before), opens the usual level of this dot as the map
 	/// does (SceneManager.ShowLevel) and runs frames until the field is loaded and the prestart window has resumed play.</summary>
 	protected void PlayLevel(int dotId)

@@ -5,26 +5,10 @@ namespace Game.Tests;
 
 public class TutorialSettingsTests : LevelTest
 {
-	/// <summary>A press on a button the way NGUI sends it: the UIEventListener's onPress, down.</summary>
-	static void Press(GameObject button) => UIEventListener.Get(button).onPress(button, true);
-
-	/// <summary>Boots online and opens the map as Play does for a player who has won level 1.</summary>
-	void ToMap()
-	{
-		UseServer(true);
-		BootToStart();
-		UserData.instance.levelStatistics.AddCompletionResult(LevelLibrary.instance.GetItem(1), 1200);
-		Click(Find("StartPanel", "playBtn"));
-		Assert.True(Engine.RunUntil(() => Application.loadedLevelName == "MapScene" && MapUI.instance != null, 20), "no map");
-		Engine.Run(2);
-	}
-
-	static T Window<T>() where T : Component => UnityEngine.Object.FindObjectOfType<T>();
-
 	[Fact]
 	public void SoundTurnedOffInSettingsIsSavedAndAudioManagerPlaysNoSoundsEvenAfterARestart()
 	{
-		ToMap();
+		BootToMap();
 		Click(Find("UI Root", "settingsBtn"));
 		Engine.Run(2);
 		Press(Window<SettingsWindowController>().transform.Find("_soundTriger").gameObject);
@@ -94,7 +78,7 @@ public class TutorialSettingsTests : LevelTest
 	[Fact]
 	public void HelpInSettingsOpensTheSupportPageAtTheUrlOmnideskBuilds()
 	{
-		ToMap();
+		BootToMap();
 		Click(Find("UI Root", "settingsBtn"));
 		Engine.Run(2);
 		Click(Window<SettingsWindowController>().transform.Find("_helpBtn").gameObject);
@@ -191,25 +175,6 @@ public class TutorialSettingsTests : LevelTest
 
 	static GameObject Rating(string path) => Window<RateAppWindowController>().transform.Find(path).gameObject;
 
-	static CellData Cell(int row, int col) => LevelScene.levelData.cells.matrix[row][col];
-
-	/// <summary>A finger drags one cell's gem onto its neighbour, on the field (UICamera.fallThrough), as LevelPlayTests drags.</summary>
-	static void Drag(CellData from, CellData to)
-	{
-		GameObject field = UICamera.fallThrough;
-		PointAt(from);
-		field.SendMessage("OnPress", true);
-		PointAt(to);
-		field.SendMessage("OnDrag", Vector2.zero);
-		field.SendMessage("OnPress", false);
-	}
-
-	static void PointAt(CellData cell)
-	{
-		Vector3 panel = PlayPanel.instance.transform.localPosition;
-		Input.mousePosition = Camera.main.WorldToScreenPoint(new Vector3(panel.x + cell.col * PlayPanel.CELL_WIDTH, panel.y - cell.row * PlayPanel.CELL_HEIGHT));
-	}
-
 	[Fact]
 	public void TheFirstLevelShowsItsTutorialHintAndGoesOnWhenTheHintedSwapIsMade()
 	{
@@ -224,13 +189,13 @@ public class TutorialSettingsTests : LevelTest
 
 		// A swap off the hinted cells is refused, though it would make a line (library custom_fill: row 5).
 		GemData off = Cell(5, 3).gem;
-		Drag(Cell(5, 3), Cell(5, 4));
+		Touch(Cell(5, 3), Cell(5, 4));
 		Engine.RunFor(1);
 		Assert.Same(off, Cell(5, 3).gem);
 		Assert.Equal(20, LevelScene.levelData.turnLeftCount);
 
 		// The hinted swap makes the line of three, and the next step's hint follows.
-		Drag(Cell(3, 4), Cell(4, 4));
+		Touch(Cell(3, 4), Cell(4, 4));
 		Assert.True(Engine.RunUntil(() => tutorial.currentTutorialStep == 2, 10), "the tutorial did not go on");
 		Assert.All(line, g => Assert.DoesNotContain(g, LevelScene.levelData.gems.list));
 		Assert.Equal(19, LevelScene.levelData.turnLeftCount);
@@ -242,7 +207,7 @@ public class TutorialSettingsTests : LevelTest
 	public void AFirstWinReportsTheLevelToTheLeaderboardOfTheSignedInPlayer()
 	{
 		// The player signs in to Play Games from the settings' leaderboard button.
-		ToMap();
+		BootToMap();
 		Click(Find("UI Root", "settingsBtn"));
 		Engine.Run(2);
 		Click(Window<SettingsWindowController>().transform.Find("_topBtn").gameObject);
@@ -266,7 +231,7 @@ public class TutorialSettingsTests : LevelTest
 		PlayLevel(9);
 		for (int i = 0; i < 7; i++)
 			LevelScene.levelData.IncrementColorCollection(ColorLibrary.instance.GetItem(1));
-		Drag(Cell(6, 2), Cell(7, 2));
+		Touch(Cell(6, 2), Cell(7, 2));
 		Assert.True(Engine.RunUntil(() => LevelScene.playDone, 30), "the level did not end");
 		Engine.Run(2);
 		Assert.NotNull(Window<LevelWinWindowController>());
