@@ -77,7 +77,7 @@ public class AdditionalMovesWindowController : WindowController
         this.levelData = levelData;
 
         // A null boost means extra moves; LoadMarketItem then picks the library item flagged for
-        // turns after a loss.
+        // turns after a loss, or the timer skip on a time level.
         isTurn = boostItem == null;
 
         if (boostItem != null)
@@ -226,7 +226,7 @@ public class AdditionalMovesWindowController : WindowController
         {
             foreach (var item in BoostLibrary.instance.items)
             {
-                if (item.isAdditionalTurnsAfterLose)
+                if (levelData.levelLib.restriction.isTurnType ? item.isAdditionalTurnsAfterLose : item.isTimerSkip)
                 {
                     boostItem = item;
                     break;

@@ -203,7 +203,7 @@ public class FreeMovesWindowController : WindowController
 		{
 			if(_isTurn)
 			{
-				if (boost.isAdditionalTurnsAfterLose)
+				if (_levelData.levelLib.restriction.isTurnType ? boost.isAdditionalTurnsAfterLose : boost.isTimerSkip)
 				{
 					_boostItem = boost;
 					break;

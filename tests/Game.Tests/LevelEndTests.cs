@@ -151,6 +151,26 @@ public class LevelEndTests : LevelTest
 	}
 
 	[Fact]
+	public void OnATimeLevelOutOfTimeTheOfferSellsExtraSecondsAndPlayGoesOn()
+	{
+		PlayLevel(8);
+		SetMoney(100);
+		Level.SetCounterToZero();   // the clock has run down
+		Touch(Cell(6, 0), Cell(6, 1));
+		Assert.True(Engine.RunUntil(() => Window<AdditionalMovesWindowController>()?.IsOpened() == true, 30), "no offer");
+		var window = Window<AdditionalMovesWindowController>();
+		Assert.Equal(("9", "+15"), (Label(window.name, "buyLabel"), Label(window.name, "buyCountLabel")));   // the timer skip
+		Press(Find(window.name, "buyBtn"));
+		Engine.RunFor(0.5f);
+		Assert.Equal(91, UserData.instance.money.GetCount("currency"));
+		Assert.InRange(Level.GetLeftTime(PFExtension.GetTimestamp()), 14, 15);
+		Assert.Null(Window<AdditionalMovesWindowController>());
+		Assert.False(LevelScene.playDone);
+		Touch(Cell(6, 0), Cell(6, 1));
+		Assert.False(PlayPanel.instance.interactionAllowed, "no swap started");
+	}
+
+	[Fact]
 	public void WithoutTheMoneyForExtraMovesNothingIsBoughtAndTheBankOpens()
 	{
 		PlayLevel(9);
