@@ -722,6 +722,8 @@ public class MessageUI : BaseUI
             {
                 Debug.Log("FINAL = " + notificationMessage);
                 WindowsManager.instance.ShowLoading();
+                RequestVirality.GiveLife(friendID, null);
+                PlatformCurrent.Notification(notificationMessage, new[] { friendID }, OnNotificationDone);
             }; 
             string message =  LocaleManager.instance.GetItem("request-confirm").Replace("{text}", notificationMessage); 
             
@@ -729,7 +731,7 @@ public class MessageUI : BaseUI
         }
     }
 
-    private void OnNotificationDone(string response)
+    private void OnNotificationDone(List<SocialResponse> response)
     {
         WindowsManager.instance.HideLoading(true);
     }

@@ -138,7 +138,7 @@ public class SocialTests : BootTest
 	bool Received(string action) => server.ReceivedRequests.Any(r => r.Fields.GetValueOrDefault("action") == action);
 
 	[Fact]
-	public void ALifeAskedOfAFriendReachesTheirInboxAndAcceptingItGivesThemALife()
+	public void ALifeAskedOfAFriendReachesTheirInboxAndAcceptingItGivesThemALifeAndOneBack()
 	{
 		SignInMariaAfterSergei();
 		OpenFriends();
@@ -156,6 +156,22 @@ public class SocialTests : BootTest
 		Assert.Equal(1, UserData.instance.lifeAcceptCount);
 		Assert.True(Engine.RunUntil(() => Received("accept"), 10), "the server was not told");
 		Assert.True(Engine.RunUntil(() => Window<MessageController>() == null, 5), "the gift stayed in the inbox");
+
+		// He sends her one back, as the accept offers; his screen is his again once the network answers.
+		Click(Child(Window<ConfirmWindowController>(), "confirmButton"));
+		Assert.True(Engine.RunUntil(() => VkJavaStandIn.Notifications.Count > 1, 10), "no gift on the network");
+		Assert.Equal("Sergei sent you a life", VkJavaStandIn.Notifications[1].Text);
+		Assert.True(Engine.RunUntil(() => Window<LoadingWindowController>() == null, 5), "the loading cover stayed");
+		Assert.Equal(LayerMaskExtensions.Create("UI").value, Window<UICamera>().eventReceiverMask.value);
+
+		// Maria, a life down, finds it in her gifts.
+		SignIn("vk", "210001");
+		UserData.instance.life.ChangeCount(-1);
+		MessageController back = Assert.Single(OpenInbox(1));
+		Assert.Equal("Sergei Volkov", Child(back, "userName").GetComponent<UILabel>().text);
+		Assert.Equal("Sent by:", Child(back, "actionLabel").GetComponent<UILabel>().text);
+		Click(Child(back, "acceptBtn"));
+		Assert.Equal(5, UserData.instance.life.count);
 	}
 
 	[Fact]
