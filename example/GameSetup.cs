@@ -28,14 +28,24 @@ public static class GameSetup
 		Application.LoadLevel("LoadScene");
 	}
 
-	// The field of that name on the components of g, or of its child at the path before the last '/'.
+	// The field of that name on the components of g, or of its child at the path before the last '/'; "field.member" is
+	// a member of a serialized struct field, as Unity's property path names it.
 	static void SetField(GameObject g, string path, Func<Type, object> value)
 	{
 		int slash = path.LastIndexOf('/');
 		GameObject owner = slash < 0 ? g : g.transform.Find(path.Substring(0, slash)).gameObject;
+		string[] names = path.Substring(slash + 1).Split('.');
 		foreach (Component c in owner.GetComponents<Component>())
-			if (c.GetType().GetField(path.Substring(slash + 1), BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic) is FieldInfo f)
-				f.SetValue(c, value(f.FieldType));
+			if (c.GetType().GetField(names[0], BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic) is FieldInfo f)
+				f.SetValue(c, names.Length == 1 ? value(f.FieldType) : Member(f.GetValue(c), names[1], value));
+	}
+
+	// The (boxed) struct with its member of that name set.
+	static object Member(object owner, string name, Func<Type, object> value)
+	{
+		FieldInfo m = owner.GetType().GetField(name);
+		m.SetValue(owner, value(m.FieldType));
+		return owner;
 	}
 
 	// The children of g at these paths as a value of the field's type: one child (or its component), or a list or array.

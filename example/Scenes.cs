@@ -30,7 +30,7 @@ public sealed class Obj
 	/// <summary>A serialized reference to a prefab asset: the object registered under that prefab path (or its component of
 	/// the field's type). "a/b/field" is the field of a component on the child "a/b".</summary>
 	public Obj Ref(string field, string prefab) { Refs.Add((field, prefab)); return this; }
-	/// <summary>A serialized value set in the inspector ("a/b/field" as for Ref).</summary>
+	/// <summary>A serialized value set in the inspector ("a/b/field" as for Ref; "field.member" a member of a struct field).</summary>
 	public Obj Set(string field, object value) { Values.Add((field, value)); return this; }
 	/// <summary>A serialized reference to this object's children at these paths: one, or a list or array of them.</summary>
 	public Obj Link(string field, params string[] children) { Links.Add((field, children)); return this; }
@@ -284,8 +284,12 @@ public static class Scenes
 		O("Windows/WindowAuth", typeof(AuthWindowController), typeof(WindowAnimationFade), typeof(UIPanel)),
 		O("Windows/WindowAuth2", typeof(Auth2WindowController), typeof(WindowAnimationFade), typeof(UIPanel)),
 		O("Windows/WindowAuth3", typeof(AuthWindowController), typeof(WindowAnimationFade), typeof(UIPanel)),
+		// The game's group on each network (a page on Facebook) and its page: ids the code can't know, as placeholders.
 		O("Windows/WindowSettings", typeof(SettingsWindowController), typeof(WindowAnimationFade), typeof(UIPanel)).Child("_soundTriger", typeof(UISprite)).Child("_musicTriger", typeof(UISprite))
-			.Child("_joinGroupAuth/Label", typeof(UILabel)).Child("_joinGroupAuth/fb").Child("_joinGroupAuth/vk").Child("_joinGroupAuth/ok"),
+			.Child("_joinGroupAuth/Label", typeof(UILabel)).Child("_joinGroupAuth/fb").Child("_joinGroupAuth/vk").Child("_joinGroupAuth/ok")
+			.Set("_socialGroupId.FbSocialGroup", "YOUR_FB_PAGE_ID").Set("_socialGroupUrl.FbSocialGroupUrl", "https://www.facebook.com/YOUR_FB_PAGE_ID")
+			.Set("_socialGroupId.VkSocialGroup", "YOUR_VK_GROUP_ID").Set("_socialGroupUrl.VkSocialGroupUrl", "https://vk.com/YOUR_VK_GROUP_ID")
+			.Set("_socialGroupId.OkSocialGroup", "YOUR_OK_GROUP_ID").Set("_socialGroupUrl.OkSocialGroupUrl", "https://ok.ru/group/YOUR_OK_GROUP_ID"),
 		// The win window's result panels stay hidden until the friends' results pick one (the best shows the top three).
 		O("Windows/WindowLevelWin", typeof(LevelWinWindowController), typeof(WindowAnimationFade), typeof(UIPanel))
 			.Child("bestPanel/Gold", typeof(FriendScorePanel)).Child("bestPanel/Silver", typeof(FriendScorePanel)).Child("bestPanel/Bronze", typeof(FriendScorePanel))
@@ -321,8 +325,10 @@ public static class Scenes
 		O("Windows/WindowAskBoost", typeof(AskBoostWindowController), typeof(WindowAnimationFade), typeof(UIPanel)),
 		O("Windows/WindowSpell", typeof(SpellWindowController)),
 		O("Windows/WindowOpenTale", typeof(OpenTaleController), typeof(WindowAnimationFade), typeof(UIPanel)),
-		// The rating window: five stars named by their mark, each with the gold star it lights; its buttons' controller.
+		// The rating window: five stars named by their mark, each with the gold star it lights; its buttons' controller; the
+		// game's store page.
 		O("Windows/WindowRateApp", typeof(RateAppWindowController), typeof(RateAppButtonsConroller), typeof(WindowAnimationFade), typeof(UIPanel))
+			.Set("rateSetting.AndroidAppLink", "com.garmerel.fairytale")
 			.Child("starsController/1/empty_star/gold_star", typeof(TweenAlpha)).Child("starsController/2/empty_star/gold_star", typeof(TweenAlpha))
 			.Child("starsController/3/empty_star/gold_star", typeof(TweenAlpha)).Child("starsController/4/empty_star/gold_star", typeof(TweenAlpha))
 			.Child("starsController/5/empty_star/gold_star", typeof(TweenAlpha)).Child("starsController", typeof(RateAppStarsController))
@@ -353,9 +359,11 @@ public static class Scenes
 		O("Windows/WindowPopup", typeof(WindowPopupController)),
 		O("Windows/WindowCloud", typeof(CloudWindowController), typeof(WindowAnimationFade), typeof(UIPanel)),
 		O("Windows/WindowReturnFriend", typeof(ReturnFriendWindowController), typeof(WindowAnimationFade), typeof(UIPanel)),
-		// Each group button: its label and the tick of a member.
+		// Each group button: its label and the tick of a member; the two VK groups and their pages (placeholder ids).
 		O("Windows/WindowJoinGroups", typeof(JoinGroupsController), typeof(WindowAnimationFade), typeof(UIPanel)).Child("_joinVkGroupBtn/Label", typeof(UILabel)).Child("_joinVkGroupBtn/Tick")
-			.Child("_joinFairytaleGroupBtn/Label", typeof(UILabel)).Child("_joinFairytaleGroupBtn/Tick").Off("_joinVkGroupBtn/Tick").Off("_joinFairytaleGroupBtn/Tick"),
+			.Child("_joinFairytaleGroupBtn/Label", typeof(UILabel)).Child("_joinFairytaleGroupBtn/Tick").Off("_joinVkGroupBtn/Tick").Off("_joinFairytaleGroupBtn/Tick")
+			.Set("_socialGroupId.idGroupGameVk", "YOUR_VK_GROUP_ID").Set("_socialGroupUrl.urlGroupGameVk", "https://vk.com/YOUR_VK_GROUP_ID")
+			.Set("_socialGroupId.idGroupGameFairytale", "YOUR_VK_FAIRYTALE_GROUP_ID").Set("_socialGroupUrl.urlGroupGameFairytale", "https://vk.com/YOUR_VK_FAIRYTALE_GROUP_ID"),
 		// A toggle panel per layout (the window turns on the one for the screen).
 		O("Windows/WindowNotification", typeof(NotificationWindowController), typeof(WindowAnimationFade), typeof(UIPanel))
 			.Child("uiLandscape", typeof(NotificationPanel)).Child("uiPortrait", typeof(NotificationPanel)),

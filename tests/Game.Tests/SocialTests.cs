@@ -70,6 +70,39 @@ public class SocialTests : BootTest
 	}
 
 	[Fact]
+	public void JoinGroupInTheSettingsOpensTheNetworksGroupPageAndTheMembershipCheckNamesThatGroup()
+	{
+		Boot();
+		// OK: the group's page opens; the player joins there, and the check on return to the game finds them in it.
+		SignIn("ok", "570000000001");
+		WindowsManager.instance.ShowSettings();   // as the map's settings button opens it
+		Engine.Run(2);
+		var settings = Window<SettingsWindowController>();
+		Click(Child(settings, "_joinGroupBtn"));
+		Assert.Equal("https://ok.ru/group/YOUR_OK_GROUP_ID", Engine.LastOpenedUrl);
+		SocialStandIn.JoinGroup(SocialStandIn.User("ok", "570000000001"), "YOUR_OK_GROUP_ID");
+		Engine.SendApplicationPause(false);
+		Assert.True(Engine.RunUntil(() => Child(settings, "_joinGroupAuth/Label").GetComponent<UILabel>().text == "Open the group", 10), "not found in the group");
+
+		// VK: the groups window, whose check finds the player in the fairy-tale group only; Join joins the game's group
+		// on the network, and the second tap opens its page.
+		SignIn("vk", "210001");
+		SocialStandIn.JoinGroup(SocialStandIn.User("vk", "210001"), "YOUR_VK_FAIRYTALE_GROUP_ID");
+		WindowsManager.instance.ShowSettings();
+		Engine.Run(2);
+		Click(Child(Window<SettingsWindowController>(), "_joinGroupBtn"));
+		Engine.Run(2);
+		var groups = Window<JoinGroupsController>();
+		Assert.True(Engine.RunUntil(() => Child(groups, "_joinVkGroupBtn/Label").GetComponent<UILabel>().text == "Join the group", 10), "not checked");
+		Assert.True(Child(groups, "_joinFairytaleGroupBtn/Tick").activeSelf);
+		Click(Child(groups, "_joinVkGroupBtn"));
+		Assert.True(Engine.RunUntil(() => Child(groups, "_joinVkGroupBtn/Tick").activeSelf, 10), "not joined");
+		Assert.Equal(new[] { "YOUR_VK_FAIRYTALE_GROUP_ID", "YOUR_VK_GROUP_ID" }, SocialStandIn.User("vk", "210001")["groups"].ToObject<string[]>());
+		Click(Child(groups, "_joinVkGroupBtn"));
+		Assert.Equal("https://vk.com/YOUR_VK_GROUP_ID", Engine.LastOpenedUrl);
+	}
+
+	[Fact]
 	public void ASecondSignInWithAnotherAccountSwitchesTheUserDataAndAFailedOneKeepsTheAccount()
 	{
 		Boot();

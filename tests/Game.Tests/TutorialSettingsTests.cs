@@ -165,7 +165,7 @@ public class TutorialSettingsTests : LevelTest
 		Engine.RunFor(2);
 		Press(Rating("buttonsView/rateButton"));
 		Engine.RunFor(1);
-		Assert.StartsWith("market://details?id=", Engine.LastOpenedUrl);
+		Assert.Equal("market://details?id=com.garmerel.fairytale", Engine.LastOpenedUrl);
 		Assert.Null(Window<RateAppWindowController>());
 		Assert.True(UserData.instance.appRateDone);
 		BootToStart();

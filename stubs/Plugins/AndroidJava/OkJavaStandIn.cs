@@ -92,7 +92,7 @@ public class OkJavaStandIn : IJavaClassStandIn
 		var p = new Dictionary<string, string>();
 		for (int i = 0; i + 1 < param.Length; i += 2)
 			p[param[i]] = param[i + 1];
-		if (_session == null || apiMethod != "group.getUserGroupsByIds")
+		if (_session == null || apiMethod != "group.getUserGroupsByIds" || string.IsNullOrEmpty(p["group_id"]))
 			return "ERROR";
 		var result = new JArray();
 		foreach (var uid in p["uids"].Split(','))

@@ -136,6 +136,8 @@ public class VkJavaStandIn : IJavaClassStandIn
 			return Error(5, "User authorization failed");
 		switch (requestName)
 		{
+			case "groups.isMember" or "groups.join" when string.IsNullOrEmpty(p["group_id"]):
+				return Error(100, "One of the parameters specified was missing or invalid: group_id is undefined");
 			case "groups.isMember":
 				string userId;
 				var user = p.TryGetValue("user_id", out userId) ? SocialStandIn.User("vk", userId) : _session;

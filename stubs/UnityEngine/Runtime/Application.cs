@@ -25,7 +25,7 @@ namespace UnityEngine
 		public static string dataPath => AppContext.BaseDirectory.TrimEnd('/', '\\');
 		public static RuntimePlatform platform { get; set; } = RuntimePlatform.Android;
 		public static string version { get; set; } = "1.0.0";
-		public static string identifier { get; set; } = "com.example.game";
+		public static string identifier { get; set; } = "com.garmerel.fairytale";
 		public static string productName { get; set; } = "Game";
 		public static SystemLanguage systemLanguage { get; set; } = SystemLanguage.English;
 		public static string loadedLevelName => Engine.loadedScene;
