@@ -61,6 +61,12 @@ public class Main : MonoBehaviour
 	private void Sync()
 	{
 		Debug.Log("Main: sync " + SettingsManager.GetSettingValue(SettingsManager.SETTINGS.platform));
+		// Offline the server sends nothing and never answers (Server.SendRequest): the game goes on on the local data.
+		if (!DeviceInfo.IsNetworkAvailable())
+		{
+			OnSyncFail(false);
+			return;
+		}
 		PlatformCurrent.Sync(OnSyncSuccess, OnSyncFail);
 	}
 

@@ -192,10 +192,12 @@ public class DebugHudTests : LevelTest
 		BootToStart();
 		string file = Application.persistentDataPath + "/LogTable.bin";
 
-		// The network drops; the player leaves the app: IxbeTro logs the user and tries to send.
+		// The network drops; the player leaves the app: IxbeTro logs the user and, offline, keeps it in its file unsent.
 		UseServer(false);
+		log.Clear();
 		Engine.SendApplicationPause(true);
 		Assert.True(Engine.RunUntil(() => File.Exists(file) && File.ReadAllText(file).Contains("log_user"), 10), "no usage log file");
+		Assert.DoesNotContain(log, l => l.StartsWith("Log send request"));
 
 		// The system ends the paused app (no quit message); the next start is online again.
 		Engine.Reset();

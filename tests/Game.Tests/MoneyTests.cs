@@ -137,6 +137,17 @@ public class MoneyTests : BootTest
 	}
 
 	[Fact]
+	public void WithTheServerGoneTheBankClosesToTheNoInternetAlert()
+	{
+		BootToMap();
+		UseServer(false);
+		Click(Find("UI Root", "moneyBtn"));
+		Engine.Run(2);
+		Assert.Null(Window<WindowBankController>());
+		Assert.Equal("Please check your internet connection and try again.", Child(Window<AlertWindowController>(), "textLabel").GetComponent<UILabel>().text);
+	}
+
+	[Fact]
 	public void AStorePaymentStillNeedsAValidReceiptSoWithoutTheKeyNothingIsCredited()
 	{
 		BootToMap();

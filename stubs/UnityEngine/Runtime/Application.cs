@@ -1,6 +1,7 @@
 // Stand-in for Unity's Application, Time, Screen, SystemInfo, Input, LocationService and Debug (values a host or test may set).
 using System;
 using System.IO;
+using System.Net.Sockets;
 using System.Security.Cryptography;
 using System.Text;
 
@@ -14,6 +15,7 @@ namespace UnityEngine
 	public enum TouchPhase { Began, Moved, Ended, Canceled }
 	public enum KeyCode { P = 112, LeftShift = 304, RightControl = 305, LeftControl = 306, LeftAlt = 308 }
 	public enum LocationServiceStatus { Stopped, Initializing, Running, Failed }
+	public enum NetworkReachability { NotReachable, ReachableViaCarrierDataNetwork, ReachableViaLocalAreaNetwork }
 
 	public static class Application
 	{
@@ -34,6 +36,21 @@ namespace UnityEngine
 		{
 			Engine.LastOpenedUrl = url;
 			Debug.Log("Application.OpenURL: " + url);
+		}
+
+		// The network this machine gives the game, read now: reachable (as over Wi-Fi) when the game server setting
+		// (GAME_SERVER) takes a TCP connection within 200 ms. The connection is reset at once, leaving no socket waiting.
+		public static NetworkReachability internetReachability
+		{
+			get
+			{
+				string server = Environment.GetEnvironmentVariable("GAME_SERVER");
+				if (string.IsNullOrEmpty(server)) return NetworkReachability.NotReachable;
+				var uri = new Uri(server);
+				using (var client = new TcpClient { LingerState = new LingerOption(true, 0) })
+					try { return client.ConnectAsync(uri.Host, uri.Port).Wait(200) ? NetworkReachability.ReachableViaLocalAreaNetwork : NetworkReachability.NotReachable; }
+					catch (AggregateException) { return NetworkReachability.NotReachable; }
+			}
 		}
 
 		// Unity keeps one handler here; a second call replaces the first.

@@ -9,12 +9,11 @@ namespace Garmerel.Native.Crossplatform
 	public static class DeviceInfo
 	{
 		/// <summary>
-		/// The engine stands on a host with network; a server that cannot be reached shows up as a
-		/// failed request instead.
+		/// Asks the engine whether the device reaches the network now.
 		/// </summary>
 		public static bool IsNetworkAvailable()
 		{
-			return true;
+			return Application.internetReachability != NetworkReachability.NotReachable;
 		}
 
 		public static string BundleVersion
@@ -41,16 +40,20 @@ namespace Garmerel.Native.Crossplatform
 		}
 
 		/// <summary>
-		/// The Android connection type: 1 is Wi-Fi.
+		/// The Android connection type: 1 is Wi-Fi, 0 mobile, -1 none.
 		/// </summary>
 		public static int NetworkType
 		{
-			get { return 1; }
+			get
+			{
+				NetworkReachability reachability = Application.internetReachability;
+				return reachability == NetworkReachability.ReachableViaLocalAreaNetwork ? 1 : reachability == NetworkReachability.ReachableViaCarrierDataNetwork ? 0 : -1;
+			}
 		}
 
 		public static bool isWiFiConnected
 		{
-			get { return IsNetworkAvailable(); }
+			get { return Application.internetReachability == NetworkReachability.ReachableViaLocalAreaNetwork; }
 		}
 
 		/// <summary>
