@@ -61,7 +61,14 @@ public class Main : MonoBehaviour
 	private void Sync()
 	{
 		Debug.Log("Main: sync " + SettingsManager.GetSettingValue(SettingsManager.SETTINGS.platform));
-		PlatformCurrent.Sync(OnSyncSuccess, OnSyncFail);
+		// The sync sends the referral flag from memory: the device's copy is loaded first. A signed-in account signs in again
+		// (PlatformBase: login on the session the SDK keeps, profile, friends, then the sync); a guest syncs.
+		if (UserData.HasLocalCopy())
+			UserData.instance.LoadFromSave();
+		if (SettingsManager.GetSettingValue(SettingsManager.SETTINGS.isSynchronized) == "true")
+			PlatformCurrent.SignIn(OnSyncSuccess, OnSyncFail);
+		else
+			PlatformCurrent.Sync(OnSyncSuccess, OnSyncFail);
 	}
 
 	private void OnSyncSuccess(bool profileChange, string platform)
@@ -85,6 +92,8 @@ public class Main : MonoBehaviour
 
 	private void ShowStart()
 	{
+		// The sign-in's profile step (VKSDK/OKSDK.GetMe) blocked saving on pause.
+		saveBlock = false;
 		ContentHelper.instance.Init();
 		// The store's products come from the bank library, loaded by now; the store answers later, so the bank
 		// finds it ready when the player opens it.

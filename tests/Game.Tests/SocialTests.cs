@@ -14,9 +14,9 @@ public class SocialTests : BootTest
 		// This device's cloud saves (Google Play saved games) in its own folder.
 		Environment.SetEnvironmentVariable("GPG_SAVES_DIR", Path.Combine(dataPath, "cloud"));
 		SocialStandIn.Reset();
-		VKSDK.isInit = false;
 		FriendsManager.Clear();
 		FriendsManager.appFriendsList.Clear();
+		FriendsManager.appFriendsForSync.Clear();
 		// Nothing listens to the user's events yet (a map of an earlier run would open the inbox on its count).
 		UserData.instance.onMessageCountChange = null;
 		UserData.instance.onLifesAcceptChange = null;
@@ -262,5 +262,32 @@ public class SocialTests : BootTest
 		Assert.True(Engine.RunUntil(() => VkJavaStandIn.WallPosts.Count > 0, 10), "not shared");
 		Assert.Equal("I have opened a new tale!", Assert.Single(VkJavaStandIn.WallPosts).Text);
 		Assert.True(Engine.RunUntil(() => Application.loadedLevelName == "MapScene" && MapScene.currentZoneID == 2, 20), "no map of the tale");
+	}
+
+	[Fact]
+	public void ASignedInPlayerWhoRestartsKeepsNameAndFriendsOnTheServerAndIsNotPaidTheReferralBonusAgain()
+	{
+		// Sergei (vk 210002, not the network's first user) has won level 1 and takes the referral bonus on the bonus scene.
+		Boot();
+		SignIn("vk", "210002");
+		UserData.instance.levelStatistics.AddCompletionResult(LevelLibrary.instance.GetItem(1), 1200);
+		UserData.instance.appRateDone = UserData.instance.shareFriendsDone = true;
+		SceneManager.instance.ShowBonus();
+		Assert.True(Engine.RunUntil(() => Window<BonusPanel>() != null, 10), "no bonus scene");
+		Engine.Run(2);
+		UIEventListener.Get(Child(Window<BonusPanel>(), "_rewardBtn")).onPress(null, true);
+		Assert.True(Engine.RunUntil(() => (string)server.GetUser("vk", "210002")["PromptReferalLevel"] == "1", 10), "not synced");
+
+		// Restarted, on the session VK keeps: his name and his friend who plays stay on the server, the bonus stays taken.
+		Boot();
+		JObject user = server.GetUser("vk", "210002");
+		Assert.Equal(new[] { "Sergei", "210001", "1" }, new[] { (string)user["FirstName"], string.Join(",", user["AppFriends"]), (string)user["PromptReferalLevel"] });
+		Assert.False(UserData.instance.bulbulyatorActive);
+
+		// Oleg (ok 570000000002) signs in on this device and restarts, on the session OK keeps.
+		SignIn("ok", "570000000002");
+		Boot();
+		user = server.GetUser("ok", "570000000002");
+		Assert.Equal(new[] { "Oleg", "570000000001" }, new[] { (string)user["FirstName"], string.Join(",", user["AppFriends"]) });
 	}
 }

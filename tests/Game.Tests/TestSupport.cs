@@ -113,11 +113,13 @@ public abstract class BootTest : GameTest
 		Garmerel.Native.Crossplatform.SharedPrefs.UniqueId = null;
 		UserData.instance.Init();
 		UserData.instance.lastTale = Main.messageShowCount = 0;   // kept in memory for one run only
+		UserData.instance.firstName = UserData.instance.lastName = null;   // so are the names a sign-in gave
 		Garmerel.Native.Crossplatform.Cloud.CloudDelegate.RemoveAllListiners();
 		// HomeIcon's Java class goes with the process, and with it the receiver object it made.
 		typeof(HomeIcon).GetField("javaClass", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
 		// So does AppsFlyerHelper's start, which reads the device id kept on the device (else the sync sends none).
 		typeof(AppsFlyerHelper).GetField("_isInited", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, false);
+		VKSDK.isInit = false;   // and the VK SDK's start (the session it keeps stays on the device)
 		log.Clear();
 		Application.logMessageReceived += (text, stack, type) => log.Add(text);
 		GameSetup.Install();

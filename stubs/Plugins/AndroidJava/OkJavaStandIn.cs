@@ -37,7 +37,7 @@ public class OkJavaStandIn : IJavaClassStandIn
 		switch (method)
 		{
 			case "Login":
-				_session = SocialStandIn.CurrentUser("ok");
+				_session = SocialStandIn.LogIn("ok");
 				if (_session != null)
 					Send("SetIsInitVK", "TRUE");
 				Send("OnLoginDone", _session != null ? "READY" : "ERROR");
@@ -46,6 +46,7 @@ public class OkJavaStandIn : IJavaClassStandIn
 				return _session != null;
 			case "Logout":
 				_session = null;
+				SocialStandIn.LogOut("ok");
 				return null;
 			case "GetMe":
 				Send("OnGetMeDone", _session == null ? "ERROR" : SocialStandIn.Filter(UserJson(_session), (string)args[0], "uid").ToString(Formatting.None));

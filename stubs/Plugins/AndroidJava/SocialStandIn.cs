@@ -45,6 +45,25 @@ public static class SocialStandIn
 		return User(network, id);
 	}
 
+	static string SessionFile(string network) => Path.Combine(UnityEngine.Application.persistentDataPath, network + ".session");
+
+	/// <summary>A sign-in as the network's SDK makes it: with its session kept on the device no dialog opens; else the user who signs
+	/// in on the network's page, whose session is then kept on the device (null: nobody signed in).</summary>
+	public static JObject LogIn(string network)
+	{
+		string file = SessionFile(network);
+		var user = File.Exists(file) ? User(network, File.ReadAllText(file)) : CurrentUser(network);
+		if (user != null)
+			File.WriteAllText(file, (string)user["id"]);
+		return user;
+	}
+
+	/// <summary>A log-out: the session kept on the device is gone.</summary>
+	public static void LogOut(string network)
+	{
+		File.Delete(SessionFile(network));
+	}
+
 	public static JObject User(string network, string id)
 	{
 		var users = Data[network]?["users"];

@@ -51,7 +51,7 @@ public class VkJavaStandIn : IJavaClassStandIn
 		switch (method)
 		{
 			case "Login":
-				_session = SocialStandIn.CurrentUser("vk");
+				_session = SocialStandIn.LogIn("vk");
 				if (_session != null)
 					Send("SetIsInitVK", "TRUE");
 				Send("OnLoginDone", _session != null ? "READY" : "ERROR");
@@ -60,6 +60,7 @@ public class VkJavaStandIn : IJavaClassStandIn
 				return _session != null;
 			case "Logout":
 				_session = null;
+				SocialStandIn.LogOut("vk");
 				return null;
 			case "GetMe":
 				Send("OnGetMeDone", _session == null ? "ERROR"
