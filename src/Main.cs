@@ -61,13 +61,17 @@ public class Main : MonoBehaviour
 	private void Sync()
 	{
 		Debug.Log("Main: sync " + SettingsManager.GetSettingValue(SettingsManager.SETTINGS.platform));
+		// The sync sends the referral flag from memory: the device's copy is loaded first. A signed-in account signs in again
+		// (PlatformBase: login on the session the SDK keeps, profile, friends, then the sync); a guest syncs.
+		if (UserData.HasLocalCopy())
+			UserData.instance.LoadFromSave();
 		// Offline the server sends nothing and never answers (Server.SendRequest): the game goes on on the local data.
 		if (!DeviceInfo.IsNetworkAvailable())
-		{
 			OnSyncFail(false);
-			return;
-		}
-		PlatformCurrent.Sync(OnSyncSuccess, OnSyncFail);
+		else if (SettingsManager.GetSettingValue(SettingsManager.SETTINGS.isSynchronized) == "true")
+			PlatformCurrent.SignIn(OnSyncSuccess, OnSyncFail);
+		else
+			PlatformCurrent.Sync(OnSyncSuccess, OnSyncFail);
 	}
 
 	private void OnSyncSuccess(bool profileChange, string platform)
@@ -91,6 +95,8 @@ public class Main : MonoBehaviour
 
 	private void ShowStart()
 	{
+		// The sign-in's profile step (VKSDK/OKSDK.GetMe) blocked saving on pause.
+		saveBlock = false;
 		ContentHelper.instance.Init();
 		// The store's products come from the bank library, loaded by now; the store answers later, so the bank
 		// finds it ready when the player opens it.

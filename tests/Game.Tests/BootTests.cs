@@ -29,9 +29,12 @@ public class BootTests : BootTest
 		UseServer(true);
 		BootToStart();
 		LevelLibrary synced = LevelLibrary.instance;
+		UserData.instance.levelStatistics.AddCompletionResult(LevelLibrary.instance.GetItem(1), 1200);
+		UserData.instance.Save();
 		UseServer(false);
 		BootToStart();
 		Assert.Contains(log, l => l.StartsWith("Main: sync failed, offline"));
+		Assert.NotNull(UserData.instance.levelStatistics.GetStatistics(1));   // the player's data kept on the device
 		// The library kept on the device from the first boot was loaded again.
 		Assert.NotSame(synced, LevelLibrary.instance);
 		Assert.NotNull(LevelLibrary.instance.GetItem(1));
