@@ -366,11 +366,15 @@ public static class Scenes
 		O("Windows/WindowBank/WindowBank", typeof(WindowBankController), typeof(WindowAnimationFade), typeof(UIPanel))
 			.Child("uiLandscape", typeof(WindowBankUi)).Child("uiPortrait", typeof(WindowBankUi)).Off("uiLandscape").Off("uiPortrait"),
 		O("Windows/WindowBank/WindowBankItem", typeof(BankItemController)),
-		// The event's content: a copy of the level row prefab (itemPrototype) per level of the event's zone.
+		// The event's content: a copy of the level row prefab (itemPrototype) per level of the event's zone, and of the drop
+		// prefab (icon and count) per boost of its reward, as the reward window lists them too.
 		O("Windows/WindowIntegration", typeof(WindowIntegrationController), typeof(WindowAnimationFade), typeof(UIPanel))
-			.Child("_content/_infoPanel", typeof(WindowIntegrationInfoPanel)).Ref("_content/itemPrototype", "Windows/WindowIntegrationLevel"),
+			.Child("_content/_infoPanel", typeof(WindowIntegrationInfoPanel)).Ref("_content/itemPrototype", "Windows/WindowIntegrationLevel")
+			.Ref("_content/_integrationDropPrefab", "Windows/WindowIntegrationDrop"),
 		O("Windows/WindowIntegrationLevel", typeof(IntegrationLevelController)),
-		O("Windows/WindowIntegrationReward", typeof(IntegrationRewardController), typeof(WindowAnimationFade), typeof(UIPanel)),
+		O("Windows/WindowIntegrationDrop").Child("icon", typeof(UISprite)).Child("count", typeof(UILabel)),
+		O("Windows/WindowIntegrationReward", typeof(IntegrationRewardController), typeof(WindowAnimationFade), typeof(UIPanel))
+			.Ref("_boostPrefab", "Windows/WindowIntegrationDrop"),
 		O("Windows/WindowTest", typeof(PromoWindowController)),
 		// The debug HUD's widgets (HUDNode.widgetPrefab).
 		O("HUD/ConsoleWidget", typeof(ConsoleWidget)),

@@ -59,7 +59,7 @@ public class LibraryTests : ServerTest
 		Assert.Same(first, levels.FindLevel(LevelLibItem.TYPE_USUAL, 1));
 		Assert.Equal(101, levels.FindLevel("adv", 1).id);
 		Assert.Same(levels.GetItem(2), levels.GetNextAvailableLevel(first));
-		Assert.Null(levels.GetNextAvailableLevel(levels.GetItem(10)));
+		Assert.Null(levels.GetNextAvailableLevel(levels.GetItem(24)));
 
 		// The zone's last map level; the next one opens the next zone (NextZoneButtonController, MapUI).
 		LevelLibItem lastOfZone1 = ZoneLibrary.instance.FindMaxLevelOfZone(1);

@@ -33,23 +33,6 @@ public class MapTests : BootTest
 	static void WaitForMap() => Assert.True(Engine.RunUntil(() => Application.loadedLevelName == "MapScene" && Pillows.Length > 0
 		&& !SceneManager.instance.SplashVisible(), 20), "no map");
 
-	/// <summary>The map's pillows, also those out of view (MapScene hides them).</summary>
-	static Pillow[] Pillows => GameObject.Find("MapScene")?.transform.Find("PillowsAndDots/Pillows").GetComponentsInChildren<Pillow>(true) ?? new Pillow[0];
-
-	static Pillow PillowOf(int level) => Pillows.Single(p => p.level.id == level);
-
-	/// <summary>A tap on the map as NGUI sends it when no widget is hit (UICamera.fallThrough gets OnClick): the camera is
-	/// scrolled over the target first, and the tap lands on its centre.</summary>
-	static void Tap(Transform target)
-	{
-		Transform cam = tk2dCamera.Instance.transform;
-		cam.position = new Vector3(target.position.x, target.position.y, cam.position.z);
-		Engine.Step();
-		Input.mousePosition = cam.GetComponent<Camera>().WorldToScreenPoint(target.position);
-		UICamera.fallThrough.SendMessage("OnClick");
-		Engine.Run(2);
-	}
-
 	static string Label(Component owner, string field) => owner.transform.Find(field).GetComponent<UILabel>().text;
 
 	static int Coins => UserData.instance.money.GetCount(CurrencyLibrary.instance.GetItem(2));
@@ -122,9 +105,9 @@ public class MapTests : BootTest
 		Assert.Equal("MapScene", Application.loadedLevelName);
 
 		// The zone of the under-construction trigger level, as the tales book or the next-zone button opens it.
-		SceneManager.instance.ShowMap(3);
-		Assert.True(Engine.RunUntil(() => Pillows.Any(p => p.level.id == 10), 20), "no map of zone 3");
-		Tap(PillowOf(10).transform);
+		SceneManager.instance.ShowMap(4);
+		Assert.True(Engine.RunUntil(() => Pillows.Any(p => p.level.id == 21), 20), "no map of zone 4");
+		Tap(PillowOf(21).transform);
 		Assert.Equal("New levels are coming soon!", Label(Window<AlertWindowController>(), "textLabel"));
 	}
 
@@ -136,7 +119,7 @@ public class MapTests : BootTest
 		Click(Find("UI Root", "bookBtn"));
 		Assert.True(Engine.RunUntil(() => Application.loadedLevelName == "TalesScene" && !SceneManager.instance.SplashVisible(), 10), "no tales book");
 		Transform cards = Find("UI Root", "scrollView/Grid").transform;
-		Assert.Equal(new[] { "1", "2", "3" }, cards.Cast<Transform>().Select(c => c.name));
+		Assert.Equal(new[] { "1", "2", "3", "4" }, cards.Cast<Transform>().Select(c => c.name));
 		Assert.Equal("5/5", Label(cards.Find("1/landscapeUi"), "levelsLabel"));
 		Assert.Equal("???", Label(cards.Find("3/landscapeUi"), "levelsLabel"));
 		Click(cards.Find("1/landscapeUi/playBtn").gameObject);

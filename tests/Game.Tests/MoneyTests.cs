@@ -346,7 +346,7 @@ public class MoneyTests : BootTest
 	public void AnEventWonWithItsStarsPaysItsRewardOnceAndTheMapShowsIt()
 	{
 		BootToMap(4);
-		int money = Money;
+		int money = Money, crosses = Boosts(9);
 		Click(Window<IntegratioButtonController>().gameObject);
 		Engine.RunFor(0.5f);
 		Assert.NotNull(Window<WindowIntegrationController>());
@@ -363,13 +363,15 @@ public class MoneyTests : BootTest
 		Press(Child(Window<LevelWinWindowController>(), "closeBtn"));
 		Assert.True(Engine.RunUntil(() => Application.loadedLevelName == "MapScene" && Window<MapUI>() != null, 20), "no map");
 		Engine.RunFor(0.5f);
-		Assert.Equal(money + 50, Money);
+		Assert.Equal((money + 50, crosses + 1), (Money, Boosts(9)));
 		Assert.Contains("autumn_fair", ((string)Saved["integrations"]).Split(','));
-		Assert.NotNull(Window<IntegrationRewardController>());
+		// Its window lists the boost it paid, with its count.
+		Transform listed = Assert.Single(Child(Window<IntegrationRewardController>(), "_grid").transform.Cast<Transform>());
+		Assert.Equal((BoostLibrary.instance.GetItem(9).getSpriteName(), "1"), (listed.GetComponentInChildren<UISprite>().spriteName, listed.GetComponentInChildren<UILabel>().text));
 		// Its reward given, the event has no button on the map any more, and gives nothing again.
 		Assert.Null(Window<IntegratioButtonController>());
 		IntegrationsManager.Instance.SetCurrentIntegration("autumn_fair");
 		IntegrationsManager.Instance.TryGiveRewardForCurrentIntegration();
-		Assert.Equal(money + 50, Money);
+		Assert.Equal((money + 50, crosses + 1), (Money, Boosts(9)));
 	}
 }

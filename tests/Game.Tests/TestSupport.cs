@@ -148,6 +148,23 @@ public abstract class BootTest : GameTest
 
 	protected static GameObject Child(Component owner, string path) => owner.transform.Find(path).gameObject;
 
+	/// <summary>The map's pillows, also those out of view (MapScene hides them).</summary>
+	protected static Pillow[] Pillows => GameObject.Find("MapScene")?.transform.Find("PillowsAndDots/Pillows").GetComponentsInChildren<Pillow>(true) ?? new Pillow[0];
+
+	protected static Pillow PillowOf(int level) => Pillows.Single(p => p.level.id == level);
+
+	/// <summary>A tap on the map as NGUI sends it when no widget is hit (UICamera.fallThrough gets OnClick): the camera is
+	/// scrolled over the target first, and the tap lands on its centre.</summary>
+	protected static void Tap(Transform target)
+	{
+		Transform cam = tk2dCamera.Instance.transform;
+		cam.position = new Vector3(target.position.x, target.position.y, cam.position.z);
+		Engine.Step();
+		Input.mousePosition = cam.GetComponent<Camera>().WorldToScreenPoint(target.position);
+		UICamera.fallThrough.SendMessage("OnClick");
+		Engine.Run(2);
+	}
+
 	/// <summary>Boots (on the server stand-in unless one runs already) with levels 1..won won (as LevelScene records a win);
 	/// beforeMap runs on the start scene; then the start's Play opens the map, and frames run until it is up.</summary>
 	protected void BootToMap(int won = 1, Action beforeMap = null)
@@ -211,8 +228,14 @@ public abstract class LevelTest : BootTest
 		for (int dot = 1; dot < dotId; dot++)
 			UserData.instance.levelStatistics.AddCompletionResult(LevelLibrary.instance.FindLevel(LevelLibItem.TYPE_USUAL, dot), 1200);
 		SceneManager.instance.ShowLevel(level, null);
-		Assert.True(Engine.RunUntil(() => Application.loadedLevelName == "LevelScene" && PlayPanel.IsAvailable() && LevelUI.onDrag
-			&& UnityEngine.Object.FindObjectOfType<PrestartLevelWindowController>() == null, 20), "the level did not start");
-		Assert.Same(level, LevelScene.levelData.levelLib);
+		WaitForPlay(level);
+	}
+
+	/// <summary>Frames run until this level's field is loaded and the prestart window has resumed play.</summary>
+	protected static void WaitForPlay(LevelLibItem level)
+	{
+		Assert.True(Engine.RunUntil(() => Application.loadedLevelName == "LevelScene" && LevelScene.levelData?.levelLib == level
+			&& PlayPanel.IsAvailable() && LevelUI.onDrag && UnityEngine.Object.FindObjectOfType<PrestartLevelWindowController>() == null, 20),
+			"the level did not start");
 	}
 }

@@ -176,31 +176,59 @@ public class TutorialSettingsTests : LevelTest
 	static GameObject Rating(string path) => Window<RateAppWindowController>().transform.Find(path).gameObject;
 
 	[Fact]
-	public void TheFirstLevelShowsItsTutorialHintAndGoesOnWhenTheHintedSwapIsMade()
+	public void LevelTenWonFromItsPillowLeadsOnToLevelElevenWhoseBoostsTutorialEndsInABoostUsedOnTheField()
 	{
-		PlayLevel(1);
+		// Levels 1..9 won (the map's hint and the rating window seen on the way): the map of level 10's zone, its pillow tapped;
+		// its tutorial hint closes on a tap.
+		BootToMap(9, () =>
+		{
+			UserData.instance.tutorial.PassScenario(12);
+			UserData.instance.lastShowRateApp = ZalmeNex.PFExtension.GetTimestamp();
+		});
+		Assert.True(Engine.RunUntil(() => Pillows.Any(p => p.level.id == 10), 20), "no pillow of level 10");
+		Tap(PillowOf(10).transform);
+		WaitForPlay(LevelLibrary.instance.GetItem(10));
 		Engine.RunFor(1);
-		var tutorial = Assert.IsType<StandardTutorialLevel>(TutorialLevel.instance);
-		Assert.Equal(1, tutorial.currentTutorialStep);
-		Assert.Equal("Swap these two gems to make a line of three of one colour!", TutorialHint.instance.bubbleLabel.text);
-		Assert.True(TutorialLevel.IsTutorialCell(Cell(3, 4)) && TutorialLevel.IsTutorialCell(Cell(4, 4)));
-		Assert.NotNull(GameObject.Find("Arrow(Clone)"));
-		GemData[] line = { Cell(4, 2).gem, Cell(4, 3).gem, Cell(3, 4).gem };
+		Assert.IsType<StandardTutorialLevel>(TutorialLevel.instance);
+		Assert.Equal("A new tale begins!", TutorialHint.instance.bubbleLabel.text);
+		Input.ReleaseMouseButton(0);
+		Assert.True(Engine.RunUntil(() => TutorialLevel.instance.tutorialComplete, 5), "the hint stayed");
 
-		// A swap off the hinted cells is refused, though it would make a line (library custom_fill: row 5).
-		GemData off = Cell(5, 3).gem;
-		Touch(Cell(5, 3), Cell(5, 4));
+		// Won on its last move with a star's score (no line on the field but the one of colour 1 at the bottom left); the win
+		// window's next opens level 11.
+		foreach (CellData c in Level.cells.list)
+			c.gem.ChangeColor(ColorLibrary.instance.GetItem(2 + (2 * c.row + c.col) % 4));
+		foreach (var (r, c) in new[] { (6, 0), (6, 1), (5, 2) })
+			Cell(r, c).gem.ChangeColor(ColorLibrary.instance.GetItem(1));
+		Level.DecrementTurnCount(Level.turnLeftCount - 1);
+		Level.AddScore(LevelScene.levelLib.gradingPoints[0]);
+		Touch(Cell(5, 2), Cell(6, 2));
+		Assert.True(Engine.RunUntil(() => Window<LevelWinWindowController>() != null, 30), "no win window");
 		Engine.RunFor(1);
-		Assert.Same(off, Cell(5, 3).gem);
-		Assert.Equal(20, LevelScene.levelData.turnLeftCount);
+		Press(Child(Window<LevelWinWindowController>(), "nextLevelBtn"));
+		WaitForPlay(LevelLibrary.instance.GetItem(11));
 
-		// The hinted swap makes the line of three, and the next step's hint follows.
-		Touch(Cell(3, 4), Cell(4, 4));
-		Assert.True(Engine.RunUntil(() => tutorial.currentTutorialStep == 2, 10), "the tutorial did not go on");
-		Assert.All(line, g => Assert.DoesNotContain(g, LevelScene.levelData.gems.list));
-		Assert.Equal(19, LevelScene.levelData.turnLeftCount);
+		// The boosts tutorial: the boost pointed at opens its window, whose buy hands it over; taken in hand, it is used on
+		// the one cell the last step leaves open.
+		var tutorial = Assert.IsType<BoostsTutorialLevel>(TutorialLevel.instance);
+		Engine.RunFor(4);
+		Assert.Equal("Boosts help you on the field. Tap this one!", TutorialHint.instance.bubbleLabel.text);
+		tutorial.boost.gameObject.SendMessage("OnClick");   // NGUI's click on the boosts panel's button
 		Engine.RunFor(1);
-		Assert.Equal("Well done! Collect the gems the goal asks for before your moves run out.", TutorialHint.instance.bubbleLabel.text);
+		Click(Window<AskBoostWindowView>().BuyPanel.ButtonObject);
+		Engine.RunFor(1);
+		Assert.Equal("Tap the boost to take it in hand.", TutorialHint.instance.bubbleLabel.text);
+		tutorial.boost.gameObject.SendMessage("OnClick");
+		Assert.Equal("Now tap a gem on the field to use the boost on it!", TutorialHint.instance.bubbleLabel.text);
+		Assert.Same(tutorial.boost, PlayPanel.instance.ActiveBoost);
+		GemData hit = Cell(3, 3).gem;
+		Touch(Cell(3, 4));
+		Assert.Same(tutorial.boost, PlayPanel.instance.ActiveBoost);
+		Touch(Cell(3, 3));
+		Assert.True(Engine.RunUntil(() => tutorial.tutorialComplete, 10), "the tutorial did not end");
+		Assert.DoesNotContain(hit, Level.gems.list);
+		Assert.True(Level.useBoost);
+		Assert.Null(PlayPanel.instance.ActiveBoost);
 	}
 
 	[Fact]
