@@ -138,11 +138,7 @@ public class LevelPlayTests : LevelTest
 	{
 		PlayLevel(2);
 		Engine.RunFor(1);   // the level's one hint is up: no swap is taken while it stays
-		// No line anywhere but the one of colour 1 to make at the bottom left.
-		foreach (CellData c in Level.cells.list)
-			c.gem.ChangeColor(Colour(2 + (2 * c.row + c.col) % 4));
-		foreach (var (r, c) in new[] { (6, 0), (6, 1), (5, 2) })
-			Cell(r, c).gem.ChangeColor(Colour(1));
+		LeaveOneLineAtTheBottomLeft();
 
 		Input.ReleaseMouseButton(0);
 		Assert.True(Engine.RunUntil(() => TutorialLevel.instance.tutorialComplete, 5), "the hint stayed");

@@ -219,6 +219,15 @@ public abstract class LevelTest : BootTest
 		field.SendMessage("OnPress", false);
 	}
 
+	/// <summary>No line anywhere on the field but the one of colour 1 to make at the bottom left: (5,2) onto (6,2).</summary>
+	protected static void LeaveOneLineAtTheBottomLeft()
+	{
+		foreach (CellData c in Level.cells.list)
+			c.gem.ChangeColor(ColorLibrary.instance.GetItem(2 + (2 * c.row + c.col) % 4));
+		foreach (var (r, c) in new[] { (6, 0), (6, 1), (5, 2) })
+			Cell(r, c).gem.ChangeColor(ColorLibrary.instance.GetItem(1));
+	}
+
 	/// <summary>Boots (on the server stand-in unless UseServer(false) ran before), opens the usual level of this dot as the map
 	/// does (SceneManager.ShowLevel) and runs frames until the field is loaded and the prestart window has resumed play.</summary>
 	protected void PlayLevel(int dotId)

@@ -196,10 +196,7 @@ public class TutorialSettingsTests : LevelTest
 
 		// Won on its last move with a star's score (no line on the field but the one of colour 1 at the bottom left); the win
 		// window's next opens level 11.
-		foreach (CellData c in Level.cells.list)
-			c.gem.ChangeColor(ColorLibrary.instance.GetItem(2 + (2 * c.row + c.col) % 4));
-		foreach (var (r, c) in new[] { (6, 0), (6, 1), (5, 2) })
-			Cell(r, c).gem.ChangeColor(ColorLibrary.instance.GetItem(1));
+		LeaveOneLineAtTheBottomLeft();
 		Level.DecrementTurnCount(Level.turnLeftCount - 1);
 		Level.AddScore(LevelScene.levelLib.gradingPoints[0]);
 		Touch(Cell(5, 2), Cell(6, 2));
