@@ -54,7 +54,7 @@ public class AppsFlyerHelper
         UnityEngine.Debug.Log("AppsFlyer unique install ID = " + AppsFlyer.getAppsFlyerId());
         
         AppsFlyer.init(APPSFLYER_DEV_KEY);
-        AppsFlyer.setAppID(ANDROID_APP_ID);
+        AppsFlyer.setAppID(UnityEngine.Application.platform == UnityEngine.RuntimePlatform.IPhonePlayer ? IOS_APP_ID : ANDROID_APP_ID);
     }
 
     public static void SendRevenue(string price, string id)
