@@ -207,6 +207,10 @@ public class AskBoostWindowController : WindowController
                 }
 
             }
+            else
+            {
+                WindowsManager.instance.HideLoading();
+            }
             responseList.Clear();
         });
     }
