@@ -68,6 +68,7 @@ namespace Assets.Game.Scripts.SocialNetworking.VK.Helpers
             removeListeners();
             // Without a caller callback the list continues the platform sync flow.
             var actionCallback = _callback ?? _platform.OnGetAppFriendsDone;
+            _callback = null;
             if ( actionCallback != null ) {
                 actionCallback( friends );
             }
