@@ -48,14 +48,21 @@ namespace Assets.Game.Scripts.SocialNetworking.VK.Helpers
         private void OnGetMeSuccess( string response )
         {
             Debug.Log( "VK - Get me success: " + response );            
-            var json = JToken.Parse( response );
-            if ( json == null ) {
-                Debug.LogError( "VK: Failed to GetMe - failed to parse platform response" );
+            JToken user;
+            try {
+                var json = JToken.Parse( response );
+                if ( json == null ) {
+                    Debug.LogError( "VK: Failed to GetMe - failed to parse platform response" );
+                    OnGetMeError( "failed to parse platform response" );
+                    return;
+                }
+                var res = json["response"];
+                // Only the first user of the response array is read.
+                user = res[0];
+            } catch ( Exception e ) {
+                OnGetMeError( "failed to parse platform response: " + e.Message );
                 return;
             }
-            var res = json["response"];
-            // Only the first user of the response array is read.
-            var user = res[0];
             
             UserData.instance.firstName = (string)user["first_name"];
             UserData.instance.lastName = (string)user["last_name"];
