@@ -188,9 +188,13 @@ public class AuthWindowController : WindowController
         // otherwise the sync step runs at once.
         if (!SettingsManager.IsPlatform(PlatformLocal.name) && !UserData.instance.isCloudAuthSynced)
         {
-            // The handler is added on each sign-in and never removed here, so it stays attached to
-            // the event.
-            CloudDelegate.OnFinish += synced.Invoke;
+            // The handler removes itself from the event once the cloud load finishes.
+            void OnCloudFinish(CloudDelegate.ECloudStatusCode code)
+            {
+                CloudDelegate.OnFinish -= OnCloudFinish;
+                synced(code);
+            }
+            CloudDelegate.OnFinish += OnCloudFinish;
             // The cloud key is "fairytale" followed by the user's social id.
             FindObjectOfType<CloudDelegate>().LoadFromCloud("fairytale" + UserData.instance.socialID);
         }
