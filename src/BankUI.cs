@@ -47,6 +47,8 @@ public class BankUI : BaseUI
         
         UserData.instance.life.onLifesChange += OnLifesChange;
         OnLifesChange();
+
+        UpdateLifeTime();
     }
 
     /// <summary>
