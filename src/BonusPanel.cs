@@ -83,7 +83,7 @@ public class BonusPanel : MonoBehaviour
 
     void OnAuthClick(GameObject btn, bool isPressed)
     {
-        if (isPressed) OnAuth();
+        if (isPressed) { _authFromShare = false; OnAuth(); }
     }
 
     void OnSignInSuccess(bool profileChange, string platform)
@@ -204,16 +204,15 @@ public class BonusPanel : MonoBehaviour
 
             _rewardBtn.GetComponent<UIButton>().SetState(UIButtonColor.State.Disabled, true);
             _rewardBtn.GetComponent<Collider>().enabled = false;
-        }
 
-        // This alert appears on release as well as press, since it sits outside the isPressed
-        // check.
-        WindowsManager.instance.ShowAlert(
-            LocaleManager.instance.GetItem("scene-bonus-title"),
-            LocaleManager.instance.GetItem("bulbulator-reward-alert"),
-            false,
-            SceneManager.instance.ShowMap
-        );
+            // This alert appears on press only, after the reward is granted.
+            WindowsManager.instance.ShowAlert(
+                LocaleManager.instance.GetItem("scene-bonus-title"),
+                LocaleManager.instance.GetItem("bulbulator-reward-alert"),
+                false,
+                SceneManager.instance.ShowMap
+            );
+        }
     }
 
     void OnAuth()
