@@ -61,6 +61,7 @@ public class BonusUI : BaseUI
             var owl = GameObject.Find("Owl").transform;
             // In portrait the button block is lined up on the "Owl" object's x, then nudged by a
             // fixed offset.
+            buttons.transform.localPosition = Vector3.zero;
             buttons.transform.position = new Vector3(owl.position.x,buttons.transform.position.y,transform.position.z);
             buttons.localPosition += new Vector3(-220, -200, 0);
         }
