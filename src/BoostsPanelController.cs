@@ -255,8 +255,11 @@ public class BoostsPanelController : MonoBehaviour
 			// Rebinds the active boost to this panel's current item for the same id; it becomes
 			// null if that item was filtered out.
 			PlayPanel.instance.ActiveBoost = FindBoostItem(PlayPanel.instance.ActiveBoost.boostData.id);
-			PlayPanel.instance.ActiveBoost.SetActive(true);
-			PlayPanel.instance.ActiveBoost.BoostStick.TryShow();
+			if (PlayPanel.instance.ActiveBoost != null)
+			{
+				PlayPanel.instance.ActiveBoost.SetActive(true);
+				PlayPanel.instance.ActiveBoost.BoostStick.TryShow();
+			}
 		}
 		
 		grid.Reposition();
