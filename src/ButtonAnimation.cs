@@ -2,13 +2,20 @@ using UnityEngine;
 
 public class ButtonAnimation : MonoBehaviour {
 
+	TweenScale tween;
+
 	void OnPress(bool pressed)
 	{
+		if(tween != null)
+		{
+			tween.enabled = false;
+			Destroy(tween);
+		}
 		if(pressed)
 		{
-			// A new tween is added on every press and release; each overshoots to 1.2 and then 0.8
-			// of the way over 0.15 seconds.
-			TweenScale ts = gameObject.AddComponent<TweenScale>();
+			// A new tween replaces this script's previous one on every press and release; each
+			// overshoots to 1.2 and then 0.8 of the way over 0.15 seconds.
+			TweenScale ts = tween = gameObject.AddComponent<TweenScale>();
 			ts.animationCurve.AddKey(new Keyframe(0f, 0f));
 			ts.animationCurve.AddKey(new Keyframe(0.333f, 1.2f));
 			ts.animationCurve.AddKey(new Keyframe(0.666f, 0.8f));
@@ -21,7 +28,7 @@ public class ButtonAnimation : MonoBehaviour {
 		else
 		{
 			
-			TweenScale ts = gameObject.AddComponent<TweenScale>();
+			TweenScale ts = tween = gameObject.AddComponent<TweenScale>();
 			ts.animationCurve.AddKey(new Keyframe(0f, 0f));
 			ts.animationCurve.AddKey(new Keyframe(0.333f, 1.2f));
 			ts.animationCurve.AddKey(new Keyframe(0.666f, 0.8f));
