@@ -401,7 +401,7 @@ public class CellData
 
     /// <summary>
     /// Adopts the saver's list rather than copying it. Only some flags are rebuilt here; others,
-    /// such as floor, pearl and the pearl shell, keep their earlier values. The gem is cleared so
+    /// such as floor, keep their earlier values. The gem is cleared so
     /// it can be placed again afterwards.
     /// </summary>
     public void RestoreFromSave(CellDataSaver data)
@@ -429,7 +429,13 @@ public class CellData
             return el.id == cellElementLib.chameleonItem.id;
         }) != null;
 
+        hasPearl = data.elements.Find(delegate (CellElementLibItem el)
+        {
+            return el.id == cellElementLib.pearlItem.id;
+        }) != null;
+
         UpdateShell();
+        UpdateShellPearl();
         UpdateBlock();
         UpdateRavel();
 
