@@ -141,8 +141,8 @@ public class CellListData {
     }
 
     /// <summary>
-    /// The flags here are only ever set to true and never reset, and Clear resets just some of
-    /// them. The ravel counters and the chameleon and tornado lists also keep growing across loads.
+    /// The flags here are only ever set to true and never reset here; Clear resets them, along with
+    /// the ravel counters and the chameleon and tornado lists.
     /// </summary>
     private void LoadCells(LevelLibItem level) {
         foreach (var savedCell in level.cells) {
@@ -385,15 +385,15 @@ public class CellListData {
     }
 
     /// <summary>
-    /// Only the four orthogonal neighbours are candidates. The mechanics check tests the fog cell
-    /// itself, not the neighbour.
+    /// Only the four orthogonal neighbours are candidates. The mechanics check tests the neighbour,
+    /// not the fog cell itself.
     /// </summary>
     private List<CellData> GetNeighborAllowedForFogCells(CellData cell) {
         Func<CellData, bool> IsAllowedForFog = (arg) => {
             // IsCrystall and IsSphere index gemViews with the gem, so arg.gem must be non-null
             // before them, which the earlier checks ensure.
             return arg != null && arg.enabled && arg.gem != null && !arg.hasFetter && arg.block == null && !arg.hasFog && !arg.hasTornado && !arg.gem.libItem.isGuidable && !arg.hasMovableGarbageGem && 
-            !arg.hasAntilineGarbageGem && !arg.hasBirdGem && !arg.hasTimerBomb && !IsCrystall(arg)  && !IsSphere(arg) && cell.mechanics == null;
+            !arg.hasAntilineGarbageGem && !arg.hasBirdGem && !arg.hasTimerBomb && !IsCrystall(arg)  && !IsSphere(arg) && arg.mechanics == null;
         };
         List<CellData> resultList = new List<CellData>();
         var leftCell = cell.leftCell;
@@ -475,15 +475,20 @@ public class CellListData {
 
     /// <summary>
     /// The save order becomes the new list order. Cells missing from the save drop out of list but
-    /// stay in matrix. shellPearlCount and the totals are not restored here.
+    /// stay in matrix. shellPearlCount is recounted from the restored cells; the totals are not
+    /// restored here.
     /// </summary>
     public void RestoreFromSave(LevelDataSaver save) {
         shellCount = save.cells.shellCount;
         currentRavelCount = save.cells.currentRavelCount;
+        shellPearlCount = 0;
         list.Clear();
         foreach (var savedCell in save.cells.savedList) {
             var cell = matrix[savedCell.row][savedCell.col];
             cell.RestoreFromSave(savedCell);
+            if (cell.shellPearl != null) {
+                shellPearlCount++;
+            }
             list.Add(cell);
         }
     }
@@ -500,6 +505,15 @@ public class CellListData {
         specialElementChecklist.Clear();
         hasTimerBombsStartPositions = false;
         hasIvy = false;
+        hasGood = false;
+        hasBad = false;
+        hasSphere = false;
+        hasCrystall = false;
+        fogModeLevel = false;
+        tornadoCellList.Clear();
+        chameleonCellList.Clear();
+        startRavelCount = 0;
+        currentRavelCount = 0;
     }
 }
 
