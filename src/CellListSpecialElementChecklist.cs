@@ -188,13 +188,16 @@ public class CellListSpecialElementChecklist
         hasBlock = false;
         hasFloor = false;
         hasShell = false;
+        hasPearlShell = false;
         hasFetter = false;
         hasPortal = false;
         hasFog = false;
         hasTornado = false;
+        hasPearl = false;
         hasColoredShell = false;
         hasRuneReciever = false;
         hasPortalConverter = false;
+        hasChameleon = false;
         blockDict = null;
         shellDict = null;
         shellPearlDict = null;
