@@ -72,7 +72,7 @@ public class FriendData : BaseFriendData
 				}
 				// The avatar is the first entry's "link" in the platform_avatar_info array; an
 				// empty array leaves AvatarUrl null.
-				if (source["platform_avatar_info"] != null || (source["platform_avatar_info"]).ToString() == "null")
+				if (source["platform_avatar_info"] != null && (source["platform_avatar_info"]).ToString() != "null")
 				{
 						if ((source["platform_avatar_info"]).ToString() != string.Empty)
 						{
