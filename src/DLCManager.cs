@@ -140,7 +140,7 @@ public class DLCManager
 
 		// Only detaches bundles from the SWF loader; they are not unloaded and assetBundleRefs
 		// keeps its entries.
-		for (int i = 0; i < loader.bundles.Count; i++)
+		for (int i = loader.bundles.Count - 1; i >= 0; i--)
 		{
 			loader.removeAssetBundle(loader.bundles[i]);
 		}
