@@ -164,8 +164,11 @@ public class DailyBonus
             TALTETRA.RequestDailyBonus.SendTaskData(UserData.instance.socialID, dataToSend, null);
             
             DailyTaskInfo dayTask = dayTaskList.Find(d => d.levelId == localLevelId);
-            dayTask.points = localPoints;
-            dayTask.attempts = 1;
+            if (dayTask != null)
+            {
+                dayTask.points = localPoints;
+                dayTask.attempts = 1;
+            }
             UserData.instance.money.AddCount(CurrencyLibrary.instance.GetItem(2).name, Controls.instance.dailyQuestDrop.GetCurrency2Count());
 
             UserData.instance.Save(true);
@@ -357,7 +360,7 @@ public class DailyBonus
     /// </summary>
     public bool GiveDailyBonus()
     {
-        DropInfo dropInfo = dropInfos.GetDropInfoByDay(CurrentDayNumber);
+        DropInfo dropInfo = dropInfos != null ? dropInfos.GetDropInfoByDay(CurrentDayNumber) : null;
         if (dropInfo != null)
         {
             if (!dropInfo.bTaken)
