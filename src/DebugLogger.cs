@@ -287,13 +287,13 @@ public class DebugLogger : MonoBehaviour
         LoadTracking();
 
         // Every tracking left open last session marks its name as suspect and is queued as an
-        // error, with the list capped at MAX_DEBUG_LOG.
+        // error, with the list capped at MAX_ERROR_LOG.
         foreach (LogForm log in _unfinishedTracking.array)
         {
             if (!_suspectTracking.Contains(log.errorMessage))
                 _suspectTracking.Add(log.errorMessage);
 
-            while (_localErrorList.Count >= MAX_DEBUG_LOG)
+            while (_localErrorList.Count >= MAX_ERROR_LOG)
             {
                 _localErrorList.RemoveAt(0);
             }
