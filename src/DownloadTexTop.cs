@@ -48,6 +48,8 @@ public class DownloadTexTop : MonoBehaviour
 
         // Copies into a texture owned by this component so OnDestroy can free it; no mipmaps are
         // made.
+        if (mTex != null)
+            Destroy(mTex);
         mTex = new Texture2D(www.texture.width, www.texture.height, www.texture.format, false);
         www.LoadImageIntoTexture(mTex);
 
