@@ -61,7 +61,11 @@ public class FileManager
 		ValidateFileDoesNotExist (fileName);
 		
 		// Parent directories are made first because File.Create does not create them.
-		CreateDirectory (Path.GetDirectoryName (fileName));
+		string directoryName = Path.GetDirectoryName (fileName);
+		if (!String.IsNullOrEmpty (directoryName))
+		{
+			CreateDirectory (directoryName);
+		}
 		
 		FileStream fileStream = File.Create (fileName);
 		// Closing releases the handle so later reads and writes can open the file.
