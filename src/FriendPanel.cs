@@ -78,7 +78,7 @@ public class FriendPanel : MonoBehaviour {
 				// state is updated.
 				TryChangeAllCheckState (tabFriendsWinController.onInviteIDs.Count, tabFriendsWinController.GetNonAppFriendsData ().Count, 0);
 			} else {
-				if (!tabFriendsWinController.onAskIDs.Contains (data.SocialId)) {
+				if (!tabFriendsWinController.isAllFriendTab && !tabFriendsWinController.onAskIDs.Contains (data.SocialId)) {
 					tabFriendsWinController.onAskIDs.Add (data.SocialId);
 					TryChangeAllCheckState (tabFriendsWinController.onAskIDs.Count, tabFriendsWinController.GetInAppFriendsData ().Count, 0);
 				}
