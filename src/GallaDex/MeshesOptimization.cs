@@ -51,6 +51,7 @@ namespace GallaDex
 				combine[count++].transform = filters[i].transform.localToWorldMatrix;
 				filters[i].gameObject.SetActive(false);
 			}
+			System.Array.Resize(ref combine, count);
 			filter.mesh.CombineMeshes(combine);
 			filter.GetComponent<Renderer>().material = filters[j].GetComponent<Renderer>().material;
 			// This moves this component's own transform, not parent.
