@@ -34,7 +34,7 @@ namespace Garmerel.Log.Widget
             int starsCount = -1;
             int.TryParse(starsText.text, out starsCount);
 
-            if(level > 1 && starsCount >= 0)
+            if(level > 1 && starsCount >= 0 && starsCount <= 3)
             {
                 LevelUp(level, starsCount);
                 ParentNode.nodeButton.onClick.Invoke();
