@@ -608,9 +608,10 @@ public class GemListData {
 		int maxLoopCount = cells.cellCount * 2;
 		int prevMoveCount = GetMoveCount(cells.rowCount, cells.colCount, cells.matrix);
 		// gemList is the same list object on every pass, so prevMoveCountList always refers to it.
-		// Assigning it back does not return the board to an earlier layout; the cells keep the
-		// last swap.
+		// Assigning it back does not return the board to an earlier layout; prevMoveCountCells
+		// records the cells of that layout.
 		List<GemData> prevMoveCountList = gemList;
+		List<CellData> prevMoveCountCells = gemList.Select(g => g.cell).ToList();
 
 		while(maxLoopCount > 0) {
 			maxLoopCount --;
@@ -621,10 +622,12 @@ public class GemListData {
 				if (prevMoveCount == 0) {
 					prevMoveCount = currMoveCount;
 					prevMoveCountList = gemList;
+					prevMoveCountCells = gemList.Select(g => g.cell).ToList();
 				}
 				else if (prevMoveCount > currMoveCount) {
 					prevMoveCount = currMoveCount;
 					prevMoveCountList = gemList;
+					prevMoveCountCells = gemList.Select(g => g.cell).ToList();
 				}
 				
 			}
@@ -632,6 +635,11 @@ public class GemListData {
 		
 		if (GetMoveCount(cells.rowCount, cells.colCount, cells.matrix) == 0) {
 			gemList = prevMoveCountList;
+			for(int i = 0; i < gemList.Count; i++) {
+				gemList[i].cell = prevMoveCountCells[i];
+				prevMoveCountCells[i].gem = gemList[i];
+			}
+			GetMoveCount(cells.rowCount, cells.colCount, cells.matrix);
 		}
 		
 		callback(prevMoveCount != 0);
@@ -639,9 +647,13 @@ public class GemListData {
 	
 	/// <summary>
 	/// Retries recursively until it draws two gems of different colours that are not runes and not
-	/// fettered. If gemList has no such pair, the recursion never ends.
+	/// fettered. If gemList has no such pair, nothing is swapped.
 	/// </summary>
 	void SwapRandomCellGems(List<GemData> gemList) {
+		if(!gemList.Any(a => !a.libItem.isGuidable && !a.cell.hasFetter
+			&& gemList.Any(b => !b.libItem.isGuidable && !b.cell.hasFetter && !ColorLibrary.instance.Compare(a.color, b.color)))) {
+			return;
+		}
 		GemData rndGem1 = gemList.PFGetRandomElement();
 		GemData rndGem2 = gemList.PFGetRandomElement();
 		if(ColorLibrary.instance.Compare(rndGem1.color, rndGem2.color) 
