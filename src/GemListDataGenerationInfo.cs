@@ -275,13 +275,14 @@ public class GemListDataGenerationInfo
 
 	/// <summary>
 	/// Duplicates across the role lists are dropped by GetReadyCells, keeping the first entry, so a
-	/// cell listed under simple cells stays recolourable even if it is also a manual cell. Any
+	/// manual cell, added first, is never recoloured even if it is also listed under another role. Any
 	/// exception is logged and swallowed, leaving colours as they were.
 	/// </summary>
 	void TryRegenerateAllGemsColors (LevelData level)
 	{
 		GenerateCell generateCellList = new GenerateCell ();
 
+		generateCellList.AddRange (manuallyFilledCellsList, false);
 		generateCellList.AddRange (simpleCells);
 		generateCellList.AddRange (birdStartPositionCells);
 		generateCellList.AddRange (timerBombStartPositionCells);
@@ -289,7 +290,6 @@ public class GemListDataGenerationInfo
 		generateCellList.AddRange (crystallCells);
 		generateCellList.AddRange (goodCells);
 		generateCellList.AddRange (badCells);
-		generateCellList.AddRange (manuallyFilledCellsList, false);
 
 
 		UnityEngine.Debug.LogWarning ("CELLSCOUNT: " + generateCellList.GetCellsList ().Count);
@@ -338,12 +338,15 @@ public class GemListDataGenerationInfo
 			if (!miscCells[i].CanRecolor)
 				{
 					UnityEngine.Debug.LogWarning ("this cell can't be recolored");
+					StoreKeptColorIndex (colors, colorIdsOnCells, i, miscCells [i].Cell.gem);
 					continue;
 				}
 
 			// Bird pieces keep their colour when the level counts birds by colour.
-			if (!GetColorsByGemLib (level, miscCells [i].Cell))
+			if (!GetColorsByGemLib (level, miscCells [i].Cell)) {
+				StoreKeptColorIndex (colors, colorIdsOnCells, i, miscCells [i].Cell.gem);
 				continue;
+			}
 
 			int currColor = colors [colorIndex];
 
@@ -396,6 +399,15 @@ public class GemListDataGenerationInfo
 
 	
 		
+	}
+
+	private void StoreKeptColorIndex (List<int> colors, int[] colorIdsOnCells, int i, GemData gem)
+	{
+		if (gem == null)
+			return;
+		int index = colors.FindIndex (c => object.Equals (ColorLibrary.instance.GetItem (c), gem.color));
+		if (index != -1)
+			colorIdsOnCells [i] = index;
 	}
 
 	bool GetColorsByGemLib (LevelData level, CellData miscCell)
