@@ -152,6 +152,7 @@ public class GemView : MonoBehaviour
     }
 
     private bool inMove;
+    private int moveId;
 
 	public void AnimatePosition(int dx, int dy, bool backMode, float timeAdjustment, Action callback)
     {
@@ -179,7 +180,8 @@ public class GemView : MonoBehaviour
         
         // The finish callback is timed to the tween's length rather than driven by the tween's own
         // event.
-        this.Invoke(tween.duration, OnFinished);
+        int id = ++moveId;
+        this.Invoke(tween.duration, () => { if (id == moveId) OnFinished(); });
     }
 
     public void AnimateSpiral(Action callback)
