@@ -717,11 +717,15 @@ public class GemsLayer : MonoBehaviour
 
         if (blastRay)
         {
-            // Same-cell rays have zero length, so the callback runs at once.
+            // Same-cell rays have zero length, so the ray ends at once.
             if (startCell == targetCell)
             {
                 Debug.Log("fdsfd == ");
+                if (data != null) {
+                    data.OtherParam = 1f;
+                } else {
                 callback(targetCell);
+                }
                 return;
             }
 
