@@ -155,8 +155,6 @@ namespace HUDWidget
                 if (mainCam.GetComponent<tk2dCamera>())
                 {
                     // The inverse of the world size at distance 0 is taken as pixels per unit.
-                    // SimulateEvents reads a value of 1 as meaning the stored points need
-                    // converting to screen space.
                     pixelPerUnit = (int)(1f / mainCam.GetComponent<tk2dCamera>().GetSizeAtDistance(0));
                 }
             }
@@ -188,18 +186,21 @@ namespace HUDWidget
 
             recordsPaths = Directory.GetFiles(recordFolder, "*." + recordExtension, SearchOption.TopDirectoryOnly);
 
+            List<string> levelRecords = new List<string>();
             int count = 0;
             foreach (string file in recordsPaths) 
             {
-                // recordCount counts only the current level's files, yet OnGUI indexes
-                // recordsPaths from 0. If files from other levels sort first, buttons open those
-                // files.
+                // recordCount counts only the current level's files, and recordsPaths is
+                // narrowed to the same files, so OnGUI indexes match the buttons.
                 if(file.Contains(Application.loadedLevelName))
                 {
                     count++;
                     recordCount = count;
+                    levelRecords.Add(file);
                 }
             }
+            recordsPaths = levelRecords.ToArray();
+            recordCount = count;
         }
 
         private void CleanCamera(Component[] components)
@@ -393,16 +394,9 @@ namespace HUDWidget
         {
             foreach (string e in availableEvents)
             {
-                if (pixelPerUnit == 1)
-                {
-                    // When pixelPerUnit is 1 the stored point is a world position and is converted
-                    // to screen pixels before the raycast. Otherwise it is used as is.
-                    SimulateEvent(e, mainCam.camera.WorldToScreenPoint(position));
-                }
-                else
-                {
-                    SimulateEvent(e, position);
-                }
+                // The stored point is a world position and is converted to screen pixels before
+                // the raycast.
+                SimulateEvent(e, mainCam.camera.WorldToScreenPoint(position));
             }
         }
 
