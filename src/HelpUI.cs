@@ -39,6 +39,8 @@ public class HelpUI : BaseUI
 
         UserData.instance.life.onLifesChange += OnLifesChange;
         OnLifesChange();
+
+        UpdateLifeTime();
     }
 
     protected override void OnDestroy()
