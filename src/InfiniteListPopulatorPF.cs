@@ -134,9 +134,9 @@ public class InfiniteListPopulatorPF : MonoBehaviour
 
 
         int listIndex = 0;
-        // Stops at poolSize items because GetItemFromPool returns null past that; with
-        // inStartIndex above zero the last data indices reach past dataList.Count.
-        for (int dataIndex = startIndex; dataIndex < dataList.Count + startIndex; dataIndex++)
+        // Stops at poolSize items because GetItemFromPool returns null past that, or at the end
+        // of dataList.
+        for (int dataIndex = startIndex; dataIndex < dataList.Count; dataIndex++)
         {
             Transform t = GetItemFromPool(listIndex);
             if (t != null)
@@ -251,9 +251,9 @@ public class InfiniteListPopulatorPF : MonoBehaviour
     /// </summary>
     private void PrepareListItemWithIndex(Transform item, int newIndex, int oldIndex)
     {
-        if (newIndex < oldIndex)
+        if (newIndex > oldIndex)
         {
-            // Moving to a lower data index shifts the item right, and to a higher one shifts it
+            // Moving to a higher data index shifts the item right, and to a lower one shifts it
             // left.
             item.localPosition += new Vector3((float)poolSize * cellWidth, 0, 0);
         } else {
