@@ -335,9 +335,9 @@ public class LevelWinWindowController : WindowController
                     BaseFriendData friendData = FriendsManager.GetBySocialId(outrunFriendId);
 					GameObject goSilver = outrunPanel.transform.Find("Silver").gameObject;
 					FriendScorePanel infSilver = goSilver.GetComponent<FriendScorePanel>();
-					// Assumes the outrun friend is in the local friend list. friendData is used
-					// without a null check.
-					infSilver.initialize(friendData.FirstName, friendData.AvatarUrl, level);			
+					// An outrun friend missing from the local friend list is shown with an empty
+					// name and avatar.
+					infSilver.initialize(friendData != null ? friendData.FirstName : string.Empty, friendData != null ? friendData.AvatarUrl : string.Empty, level);			
 
 					description.text = LocaleManager.instance.GetItem("window-level-win-desc-points");
 					outrunPanel.SetActive(true);
@@ -779,13 +779,13 @@ public class LevelWinWindowController : WindowController
     }
 
     /// <summary>
-    /// Assumes the outrun friend is still in the local list and uses its first and last name
-    /// directly.
+    /// Uses the outrun friend's first and last name; a friend missing from the local list gets an
+    /// empty name.
     /// </summary>
     private void PostOvertake(string titleLocale) {
 		Debug.Log("Posting overtake!");
         BaseFriendData friend = FriendsManager.GetBySocialId(outrunFriendId);
-        string friendName = friend.FirstName + " " + friend.LastName;
+        string friendName = friend != null ? friend.FirstName + " " + friend.LastName : string.Empty;
         string friendMessage = LocaleManager.instance.GetItem(titleLocale).Replace("{name}", friendName);
         friendMessage = friendMessage.Replace("{level}", levelData.levelLib.dotID.ToString());
         PlatformCurrent.WallPost(new string[] { "friend", "me/thefairytale:overtaken", friendMessage, wallPicture, string.Empty, urlFB }, () => { Close(false); });
