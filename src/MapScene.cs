@@ -544,10 +544,13 @@ public class MapScene : BaseScene
                     int levelId = Convert.ToInt32(obj.name.Substring(ignorePrefixLen));
                     LevelLibItem levelLib = levelsLib.FindLevel(LevelLibItem.TYPE_USUAL, levelId);
 
-                    // An unknown level id stops the whole scan, not just this child, so any later
-                    // levels, chests or characters in the clip are not placed.
+                    // An unknown level id skips just this child and removes its pillow; later
+                    // levels, chests and characters in the clip are still placed.
                     if (levelLib == null)
-                        break;
+                    {
+                        Destroy(pillow.gameObject);
+                        continue;
+                    }
 
                     pillow.Load(levelLib);
                     pillow.transform.parent = pillowsTransform;
@@ -907,7 +910,7 @@ public class MapScene : BaseScene
         Vector3 pos = mainCamera.transform.localPosition;
 
         // Get current map 
-        int order = 1;
+        int order = currentZoneID;
         pumpkin.display.MovieClip mc = null;
 
         if (!mapsOrder.TryGetValue(order, out mc))
