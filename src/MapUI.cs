@@ -424,7 +424,8 @@ public class MapUI : BaseUI
 
 	private void OnBulbulyatorClick(GameObject btn, bool isPressed)
 	{
-		SceneManager.instance.ShowBonus();
+		if (isPressed)
+			SceneManager.instance.ShowBonus();
 	}
 
 	private void OnSettingsClick(GameObject btn)
