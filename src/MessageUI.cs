@@ -438,8 +438,7 @@ public class MessageUI : BaseUI
                         if(SettingsManager.IsPlatform(PlatformFB.name))
                         {
                             // The virality id chosen depends on platform; on any other platform no
-                            // "virality_id" is added, and the cast of GetValue("virality_id")
-                            // below would then fail for that item.
+                            // "virality_id" is added, and the item is then not listed.
                             item.Add("virality_id", 47);
                         }
                         
@@ -456,7 +455,10 @@ public class MessageUI : BaseUI
                         fromUser.Add("platform_id", 0);
                         item.Add("from_user", fromUser);
 
-                        json.Add(item);
+                        if (item["virality_id"] != null)
+                        {
+                            json.Add(item);
+                        }
                     }
                 }
             }
