@@ -257,7 +257,7 @@ public class OKSDK : MonoBehaviour
             return;
         } 
 		// When not signed in, the retry handler is attached before Login. It detaches itself and
-		// repeats the saved request whatever the login status was, so it runs once per attach.
+		// repeats the saved request only after a successful login, so it runs once per attach.
 		if( !IsLogged() )
 		{
 			OKSDK.onLoginDone += ReloginGetFriendsList;
@@ -310,9 +310,10 @@ public class OKSDK : MonoBehaviour
 				
 				UnityEngine.Debug.Log("remains: " + remains + "   GET_FRIENDS_LIMIT: " + GET_FRIENDS_LIMIT );
 
-				if( remains < GET_FRIENDS_LIMIT)
+				if( remains <= GET_FRIENDS_LIMIT)
 				{
-                    GetFriendsList(reqType, false, GET_FRIENDS_LIMIT, currentOffset, 1, GET_FRIENDS_FIELDS);
+                    if (OKSDK.onGetFriendsListDone != null)
+                        OKSDK.onGetFriendsListDone(reqType == RequestType.INVITE ? _inviteFriends : _requestFriends);
 				}
 				remains -= GET_FRIENDS_LIMIT;
 				UnityEngine.Debug.Log("Remains request = " + remains);
@@ -329,7 +330,10 @@ public class OKSDK : MonoBehaviour
 	private static void ReloginGetFriendsList( ResponseStatus resStatus )
 	{
 		OKSDK.onLoginDone -= ReloginGetFriendsList;
-        GetFriendsList(gRequestType, false, gCount, gOffset, 1, GET_FRIENDS_FIELDS);
+        if (resStatus == ResponseStatus.READY)
+            GetFriendsList(gRequestType, false, gCount, gOffset, 1, GET_FRIENDS_FIELDS);
+        else if (OKSDK.onGetFriendsListDone != null)
+            OKSDK.onGetFriendsListDone(new List<JToken>());
 	}
 	#endregion
 
