@@ -105,7 +105,7 @@ public class OldAlertWindowController : WindowController
 		{
 			alert.side = UIAnchor.Side.Left;
 			okBtn.transform.localPosition = new Vector3(-100, 0, 0);
-			cancelBtn.transform.localPosition = new Vector3(-100, 0, 0);
+			cancelBtn.transform.localPosition = new Vector3(-100, -80, 0);
 		}
 	}
 
