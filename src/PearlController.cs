@@ -38,7 +38,7 @@ public class PearlController : MonoBehaviour {
 		pearlSpriteGO.transform.position = transform.position; 
 		pearlSpriteGO.transform.parent = transform;
 
-		pearlSpriteGO.transform.position = new Vector3 (0, 0, 0);
+		pearlSpriteGO.transform.localPosition = new Vector3 (0, 0, 0);
 		pearlSpriteGO.SetActive (true);
 	
 	}
@@ -107,6 +107,13 @@ public class PearlController : MonoBehaviour {
 		Destroy (this.pearlSpriteGO);
 
 		GameObject pearlCondition = GameObject.Find ("ico_condition_pearl");
+		if (pearlCondition == null) {
+			Destroy (fly.gameObject);
+			if (onFlyerLand != null) {
+				onFlyerLand();
+			}
+			return;
+		}
 		fly.transform.SetParent (pearlCondition.transform);
 		fly.transform.localScale = Vector3.one;
 
