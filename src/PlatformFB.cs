@@ -467,10 +467,12 @@ public class PlatformFB : PlatformBase
         FB.API("/" + array[i] + "?fields=id,first_name,last_name,name",
             HttpMethod.GET, resultInfo =>
             {
-                var jsoneObj = JToken.Parse(resultInfo.RawResult);
+                // The request already reached this friend; a failed lookup keeps the id that was sent to.
+                var failed = resultInfo.Error != null || string.IsNullOrEmpty(resultInfo.RawResult);
+                var jsoneObj = failed ? null : JToken.Parse(resultInfo.RawResult);
                 var response = new SocialResponse
                 {
-                    friendId = isInvite ?
+                    friendId = failed ? array[i] : isInvite ?
                         $"{jsoneObj["name"]}" :
                         $"{jsoneObj["id"]}",
                     state = SocialResponseState.Success
