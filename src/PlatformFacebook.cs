@@ -161,13 +161,20 @@ public class PlatformFacebook : PlatformBase
     /// </summary>
     private void FacebookGetAppFriendsCallback(FBResult result)
     {
-        JToken tokenJSON = JToken.Parse(result.Text);
-
         List<string> friends = new List<string>();
 
-        foreach (var item in (JArray)tokenJSON["data"])
+        if (result.Error == null && !string.IsNullOrEmpty(result.Text))
         {
-            friends.Add((string)item["id"]);
+            JToken tokenJSON = JToken.Parse(result.Text);
+            JArray data = tokenJSON["data"] as JArray;
+
+            if (data != null)
+            {
+                foreach (var item in data)
+                {
+                    friends.Add((string)item["id"]);
+                }
+            }
         }
 
         Debug.Log("FRIENDS COUNT = " + friends.Count);
