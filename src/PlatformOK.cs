@@ -507,12 +507,21 @@ public class PlatformOK : PlatformBase
             }
             else
             {
-                if (!response.Contains("cancel"))
+                if (response.Contains("cancel"))
                 {
                     SocialResponse sr = new SocialResponse()
                     {
                         friendId = string.Empty,
                         state = SocialResponseState.Cancel
+                    };
+                    listResult.Add(sr);
+                }
+                else
+                {
+                    SocialResponse sr = new SocialResponse()
+                    {
+                        friendId = string.Empty,
+                        state = SocialResponseState.Fail
                     };
                     listResult.Add(sr);
                 }

@@ -260,11 +260,11 @@ public class TabFriendsWindowController : MonoBehaviour
                 // A failed delivery is still recorded as a life request for that friend, just like
                 // a success.
                 UserData.instance.AddFriendsRequestLife(socialResponse[id].friendId);
-                // Find returns null when the friend is not in friendsList, and the next line would
-                // then throw.
+                // Find returns null when the friend is not in friendsList (a failure that names no
+                // friend); the name is then left empty.
                 var item = FriendsManager.friendsList.Find(i => i.SocialId == socialResponse[id].friendId);
                 var text = LocaleManager.instance.GetItem("friend-disabled-notifications-description");
-                text = text.Replace("{friend_name}", string.Format("{0} {1}", item.FirstName, item.LastName));
+                text = text.Replace("{friend_name}", item != null ? string.Format("{0} {1}", item.FirstName, item.LastName) : string.Empty);
 
                 WindowsManager.instance.HideLoading(true);
                 WindowsManager.instance.ShowAlert(LocaleManager.instance.GetItem("invite-alert-title"), text, false, () =>
