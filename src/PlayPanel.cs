@@ -415,8 +415,9 @@ public class PlayPanel : MonoBehaviour
         if (canHitActionGems) {
             List<QueueData> queue = allqueue.GetQueue(QueueEnum.GemHitOnWin).Simple;
             // ToList makes a copy, so the gems are removed from the copy and the stored queue is
-            // never drained here.
+            // cleared once the copy is taken.
             queue = queue.OrderBy(o => o.Cell.col).ThenBy(o => o.Cell.row).ToList();
+            allqueue.GetQueue(QueueEnum.GemHitOnWin).Simple.Clear();
             for (int i = 0; i < queue.Count; i++, i--) {
                 int randomly = Garmerel.Random.Range(0, queue.Count);
                 HitGem(queue[randomly].Gem, queue[randomly].Cell, false);
@@ -4608,6 +4609,7 @@ public class PlayPanel : MonoBehaviour
 			UserData.instance.DecrementBoost(ActiveBoost.boostData.id);
  			LogTable.AddTransactionSpend(level.levelLib.id, ActiveBoost.boostData.id);
             isOnActiveBoost = true;
+            AddInteractionLock("ShuffleGems");
             ShuffleGems();
             this.Invoke(0.1f, OnProcessDone);
             ActiveBoost = null;
