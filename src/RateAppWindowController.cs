@@ -95,8 +95,15 @@ public class RateAppWindowController : WindowController
 
     private void GoToAppStore()
     {
-        // Always builds the Android store link, whatever the platform.
-        Application.OpenURL("market://details?id=" + rateSetting.AndroidAppLink);
+        // Opens the store link that matches the platform.
+        if (Application.platform == RuntimePlatform.IPhonePlayer)
+        {
+            Application.OpenURL(rateSetting.iOSAppLink);
+        }
+        else
+        {
+            Application.OpenURL("market://details?id=" + rateSetting.AndroidAppLink);
+        }
         Close(false);
     }
 }
