@@ -31,6 +31,7 @@ public class RemoteDebug : MonoBehaviour {
     {
         if (udpClient == null) return;
         udpClient.Close();
+        udpClient = null;
         Debug.Log("Connection closed");
     }
 
