@@ -59,13 +59,13 @@ public class ReturnFriendWindowController : WindowController
         RequestVirality.GetFilter(FilterType.APP_FRIEND, 1,
             (status, friendsId) =>
             {
-                // Parsed before the status check, so an error reply without "response.data" throws
-                // here instead of reaching the close branch.
-                JArray json = (JArray) JToken.Parse(friendsId)["response"]["data"];
+                // Parsed only on a successful status, so a failed request or a reply without
+                // "response.data" reaches the close branch.
+                JArray json = status == ResponseStatus.Success ? (JArray) JToken.Parse(friendsId)["response"]["data"] : null;
                 
                 // Both a failed request and an empty list close the window and drop the loading
                 // cover.
-                if(status == ResponseStatus.Success && json.Count > 0)
+                if(json != null && json.Count > 0)
                 {
                 }
                 else
