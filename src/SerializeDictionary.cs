@@ -34,7 +34,7 @@ where TPair : SerializeKeyAndValue<TKey, TValue>
 
         if (dict == null)
         {
-            dict = new Dictionary<TKey, TValue>();
+            dict = ConvertListToDictionary(list);
         }
 
         // Linear scan. An existing key is updated in place, so the list order and entry count stay
