@@ -44,9 +44,12 @@ public class SimpleGemViewState : BaseGemViewState
 	{
 		base.ShowHint();
 		// Turning Skew off and on restarts it cleanly before playing.
-		view.transform.Find("gem").GetComponent<Skew>().enabled = false;
-		view.transform.Find("gem").GetComponent<Skew>().enabled = true;
-		view.transform.Find("gem").GetComponent<Skew>().Play();
+		if (view.transform.Find("gem").GetComponent<Skew>() != null)
+		{
+			view.transform.Find("gem").GetComponent<Skew>().enabled = false;
+			view.transform.Find("gem").GetComponent<Skew>().enabled = true;
+			view.transform.Find("gem").GetComponent<Skew>().Play();
+		}
 	}
 	
 	public override void Blow()
