@@ -79,6 +79,7 @@ public class Skew : MonoBehaviour {
             // Builds a clip at runtime that drives this component's "skew" field from effectCurve,
             // so the field name string must match the field.
             AnimationClip bubbleClip = new AnimationClip();
+            bubbleClip.legacy = true;
             bubbleClip.SetCurve("", typeof(Skew), "skew", animationSection.effectCurve);
             GetComponent<Animation>().AddClip(bubbleClip, "Bubble_touch");
         }
@@ -144,7 +145,7 @@ public class Skew : MonoBehaviour {
             return;
 
         if (playUse == AnimationComponent.Animator)
-        { animator.SetBool("Init", true); }
+        { animator.SetBool("Init", true); this.enabled = true; }
         else if (playUse == AnimationComponent.Animation)
         {
 
@@ -241,7 +242,7 @@ public class Skew : MonoBehaviour {
             }
 
         }
-        else if (skewType == AnimationType.Jelly)
+        else if (skewType == AnimationType.Jelly && playUse == AnimationComponent.Animator)
         {
             if (animator.GetCurrentAnimatorStateInfo(0).IsName(this.animatorSection.animationClip.name))
             {

@@ -68,6 +68,7 @@ namespace UnityEngine
 	public sealed class AnimationClip : Object
 	{
 		internal float length;
+		public bool legacy { get; set; }
 		public void SetCurve(string relativePath, Type type, string propertyName, AnimationCurve curve) => length = Math.Max(length, curve?.duration ?? 0);
 	}
 
