@@ -83,15 +83,15 @@ public class SpellbookController : MonoBehaviour
     }
 
     /// <summary>
-    /// Portrait: three per row, cell width width/count*2, row count rounded up; 7 items give 3
-    /// rows. Landscape: one row of equal cells. With no items the widths divide by zero.
+    /// Portrait: three per row, cell width width/3, row count rounded up; 7 items give 3
+    /// rows. Landscape: one row of equal cells. With no items the sizes divide by zero.
     /// </summary>
     private void SetupGrid()
     {
         if (Screen.orientation == ScreenOrientation.Portrait || Screen.orientation == ScreenOrientation.PortraitUpsideDown)
         {
-            // Integer division: a width of 700 over 6 items gives 116 before doubling.
-            grid.cellWidth = gridBackground.width / itemControllersList.Count * 2;
+            // Integer division: a width of 700 over three columns gives 233.
+            grid.cellWidth = gridBackground.width / 3;
             grid.cellHeight = gridBackground.height / (int)System.Math.Ceiling((double)(itemControllersList.Count / 3f));
 
             grid.maxPerLine = 3;
