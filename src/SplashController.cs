@@ -40,6 +40,8 @@ public class SplashController : MonoBehaviour
 		{
 			backWidth = texture.transform.Find("Back").GetComponent<UITexture>().width;
 			backHeight = texture.transform.Find("Back").GetComponent<UITexture>().height;
+			
+			texture.transform.Find("Back").localEulerAngles = Vector3.zero;
 		}
 		else
 		{
