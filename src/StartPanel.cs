@@ -42,8 +42,8 @@ public class StartPanel : MonoBehaviour
 		if (SettingsManager.IsPlatform("local"))
 		{
 			WindowsManager.instance.ShowLoading();
-			// The handler is added on every click and never removed here, so repeated clicks add
-			// repeated handlers.
+			// The handler is removed before it is added, so repeated clicks keep a single handler.
+			Garmerel.Native.Crossplatform.Cloud.CloudDelegate.OnFinish -= OnCloudFinishLoad;
 			Garmerel.Native.Crossplatform.Cloud.CloudDelegate.OnFinish += OnCloudFinishLoad;
 			UserData.instance.IsCloudChainInited = true;
 			UnityEngine.Debug.Log("=== isCloudChainInited set to " + UserData.instance.IsCloudChainInited);
@@ -65,8 +65,14 @@ public class StartPanel : MonoBehaviour
 		SceneManager.instance.ShowMap();
 	}
 	
+	private void OnDestroy()
+	{
+		Garmerel.Native.Crossplatform.Cloud.CloudDelegate.OnFinish -= OnCloudFinishLoad;
+	}
+	
 	private void OnCloudFinishLoad(Garmerel.Native.Crossplatform.Cloud.CloudDelegate.ECloudStatusCode statusCode)
 	{
+		Garmerel.Native.Crossplatform.Cloud.CloudDelegate.OnFinish -= OnCloudFinishLoad;
 		WindowsManager.instance.HideLoading();
 		SceneManager.instance.ShowMap();
 	}
