@@ -50,12 +50,13 @@ namespace TALTETRA
         }
 
         /// <summary>
-        /// The social type is not set here, so this request goes out with whatever social type the
-        /// last call left on the server.
+        /// The server and social type are set before the query is built, so they apply to the
+        /// request sent from the callback below.
         /// </summary>
         public static void GetOutrun(int level, int score, Action<ResponseStatus, string> callback)
         {
             Main.instance.server.SetServerType(ServerType.SERVER_TYPE_SOCIAL);
+            Main.instance.server.SetSocialType(GetSocialType());
 
             SharedPrefs.GenerateUniqueId(string.Empty, () =>
             {
