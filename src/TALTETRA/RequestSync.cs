@@ -36,7 +36,7 @@ namespace TALTETRA
                 Main.instance.server.SetSocialType(SocialType.OK);
             }
 
-            Query query = GetDefaultQuery(platformId, socialId, noResponse);
+            Query query = null;
 
             // The caller's callback runs first. Ads are then updated only on ResponseStatus_OK,
             // and any other status logs the query.
@@ -58,7 +58,7 @@ namespace TALTETRA
             };
 
 			// While SharedPrefs is busy, the send is queued as a callback. The query is then
-			// rebuilt, so it picks up user data as it is when the callback runs.
+			// built, so it picks up user data as it is when the callback runs.
 			if (SharedPrefs.isInvoked)
 			{
                 Debug.Log("---------- mobile sync already in progress: " + SharedPrefs.isInvoked);
@@ -72,6 +72,7 @@ namespace TALTETRA
 			}
 			else
 			{
+				query = GetDefaultQuery(platformId, socialId, noResponse);
 				Main.instance.server.SendRequest(query, syncCallback);
             }
         }
