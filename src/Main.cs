@@ -65,7 +65,7 @@ public class Main : MonoBehaviour
 		// (PlatformBase: login on the session the SDK keeps, profile, friends, then the sync); a guest syncs.
 		if (UserData.HasLocalCopy())
 			UserData.instance.LoadFromSave();
-		// Offline the server sends nothing and never answers (Server.SendRequest): the game goes on on the local data.
+		// Offline no sync request is sent: the game goes on on the local data.
 		if (!DeviceInfo.IsNetworkAvailable())
 			OnSyncFail(false);
 		else if (SettingsManager.GetSettingValue(SettingsManager.SETTINGS.isSynchronized) == "true")

@@ -66,6 +66,10 @@ namespace TALTETRA
 		{
 			if (!DeviceInfo.IsNetworkAvailable())
 			{
+				if (callback != null)
+				{
+					callback(Request.ResponseStatus.ERROR, null);
+				}
 				return;
 			}
 			_requestCounter++;
