@@ -75,6 +75,8 @@ public class TabFriendsWindowController : MonoBehaviour
 
     private readonly List<BaseFriendData> inAppFriendsData = new List<BaseFriendData>();
 
+    private Action nextBatch;
+
     private void Start()
     {
         DebugLogger.StartTracking("Friends");
@@ -131,9 +133,10 @@ public class TabFriendsWindowController : MonoBehaviour
         List<string> sendIDs = onAskIDs;
 
         friendsForRequest = new List<string>(sendIDs);
+        nextBatch = null;
 
-        // Only the first 50 IDs are sent here. With 120 IDs, remainReqCount becomes 120 / 50 - 1 =
-        // 1 and remainCount becomes 20.
+        // The IDs are sent in batches of 50, each after the previous batch's responses are handled.
+        // With 120 IDs, remainReqCount becomes 120 / 50 - 1 = 1 and remainCount becomes 20.
         if (sendIDs.Count > 50)
         {
             WindowsManager.instance.ShowLoading();
@@ -145,16 +148,18 @@ public class TabFriendsWindowController : MonoBehaviour
                 remainCount = sendIDs.Count % 50;
             }
 
-            string[] sendIDsArray = sendIDs.GetRange(0, 50).ToArray();
             remainReqCount--;
 
-            TALTETRA.RequestVirality.AskLife(
-                string.Join(",", sendIDsArray),
-                (status, response) =>
-                {
-                    AskDone(status, sendIDsArray);
-                }
-            );
+            SendInBatches(friendsForRequest, 0, sendIDsArray =>
+            {
+                TALTETRA.RequestVirality.AskLife(
+                    string.Join(",", sendIDsArray),
+                    (status, response) =>
+                    {
+                        AskDone(status, sendIDsArray);
+                    }
+                );
+            });
         }
         else if (sendIDs.Count <= 50 && sendIDs.Count > 0)
         {
@@ -173,7 +178,7 @@ public class TabFriendsWindowController : MonoBehaviour
 
     /// <summary>
     /// The platform notification goes out only after the server accepts the ask. On any other
-    /// status nothing is shown, and the loading indicator stays up.
+    /// status the loading indicator is hidden and nothing else is shown.
     /// </summary>
     private void AskDone(TALTETRA.Request.ResponseStatus status, string[] sendIDs)
     {
@@ -182,6 +187,15 @@ public class TabFriendsWindowController : MonoBehaviour
             PlatformCurrent.Notification(requestText, sendIDs, (List<SocialResponse> socialResponse) => { Request(socialResponse); });
             return;
         }
+        WindowsManager.instance.HideLoading(true);
+    }
+
+    private void SendInBatches(List<string> ids, int start, Action<string[]> send)
+    {
+        int count = Math.Min(50, ids.Count - start);
+        string[] batch = ids.GetRange(start, count).ToArray();
+        nextBatch = start + count < ids.Count ? new Action(() => SendInBatches(ids, start + count, send)) : null;
+        send(batch);
     }
 
     private void OnInviteButtonClick(GameObject btn)
@@ -197,6 +211,7 @@ public class TabFriendsWindowController : MonoBehaviour
         List<string> sendIDs = onInviteIDs;
 
         friendsForRequest = new List<string>(sendIDs);
+        nextBatch = null;
 
         // This batching follows the same rule as Ask: at most 50 IDs per call, so 120 IDs gives
         // remainReqCount 1 and remainCount 20.
@@ -210,9 +225,8 @@ public class TabFriendsWindowController : MonoBehaviour
                 remainCount = sendIDs.Count % 50;
             }
 
-            string[] sendIDArray = sendIDs.GetRange(0, 50).ToArray();
             remainReqCount--;
-            PlatformCurrent.Invite(viralityLibraryInfo.wallMessage, sendIDArray, (List<SocialResponse> socialResponse) => { Request(socialResponse); });
+            SendInBatches(friendsForRequest, 0, sendIDArray => PlatformCurrent.Invite(viralityLibraryInfo.wallMessage, sendIDArray, (List<SocialResponse> socialResponse) => { Request(socialResponse); }));
         }
         else if (sendIDs.Count <= 50 && sendIDs.Count > 0)
         {
@@ -235,10 +249,11 @@ public class TabFriendsWindowController : MonoBehaviour
             {
                 Request(socialResponse, id);
             }
-            // ClearResponse runs at every level of the recursion as it unwinds, but it only acts
-            // when id is 1. With one response, that is the only level; with more, the outermost
-            // level has id 1 after its increment.
-            ClearResponse(socialResponse, id);
+            else
+            {
+                // ClearResponse runs once, after the last response has been handled.
+                ClearResponse(socialResponse);
+            }
          });
 
         // With no responses, the loading indicator is hidden and the lists are neither cleared nor
@@ -283,8 +298,8 @@ public class TabFriendsWindowController : MonoBehaviour
     }
 
     /// <summary>
-    /// This resets the response list and rebuilds the friend data and views. It acts only when id
-    /// is 1, which happens once per response chain.
+    /// This resets the response list and rebuilds the friend data and views, then sends the next
+    /// batch, if any. It acts only when id is 1, which happens once per response chain.
     /// </summary>
     private void ClearResponse(List<SocialResponse> socialResponse, int id = 1)
     {
@@ -295,8 +310,18 @@ public class TabFriendsWindowController : MonoBehaviour
             socialResponse.Clear();
             RemvoeFriendsAfterRequests();
             InitFriendsExternal(friendType, true);
-            WindowsManager.instance.HideLoading(true);
             PanelReposition();
+            // The loading cover stays up while the next batch is sent.
+            if (nextBatch != null)
+            {
+                var next = nextBatch;
+                nextBatch = null;
+                next();
+            }
+            else
+            {
+                WindowsManager.instance.HideLoading(true);
+            }
         }
     }
 
