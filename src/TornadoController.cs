@@ -104,6 +104,12 @@ public class TornadoController
 
         if (gemTotalCount == 0)
         {
+            tornadoPeriodCounter = 0;
+            // Nothing to move: the rotation is done at once, so the owner's lock is released.
+            if (OnRotationDoneCallback != null)
+            {
+                OnRotationDoneCallback();
+            }
             return;
         }
 
