@@ -284,11 +284,12 @@ public class TouchMove : MonoBehaviour
 		tmpZoom = ((float)Screen.height - twoPanelHeight) / mapHeight;	
 
 		tk2dCam.ZoomFactor = tmpZoom;
-		// The refitted zoom also becomes the new pinch minimum and default, and clearing
-		// ortographSizeReset pauses pinch until Update reaches it.
+		// The refitted zoom also becomes the new pinch minimum and default, and as it is
+		// already reached ortographSizeReset is set.
 		TouchZoom.minScale = tmpZoom;
 		defaultCamSize     = tmpZoom;
-		ortographSizeReset = false;
+		TouchZoom.tempZoomFactor = tmpZoom;
+		ortographSizeReset = true;
 		SceneManager.OnChanging = false;
 	}
 
