@@ -10,6 +10,8 @@ public class TutorialArrow
 	private GameObject arrow;
 	private Rect lastRect;
 	private bool isVisible;
+	private Vector3 lastPosition;
+	private bool lastUseVector;
 
 	public TutorialArrow()
 	{
@@ -25,7 +27,7 @@ public class TutorialArrow
 
 	public void UpdateOrientation(ScreenOrientation newOrientation)
 	{
-		if (isVisible) Resize();
+		if (isVisible) Resize(lastPosition, lastUseVector);
 	}
 
 	/// <summary>
@@ -35,6 +37,7 @@ public class TutorialArrow
 	public void Show(Rect rect, int rotation)
 	{
 		lastRect = rect;
+		lastUseVector = false;
 		isVisible = true;
 		// Throws if no active PlayPanel exists.
 		PlayPanel playPanel = NGUITools.FindActive<PlayPanel>()[0]; 
@@ -65,6 +68,8 @@ public class TutorialArrow
 	public void Show(Vector3 position)
 	{
 		isVisible = true;
+		lastPosition = position;
+		lastUseVector = true;
 		UIRoot uiRoot = NGUITools.FindActive<UIRoot>()[0];
 		arrow = PrefabHelper.InstantiatePrefab("Tutorial/TutorialArrow",uiRoot.gameObject,true);	
 		arrow.transform.localPosition = position * SceneManager.instance.ratio;
