@@ -72,6 +72,7 @@ public class TutorialHint : MonoBehaviour
         {
             return;
         }
+        hideStarted = true;
         StartCoroutine(HideCoroutine(0.3f,false));
 
         if (arrow != null)
@@ -85,8 +86,6 @@ public class TutorialHint : MonoBehaviour
 
     public static void Show(TutorialStep step,GameObject highlightObject)
     {
-        _step = step;
-
         if (instance!=null)
         {
             // Stops the old hint's fades and arrow pulses before it is torn down, so none of them
@@ -94,6 +93,8 @@ public class TutorialHint : MonoBehaviour
             instance.StopAllCoroutines();
             instance.ForceHide();  
         }
+
+        _step = step;
 
         TutorialHint tutorialHint = ShowBubble(_step.bubbleData);
         // This overload attaches the blind to highlightObject, so the board cells are not raised
@@ -133,8 +134,6 @@ public class TutorialHint : MonoBehaviour
 
 	public static void Show(TutorialStep step)
 	{
-		_step = step;
-
         if (instance != null)
         {
             // Unsubscribed before the forced hide so the old instance is not highlighted again
@@ -144,6 +143,8 @@ public class TutorialHint : MonoBehaviour
 			instance.StopAllCoroutines();
 			instance.ForceHide();
 		}
+
+		_step = step;
 
 		TutorialHint tutorialHint = ShowBubble(_step.bubbleData);
 		// Cleared before HighlightCells because that method returns early once the flag is set,
@@ -256,6 +257,7 @@ public class TutorialHint : MonoBehaviour
 			blind.transform.position = new Vector3(0f, 0f, 0f);
 			blind.transform.localScale = Vector3.one;
 			blind.GetComponent<UISprite>().depth = 6;
+			blindSpriteNGUI = blind.GetComponent<UISprite>();
 
 			// Board pan and zoom stay off while the NGUI blind is up; the hide paths also set them
 			// false and never turn them back on.
@@ -273,8 +275,8 @@ public class TutorialHint : MonoBehaviour
             }
         }
 
-		// Only tk2d sprites are stored in this overload, so an NGUI blind created here is not
-		// faded or destroyed through blindSpriteNGUI.
+		// The NGUI sprite is stored in its branch above; here only a tk2d sprite is stored, so
+		// both blinds are faded and destroyed through their sprite fields.
 		var tmpSprite = blind.GetComponent<tk2dSprite>();
 		if (tmpSprite != null)
 		{
@@ -395,6 +397,7 @@ public class TutorialHint : MonoBehaviour
     #region Private functions
 
     private bool hintWasLeft;
+    private bool hideStarted;
     public bool isHighlited = false;
     private int lines = 0;
 
@@ -500,9 +503,12 @@ public class TutorialHint : MonoBehaviour
         // release.
         if (_step == null || !_step.important)
         {
-            if (Input.GetMouseButtonUp(0))
+            if (Input.GetMouseButtonUp(0) && !hideStarted)
             {
+                hideStarted = true;
                 StartCoroutine(HideCoroutine(0f, loadMapByTouch));
+                if (arrow != null)
+                    Destroy(arrow);
             }
         }
     }
@@ -698,7 +704,11 @@ public class TutorialHint : MonoBehaviour
     /// </summary>
     public void ForceHide()
     {
-        CellsReturn();
+        if (_step != null)
+            CellsReturn();
+
+        if (arrow != null)
+            Destroy(arrow);
 
         if (_step != null && _step.isNgui)
         {
