@@ -1324,7 +1324,11 @@ public class UserData
 				lll.Clear();
 				completedTaskLevels.Clear();
 				TryInitCompletedTaskLevels();
-				i = 0;
+				if (completedTaskLevels.Count == 0)
+				{
+					break;
+				}
+				i = -1;
 				continue;
 			}
 
