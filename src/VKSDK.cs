@@ -257,6 +257,11 @@ public class VKSDK : MonoBehaviour
 	static void ReloginWallSelf(ResponseStatus resStatus)
 	{
 		onLoginDone -= ReloginWallSelf;
+		if (resStatus == ResponseStatus.ERROR) {
+			if (onWallPostDone != null)
+				onWallPostDone(ResponseStatus.ERROR.ToString());
+			return;
+		}
 		WallPost(wMessage, wUrlLink, wPhotoLink);
 		Debug.Log("Relogin self wall done");
 	}
@@ -264,6 +269,11 @@ public class VKSDK : MonoBehaviour
 	static void ReloginWallUser(ResponseStatus resStatus)
 	{
 		onLoginDone -= ReloginWallUser;
+		if (resStatus == ResponseStatus.ERROR) {
+			if (onWallPostDone != null)
+				onWallPostDone(ResponseStatus.ERROR.ToString());
+			return;
+		}
 		WallPost(wMessage, wUrlLink, wUserId, wPhotoLink);
 		Debug.Log("Relogin user wall done");
 	}
@@ -403,14 +413,16 @@ public class VKSDK : MonoBehaviour
 	public void GetFriendsListDone(string response)
 	{
 		Debug.Log("Friends list response = " + response);
-		if (reqType == RequestType.INVITE) {
+		if (currentOffset == 0 && reqType == RequestType.INVITE) {
 			inviteFriends.Clear ();
-		} else {
+		} else if (currentOffset == 0) {
 			requestFriends.Clear ();
 		}
 
 		if (response.Contains(ResponseStatus.ERROR.ToString())) {
 			Debug.Log("Error get friends list");
+			remains = 0;
+			currentOffset = 0;
 		} else {
 			JToken token = JToken.Parse(response);
 			int friends_count = (int)token ["response"] ["count"];
@@ -445,7 +457,8 @@ public class VKSDK : MonoBehaviour
 			}
 
 			Debug.Log ("remains: " + remains + "   GET_FRIENDS_LIMIT: " + GET_FRIENDS_LIMIT);
-			if (remains < GET_FRIENDS_LIMIT) {
+			if (remains <= GET_FRIENDS_LIMIT) {
+				currentOffset = 0;
 				GetFriendsList (reqType, false, GET_FRIENDS_LIMIT, currentOffset, 1, GET_FRIENDS_FIELDS);
 			} 
 			remains -= GET_FRIENDS_LIMIT;
@@ -454,7 +467,7 @@ public class VKSDK : MonoBehaviour
 			if (remains > 0) {
 				Debug.Log ("Repeat request with offset arg");
 				currentOffset = friends_count - remains;
-				GetFriendsList (reqType, false, GET_FRIENDS_LIMIT, currentOffset, 1, GET_FRIENDS_FIELDS);
+				vksdk.CallStatic("GetFriendsList", 1, GET_FRIENDS_LIMIT, currentOffset, reqType, GET_FRIENDS_FIELDS);
 			}
 		}
 	}
