@@ -74,8 +74,12 @@ public class WeeklyInviteWindowController : WindowController
 		// Only the first pid is used. GetBySocialId may return null if that friend is not loaded.
 		string[] pids = data["pids"].ToString().Split(',');
 
-		inviteButton.GetComponent<UIImageButton>().enabled = true;
 		friend = FriendsManager.GetBySocialId(pids[0]);
+		if (friend == null) {
+			Close(false);
+			return;
+		}
+		inviteButton.GetComponent<UIImageButton>().enabled = true;
 		ShowFriendInfo();
 	}
 
