@@ -21,8 +21,8 @@ public class WindowAnimationSlide : WindowAnimation
 
     public override void Open(EventDelegate completeDelegate)
     {
-        // Positions are recomputed on every open and close so they follow the current window
-        // bounds and screen size.
+        // Positions are recomputed on every open so they follow the current window bounds and
+        // screen size; close reuses them.
         UpdatePositions();
 
         transform.localPosition = positionClosed;
@@ -43,7 +43,8 @@ public class WindowAnimationSlide : WindowAnimation
 
     public override void Close(EventDelegate completeDelegate)
     {
-        UpdatePositions();
+        if (positionOpened == positionClosed)
+            UpdatePositions();
 
         // A new tween component is added on each call; the close uses the default curve and half
         // the open duration.
