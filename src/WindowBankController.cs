@@ -237,9 +237,12 @@ public class WindowBankController : WindowController {
                 continue;
             }
             
-            // Assumes every listed id exists in the store catalogue; a missing product would fail
-            // on metadata.
+            // Ids missing from the store catalogue are skipped, since they have no metadata.
             Product productFromStore = IAPManager.Instance.storeController.products.WithStoreSpecificID(productStoreSpecificId);
+
+            if (productFromStore == null) {
+                continue;
+            }
 
             WindowBankItem winItem = new WindowBankItem {
                 identifier = productStoreSpecificId,
