@@ -59,12 +59,16 @@ public class WindowSupersaleOfferController : WindowController
     }
 
     /// <summary>
-    /// Only the Play Store button is toggled. The App Store button keeps whatever active state it
-    /// has in the prefab.
+    /// Toggles the store button for the current platform; the other store button is hidden.
     /// </summary>
     private void ShowStoreButton(bool isActive)
     {
-        _playStoreButton.SetActive(isActive);
+        bool isAppStore = Application.platform == RuntimePlatform.IPhonePlayer;
+        _playStoreButton.SetActive(isActive && !isAppStore);
+        if (_appStoreButton != null)
+        {
+            _appStoreButton.SetActive(isActive && isAppStore);
+        }
     }
 
     private void ShowAppInstalledView()
@@ -74,25 +78,29 @@ public class WindowSupersaleOfferController : WindowController
     }
 
     /// <summary>
-    /// Handlers are added with +=, so each Show call on the same instance adds them again and one
-    /// click then fires them again.
+    /// Handlers are removed before being added, so each Show call on the same instance keeps one
+    /// handler per button.
     /// </summary>
     private void InitializeButtonsEvents()
     {
         if (_closeButton != null)
         {
+            UIEventListener.Get(_closeButton).onClick -= OnCloseButtonClick;
             UIEventListener.Get(_closeButton).onClick += OnCloseButtonClick;
         }
         if (_rewardButton != null)
         {
+            UIEventListener.Get(_rewardButton).onClick -= OnRewardButtonClick;
             UIEventListener.Get(_rewardButton).onClick += OnRewardButtonClick;
         }
         if (_playStoreButton != null)
         {
+            UIEventListener.Get(_playStoreButton).onClick -= OnStoreButtonClick;
             UIEventListener.Get(_playStoreButton).onClick += OnStoreButtonClick;
         }
         if (_appStoreButton != null)
         {
+            UIEventListener.Get(_appStoreButton).onClick -= OnStoreButtonClick;
             UIEventListener.Get(_appStoreButton).onClick += OnStoreButtonClick;
         }
     }
