@@ -19,7 +19,7 @@ namespace ZalmeNex
       // Strips trailing zeros, then a bare trailing dot. "1.500" becomes "1.5" and "2.00" becomes
       // "2". Only '.' counts as the separator.
       char[] chars = result.ToCharArray ();
-      while (chars [chars.Length - 1] == '0' && chars [chars.Length - 1] != '.') {
+      while (result.IndexOf ('.') >= 0 && chars [chars.Length - 1] == '0' && chars [chars.Length - 1] != '.') {
         var tmp = new char[chars.Length - 1];
         Array.Copy (chars, tmp, chars.Length - 1);
         chars = tmp;
