@@ -4,6 +4,7 @@ public class tk2dCameraZoomResizer : MonoBehaviour {
 
 	private float oldCameraZoom;
 	private Vector3 oldBackgroundScale;
+	private bool oldValuesRead;
 	public float playPanelScaleFactor = .85f;
 
 	/// <summary>
@@ -20,7 +21,11 @@ public class tk2dCameraZoomResizer : MonoBehaviour {
 		}
 		Main.instance.InvokeAfterWaitFrame(() => {
 			oldCameraZoom = SceneManager.instance.mainCamera.ZoomFactor;
+			if (oldValuesRead) {
+				return;
+			}
 			oldBackgroundScale = GameObject.FindObjectOfType<LevelScene>().background.transform.localScale;
+			oldValuesRead = true;
 		}, 2);
 		Main.instance.InvokeAfterWaitFrame(() => {
 			// The background is scaled by the inverse so it keeps its size on screen. For example,
