@@ -159,6 +159,19 @@ public class SocialTests : BootTest
 		Assert.Equal(new[] { "Sergei Volkov" }, Names(window, "infiniteListInApp"));
 	}
 
+	[Fact]
+	public void AnOkPlayerWhoseSessionIsGoneAndWhoCannotSignInAgainStillGetsTheFriendsLoaded()
+	{
+		Boot();
+		SignIn("ok", "570000000001");
+		// The session ends on the network, and nobody signs in on its page again.
+		OKSDK.Logout();
+		SocialStandIn.SetCurrentUser("ok", "none");
+		bool loaded = false;
+		FriendsManager.Get(true, () => loaded = true);   // as the friends window loads its lists
+		Assert.True(Engine.RunUntil(() => loaded, 10), "the friends never loaded");
+	}
+
 	/// <summary>The gifts inbox as the map's mail button opens it, once this many gifts are listed.</summary>
 	static MessageController[] OpenInbox(int count)
 	{
