@@ -178,6 +178,8 @@ public class FreeMovesWindowController : WindowController
 				WindowsManager.instance.HideLoading (true);
 				break;
 			}
+		} else {
+			WindowsManager.instance.HideLoading (true);
 		}
 		socialResponse.Clear ();
 	}
