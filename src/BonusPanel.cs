@@ -312,6 +312,10 @@ public class BonusPanel : MonoBehaviour
     void CallBackFriendInvite(List<SocialResponse> socialResponse)
     {
         DebugLogger.StepTracking("Bulbulator", string.Format("CallBackFriendInvite {0}", socialResponse.Count));
+        if (socialResponse.Count == 0)
+        {
+            WindowsManager.instance.HideLoading();
+        }
         foreach (SocialResponse response in socialResponse)
         {
             switch (response.state)
