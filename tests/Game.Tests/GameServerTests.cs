@@ -50,4 +50,12 @@ public class GameServerTests : ServerTest
 		// The gift MessageUI shows: its virality item carries a life.
 		Assert.NotNull(ViralityLibrary.instance.GetItem((int)gift["virality_id"]).drops.GetLivesItem());
 	}
+
+	[Fact]
+	public void ASyncWhileTheNetworkIsDownEndsAsAFailure()
+	{
+		Assert.True(Sync("vk", "1001"));
+		Environment.SetEnvironmentVariable("GAME_SERVER", "http://127.0.0.1:9");   // no network
+		Assert.False(Sync("vk", "1001"));
+	}
 }
