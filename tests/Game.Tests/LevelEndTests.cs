@@ -202,6 +202,21 @@ public class LevelEndTests : LevelTest
 	}
 
 	[Fact]
+	public void TheVortexHoldsTheFieldWhileItShufflesThenPlayGoesOn()
+	{
+		PlayLevel(9);
+		UserData.instance.AddBoost(BoostLibrary.ID_MYSTICAL_VORTEX, 1);   // one bought before
+		Engine.Run(2);
+		int owned = UserData.instance.boosts[BoostLibrary.ID_MYSTICAL_VORTEX];
+		UnityEngine.Object.FindObjectsOfType<BoostItemController>()
+			.Single(b => b.boostData.id == BoostLibrary.ID_MYSTICAL_VORTEX && b.gameObject.activeInHierarchy).gameObject.SendMessage("OnClick");
+		Engine.Run(2);
+		Assert.False(PlayPanel.instance.interactionAllowed, "the field is open while the gems whirl");
+		Assert.True(Engine.RunUntil(() => PlayPanel.instance.interactionAllowed, 10), "the shuffle did not end");
+		Assert.Equal(owned - 1, UserData.instance.boosts[BoostLibrary.ID_MYSTICAL_VORTEX]);
+	}
+
+	[Fact]
 	public void DecliningTheExtraMovesEndsInTheFailWindowWhichTakesALife()
 	{
 		PlayLevel(9);

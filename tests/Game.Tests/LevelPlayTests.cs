@@ -180,6 +180,27 @@ public class LevelPlayTests : LevelTest
 		Assert.Equal("1", Label("portraitConditionPanel/conditionsGrid/" + icon + "/ItemsCount"));
 	}
 
+	/// <summary>Level 9 with a tornado in its bottom right corner, every cell around it chained (cell elements 12 and 5), that
+	/// acts after the first turn: with nothing around it to turn, the turn still ends and play goes on.</summary>
+	[Fact]
+	public void ATornadoWithNothingAroundItToTurnLetsPlayGoOn()
+	{
+		UseServer(true);
+		BootToStart();
+		LevelLibItem level = LevelLibrary.instance.FindLevel(LevelLibItem.TYPE_USUAL, 9);
+		level.tornadoDelay = 1;
+		foreach (var (r, c, element) in new[] { (7, 7, 12), (6, 6, 5), (6, 7, 5), (7, 6, 5) })
+			level.cells.Single(cell => cell.row == r && cell.col == c).elements.Add(element);
+		for (int dot = 1; dot < 9; dot++)
+			UserData.instance.levelStatistics.AddCompletionResult(LevelLibrary.instance.FindLevel(LevelLibItem.TYPE_USUAL, dot), 1200);
+		SceneManager.instance.ShowLevel(level, null);
+		WaitForPlay(level);
+		Assert.True(Level.cells.tornadoModeLevel);
+		Drag(Cell(6, 2), Cell(7, 2));
+		Assert.True(Engine.RunUntil(() => PlayPanel.instance.interactionAllowed, 10), "play froze");
+		Assert.Equal(29, Level.turnLeftCount);
+	}
+
 	/// <summary>Level 9 with a hole under (3,0) that a portal bridges to (5,0), whose exit recolours (cell element 21): the gem
 	/// above the hole, of a colour the level does not deal, falls through when the line below goes off and comes out recoloured.</summary>
 	[Fact]
