@@ -201,6 +201,22 @@ public class LevelPlayTests : LevelTest
 		Assert.Equal(29, Level.turnLeftCount);
 	}
 
+	/// <summary>Level 9 cut down to two cells of its one colour: no move, and no shuffle can make one, so the level ends.</summary>
+	[Fact]
+	public void AFieldNoShuffleCanGiveAMoveEndsTheLevel()
+	{
+		UseServer(true);
+		BootToStart();
+		LevelLibItem level = LevelLibrary.instance.FindLevel(LevelLibItem.TYPE_USUAL, 9);
+		level.cells.RemoveAll(c => c.row != 7 || c.col > 1);
+		level.customFillColors.Clear();
+		level.colors.RemoveAll(c => c != 1);
+		for (int dot = 1; dot < 9; dot++)
+			UserData.instance.levelStatistics.AddCompletionResult(LevelLibrary.instance.FindLevel(LevelLibItem.TYPE_USUAL, dot), 1200);
+		SceneManager.instance.ShowLevel(level, null);
+		Assert.True(Engine.RunUntil(() => LevelScene.playDone, 20), "the level did not end");
+	}
+
 	/// <summary>Level 9 with a hole under (3,0) that a portal bridges to (5,0), whose exit recolours (cell element 21): the gem
 	/// above the hole, of a colour the level does not deal, falls through when the line below goes off and comes out recoloured.</summary>
 	[Fact]
