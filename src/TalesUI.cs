@@ -48,6 +48,7 @@ public class TalesUI : BaseUI
 		OnMoneyChange();
 		UserData.instance.life.onLifesChange += OnLifesChange;
 		OnLifesChange();
+		UpdateLifeTime();
 
 		UpdateOrientation(Screen.orientation);
 
