@@ -174,7 +174,8 @@ public static class Scenes
 		},
 		// The gifts inbox: MessageUI adds a row (itemPrefab) per gift to its grid.
 		["MessageScene"] = new[] { UI(typeof(MessageUI)).Ref("itemPrefab", "Mail/MessageItem").Child("backPortait", typeof(UITexture), typeof(BoxCollider))
-			.Child("backLandscape", typeof(UITexture), typeof(BoxCollider)).Off("backPortait").Off("backLandscape") },
+			.Child("backLandscape", typeof(UITexture), typeof(BoxCollider)).Off("backPortait").Off("backLandscape")
+			.Child("lives/lifeTimeLabel", typeof(UILabel)).Child("lives", typeof(TweenPosition)) },
 		["TalesScene"] = new[] { UI(typeof(TalesUI)).Child("scrollView", typeof(UIScrollView), typeof(UIPanel)).Child("scrollView/Grid", typeof(UIGrid))
 			.Child("lives/lifeTimeLabel", typeof(UILabel)).Child("lives", typeof(TweenPosition)) },
 		// The referral bonus: a button per step (ticked off when done) and the reward button.

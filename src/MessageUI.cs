@@ -81,6 +81,7 @@ public class MessageUI : BaseUI
 
         UserData.instance.life.onLifesChange += OnLifesChange;
         OnLifesChange();
+        UpdateLifeTime();
         UserData.instance.onLifesAcceptChange += OnAcceptLifeChange;
         OnAcceptLifeChange();
 
