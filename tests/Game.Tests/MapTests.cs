@@ -52,6 +52,19 @@ public class MapTests : BootTest
 	}
 
 	[Fact]
+	public void AMapLevelTheLibraryLacksLeavesOutOnlyItsOwnPillow()
+	{
+		UseServer(true);
+		BootToStart();
+		LevelLibrary.instance.items.RemoveAll(l => l.id == 4);   // the zone's map is newer than the library
+		UserData.instance.tutorial.PassScenario(12);
+		SceneManager.instance.ShowMap(1);
+		WaitForMap();
+		Assert.Equal(new[] { 1, 2, 3, 5 }, Pillows.Select(p => p.level.id).OrderBy(i => i));
+		Assert.NotNull(GameObject.Find("MapScene").transform.Find("PillowsAndDots/Pillows/chest_1"));
+	}
+
+	[Fact]
 	public void TappingAnOpenPillowStartsItsLevelWhileLivesLastAndOpensTheNoLivesWindowWithout()
 	{
 		OpenMap((1, 1500), (2, 900));
