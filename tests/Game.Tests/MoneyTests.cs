@@ -137,6 +137,17 @@ public class MoneyTests : BootTest
 	}
 
 	[Fact]
+	public void APackTheStoreDoesNotReturnIsLeftOutAndTheBankStillOpens()
+	{
+		BootToMap();
+		// A pack of the library that the store's catalogue lacks.
+		BankLibrary.instance.items.Add(new BankLibItem(new JObject { ["id"] = 99, ["identifier"] = "com.example.fairytale.gone", ["amount"] = 5, ["price"] = 1 }));
+		WindowBankController bank = OpenBank();
+		Assert.Equal(new[] { 10, 40, 100, 250, 600, 1500 }, Packs(bank).Select(p => p.amount).OrderBy(a => a));
+		Assert.True(Engine.RunUntil(() => Window<LoadingWindowController>() == null, 5), "the loading cover stayed");
+	}
+
+	[Fact]
 	public void WithTheServerGoneTheBankClosesToTheNoInternetAlert()
 	{
 		BootToMap();
