@@ -67,7 +67,7 @@ namespace HUDWidget
             GUILayout.EndHorizontal();
             GUILayout.Label(string.Empty, levelUpSkin.label);
             GUI.enabled =levelID != string.Empty && stars != string.Empty;
-            if (GUILayout.Button("LEVEL UP", levelUpSkin.button))
+            if (GUILayout.Button("LEVEL UP", levelUpSkin.button) && Convert.ToInt32(stars) <= 3)
             {
                 levelUp(Convert.ToInt32(levelID), Convert.ToInt32(stars));
             }
