@@ -362,6 +362,26 @@ public class MoneyTests : BootTest
 		Assert.Single(Requests("mobile_daily_bonus"), r => r.ContainsKey("drop"));
 	}
 
+	[Fact]
+	public void ATaskLevelOfAnotherDayWonOfflineIsSentAndPaidOnTheNextStart()
+	{
+		SignedInWithVk();
+		BootToMap(4);
+		Assert.True(Engine.RunUntil(() => DailyBonus.Instance.CurrentDayNumber != 0, 10));
+		// Won with no network on another day (LevelScene keeps it for a later send); the level is not one of today's tasks.
+		List<int> today = DailyBonus.Instance.GetTasksForToday().Select(t => t.levelId).ToList();
+		int level = Enumerable.Range(1, 7).SelectMany(DailyBonus.Instance.GetTasksForSpecificDay).First(t => !today.Contains(t.levelId)).levelId;
+		UserData.instance.dataToDailyBonus[0] = level;
+		UserData.instance.dataToDailyBonus[1] = 900;
+		UserData.instance.Save(true);
+		int money = Money;
+
+		BootToMap(4);
+		Assert.True(Engine.RunUntil(() => UserData.instance.dataToDailyBonus[0] == 0, 10), "not synced");
+		Assert.Equal(money + Controls.instance.dailyQuestDrop.GetCurrency2Count(), Money);
+		Assert.Contains(Requests("mobile_daily_bonus"), r => r.GetValueOrDefault("data") == "[[" + level + ",900]]");
+	}
+
 	// ---------------- Events
 
 	[Fact]
