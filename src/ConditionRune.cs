@@ -33,20 +33,20 @@ public class ConditionRune : MonoBehaviour
 	{
         // Collapses all landscape variants to LandscapeLeft and everything else to Portrait,
         // matching the keys ConditionsPanelController stores under.
-        ScreenOrientation asd;
+        ScreenOrientation orientation;
 
         if (Screen.orientation == ScreenOrientation.LandscapeLeft ||
             Screen.orientation == ScreenOrientation.LandscapeRight ||
             Screen.orientation == ScreenOrientation.Landscape)
         {
-            asd = ScreenOrientation.LandscapeLeft;
+            orientation = ScreenOrientation.LandscapeLeft;
         }
         else
         {
-            asd = ScreenOrientation.Portrait;
+            orientation = ScreenOrientation.Portrait;
         }
 
-        List<BaseConditionItem> items = ConditionsPanelController.panel[asd];
+        List<BaseConditionItem> items = ConditionsPanelController.panel[orientation];
         Vector3 prit;
         prit = new Vector3();
         name = "rune_" + runeGem;

@@ -56,22 +56,22 @@ public class ConditionsPanelController : MonoBehaviour
 		}
 		this.conditionsGrid.Reposition();
 		this.ResizeBackground(); 
-        ScreenOrientation asd;
+        ScreenOrientation orientation;
 
         if (Screen.orientation == ScreenOrientation.LandscapeLeft ||
             Screen.orientation == ScreenOrientation.LandscapeRight ||
             Screen.orientation == ScreenOrientation.Landscape)
         {
-            asd = ScreenOrientation.LandscapeLeft;
+            orientation = ScreenOrientation.LandscapeLeft;
         }else
         {
-            asd = ScreenOrientation.Portrait;
+            orientation = ScreenOrientation.Portrait;
         }
 
         // Remove before Add so reloading the same orientation replaces the list instead of
         // throwing on a duplicate key.
-        panel.Remove(asd);
-        panel.Add(asd, items);
+        panel.Remove(orientation);
+        panel.Add(orientation, items);
     }
 
     private List<BaseConditionItem> CreateItems()
