@@ -47,12 +47,12 @@ public class ConditionRune : MonoBehaviour
         }
 
         List<BaseConditionItem> items = ConditionsPanelController.panel[orientation];
-        Vector3 prit;
-        prit = new Vector3();
+        Vector3 targetPosition;
+        targetPosition = new Vector3();
         name = "rune_" + runeGem;
         // Defaults to index 1; the searches start at 1 because index 0 is always the score
         // counter.
-        int temp = 1;
+        int targetIndex = 1;
         if (runeGem == 10)
         {
             icon.SetSprite("rune_10_fly");
@@ -60,7 +60,7 @@ public class ConditionRune : MonoBehaviour
             {
                 if (items[i].item.name == "ico_condition_27")
                 {
-                    temp = i;
+                    targetIndex = i;
                 }
             }
         }
@@ -71,7 +71,7 @@ public class ConditionRune : MonoBehaviour
             {
                 if (items[i].item.name == "ico_condition_28")
                 {
-                    temp = i;
+                    targetIndex = i;
                 }
             }
         }
@@ -82,15 +82,15 @@ public class ConditionRune : MonoBehaviour
             {
                 if (items[i].item.name == "ico_condition_26")
                 {
-                    temp = i;
+                    targetIndex = i;
                 }
             }
         }
         // Negated translation of worldToLocalMatrix, used as the icon's position for the curve
         // end.
-        prit = new Vector3
-            (-items[temp].item.transform.worldToLocalMatrix.m03,
-            -items[temp].item.transform.worldToLocalMatrix.m13, 0
+        targetPosition = new Vector3
+            (-items[targetIndex].item.transform.worldToLocalMatrix.m03,
+            -items[targetIndex].item.transform.worldToLocalMatrix.m13, 0
             );
 
         transform.localScale = new Vector3(0.6f, 0.6f, 1);
@@ -115,7 +115,7 @@ public class ConditionRune : MonoBehaviour
             P2 = P1 - new Vector3(0, 30,0);
         }
         // Ends slightly off the icon: 30 right and 10 down of its position.
-        P3 = prit-new Vector3(-30,10,0);
+        P3 = targetPosition-new Vector3(-30,10,0);
         transform.localPosition = new Vector3(
             runeCell.x*CELL_WIDTH+PlayPanel.playPanelPos.x*1.15f,
             -runeCell.y*CELL_HEIGHT+PlayPanel.playPanelPos.y*0.9f, 0);
