@@ -259,8 +259,8 @@ public class LogTable
 		jObject.Add("user_id", UserData.instance.platformMobileLogId);
 		jObject.Add("currency", UserData.instance.money.GetCount(CurrencyLibrary.instance.GetItem(2)).ToString());
 		jObject.Add("device_language", Application.systemLanguage.ToString());
-		int num = 0;
-		int num2 = 0;
+		int boostCount = 0;
+		int boostSumPrice = 0;
 		for (int i = 1; i <= 30; i++)
 		{
 			int value = 0;
@@ -268,17 +268,17 @@ public class LogTable
 			if (item != null)
 			{
 				UserData.instance.boosts.TryGetValue(item.id, out value);
-				num += value;
+				boostCount += value;
 				MarketLibItem itemByBoost = MarketLibrary.instance.GetItemByBoost(item.id);
 				if (itemByBoost != null)
 				{
-					num2 += itemByBoost.price.count * value;
+					boostSumPrice += itemByBoost.price.count * value;
 				}
 			}
 			jObject.Add("boost" + i, value.ToString());
 		}
-		jObject.Add("boost_count", num.ToString());
-		jObject.Add("boost_sum_price", num2.ToString());
+		jObject.Add("boost_count", boostCount.ToString());
+		jObject.Add("boost_sum_price", boostSumPrice.ToString());
 		jObject.Add("user_level", UserData.instance.levelStatistics.currentLevel.ToString());
 		jObject.Add("paid", "server::user.paid");
 		jObject.Add("sid", UserData.instance.session.ToString());
