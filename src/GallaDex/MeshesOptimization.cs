@@ -11,18 +11,18 @@ namespace GallaDex
 		public void Combine(GameObject parent, Vector3 parentPos)
 		{
 			MeshFilter filter = null;
-			filter = parent.GetComponent<MeshFilter>() as MeshFilter;
+			filter = parent.GetComponent<MeshFilter>();
 			if (filter == null)
 			{
-				filter = parent.AddComponent<MeshFilter>() as MeshFilter;
+				filter = parent.AddComponent<MeshFilter>();
 			}
 			MeshRenderer renderer = null;
-			renderer = parent.GetComponent<MeshRenderer>() as MeshRenderer;
+			renderer = parent.GetComponent<MeshRenderer>();
 			if (renderer == null)
 			{
-				renderer = parent.AddComponent<MeshRenderer>() as MeshRenderer;
+				renderer = parent.AddComponent<MeshRenderer>();
 			}
-			MeshFilter[] filters = parent.GetComponentsInChildren<MeshFilter>() as MeshFilter[];
+			MeshFilter[] filters = parent.GetComponentsInChildren<MeshFilter>();
 			CombineInstance[] combine = new CombineInstance[filters.Length];
 			int count = 0;
 			int j = -1;
