@@ -300,8 +300,7 @@ public class PlatformVK : PlatformBase {
     }
 
     public override FriendData GetFriendData(JToken data) {
-        FriendData tmp = new FriendData(data);
-        return tmp;
+        return new FriendData(data);
     }
 
     public override void Notification(string message, string[] friendsId, System.Action<List<SocialResponse>> callBack) {
@@ -376,19 +375,16 @@ public class PlatformVK : PlatformBase {
         if (notificationCallback != null) {
             var jobject = JObject.Parse(response);
             if (jobject["ERROR"] == null) {
-                SocialResponse tmp = new SocialResponse { friendId = jobject["UserId"].ToString(), state = SocialResponseState.Success };
-                _socialResponse.Add(tmp);
+                _socialResponse.Add(new SocialResponse { friendId = jobject["UserId"].ToString(), state = SocialResponseState.Success });
             } else {
                 string error = jobject["ERROR"]["ErrorCode"].ToString();
                 string userID = jobject["ERROR"]["UserId"].ToString();
                 // These two error codes are recorded as Cancel rather than Fail, so callers can
                 // tell a dismissed request from a failed one.
                 if (error == "-102" || error == "-105") {
-                    SocialResponse tmp = new SocialResponse { friendId = userID, state = SocialResponseState.Cancel };
-                    _socialResponse.Add(tmp);
+                    _socialResponse.Add(new SocialResponse { friendId = userID, state = SocialResponseState.Cancel });
                 } else {
-                    SocialResponse tmp = new SocialResponse { friendId = userID, state = SocialResponseState.Fail };
-                    _socialResponse.Add(tmp);
+                    _socialResponse.Add(new SocialResponse { friendId = userID, state = SocialResponseState.Fail });
                 }
             }
             
