@@ -44,18 +44,17 @@ namespace TALTETRA
 		private static string GetSignature(Dictionary<string, string> queryDict)
 		{
 			string text = string.Empty;
-			string[] array = new string[queryDict.Count];
-			int num = 0;
+			string[] pairs = new string[queryDict.Count];
+			int index = 0;
 			foreach (KeyValuePair<string, string> item in queryDict)
 			{
-				array[num] = item.Key + "=" + item.Value;
-				num++;
+				pairs[index] = item.Key + "=" + item.Value;
+				index++;
 			}
-			Array.Sort(array, StringComparer.Ordinal);
-			string[] array2 = array;
-			foreach (string text2 in array2)
+			Array.Sort(pairs, StringComparer.Ordinal);
+			foreach (string pair in pairs)
 			{
-				text += text2;
+				text += pair;
 			}
 			string settingValue = SettingsManager.GetSettingValue(SettingsManager.SETTINGS.platform);
 			if (settingValue == "local")
@@ -74,17 +73,16 @@ namespace TALTETRA
 				text += SERVER_SIGNATURE_OK;
 				break;
 			}
-			MD5 mD = MD5.Create();
-			byte[] array3 = mD.ComputeHash(Encoding.UTF8.GetBytes(text));
+			MD5 md5 = MD5.Create();
+			byte[] hash = md5.ComputeHash(Encoding.UTF8.GetBytes(text));
 			StringBuilder stringBuilder = new StringBuilder();
-			num = 0;
-			while (num < array3.Length)
+			index = 0;
+			while (index < hash.Length)
 			{
-				stringBuilder.Append(array3[num].ToString("x2"));
-				num++;
+				stringBuilder.Append(hash[index].ToString("x2"));
+				index++;
 			}
-			text = stringBuilder.ToString();
-			return text;
+			return stringBuilder.ToString();
 		}
 
 		protected static string GetPlatformId()
