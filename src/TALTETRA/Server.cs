@@ -49,16 +49,16 @@ namespace TALTETRA
 			string text = "https://";
 			text += ((!tryServer) ? string.Empty : "try-");
 			text += "fairytale-";
-			string text2 = "fb";
+			string socialName = "fb";
 			if (socType == SocialType.VK)
 			{
-				text2 = "vk";
+				socialName = "vk";
 			}
 			else if (socType == SocialType.OK)
 			{
-				text2 = "ok";
+				socialName = "ok";
 			}
-			text = (text + text2 + ".gameserver.example") ?? "";
+			text = (text + socialName + ".gameserver.example") ?? "";
 			return text + "/game.php";
 		}
 
