@@ -155,10 +155,10 @@ public class HUDMenu : MonoBehaviour
 	/// </summary>
 	public bool isTablet()
 	{
-		float num = (float)Screen.width / Screen.dpi;
-		float num2 = (float)Screen.height / Screen.dpi;
-		double num3 = Mathf.Sqrt(Mathf.Pow(num, 2f) + Mathf.Pow(num2, 2f));
-		if (num3 >= 6.0)
+		float widthInches = (float)Screen.width / Screen.dpi;
+		float heightInches = (float)Screen.height / Screen.dpi;
+		double diagonalInches = Mathf.Sqrt(Mathf.Pow(widthInches, 2f) + Mathf.Pow(heightInches, 2f));
+		if (diagonalInches >= 6.0)
 		{
 			return true;
 		}
