@@ -108,20 +108,20 @@ public class HUDMenu : MonoBehaviour
 	{
 		// A collapsed menu reserves two rows; an expanded one reserves a row per widget plus one
 		// for the DEBUG button.
-		int num = 2;
+		int rows = 2;
 		if (GUILayout.Button("DEBUG", menuSkin.button))
 		{
 			showMenu = !showMenu;
 		}
 		if (showMenu)
 		{
-			num = hudWidgets.Length + 1;
+			rows = hudWidgets.Length + 1;
 			for (int i = 0; i < hudWidgets.Length; i++)
 			{
 				hudWidgets[i].isActive = GUILayout.Toggle(hudWidgets[i].isActive, hudWidgets[i].button_name, menuSkin.toggle);
 			}
 		}
-		menuWindowRect.height = (menuSkin.toggle.fixedHeight + 10f) * (float)num;
+		menuWindowRect.height = (menuSkin.toggle.fixedHeight + 10f) * (float)rows;
 		GUI.DragWindow();
 	}
 
