@@ -248,18 +248,18 @@ public class WindowDailyBonusController : WindowController
 	/// </summary>
 	private void SetupDayPlayerRating()
 	{
-		int num = this.dayRatingGO.transform.childCount;
-		this.dayRatingPlayers = new RatingPlace[num];
-		for (int i = 0; i < num; i++)
+		int count = this.dayRatingGO.transform.childCount;
+		this.dayRatingPlayers = new RatingPlace[count];
+		for (int i = 0; i < count; i++)
 		{
 			this.dayRatingPlayers[i] = this.dayRatingGO.transform.GetChild(i).GetComponent<RatingPlace>();
 		}
 		// With 5 child slots and 3 entries, slots 0 to 2 are filled.
-		if (DailyBonus.Instance.dayRatingList.Count < num)
+		if (DailyBonus.Instance.dayRatingList.Count < count)
 		{
-			num = DailyBonus.Instance.dayRatingList.Count;
+			count = DailyBonus.Instance.dayRatingList.Count;
 		}
-		for (int j = 0; j < num; j++)
+		for (int j = 0; j < count; j++)
 		{
 			this.dayRatingPlayers[j].SetupPlayerInfo(DailyBonus.Instance.dayRatingList[j].avaUrl, DailyBonus.Instance.dayRatingList[j].scores);
 			this.dayRatingPlayers[j].gameObject.SetActive(true);
@@ -270,17 +270,17 @@ public class WindowDailyBonusController : WindowController
 
 	private void SetupWeekPlayerRating()
 	{
-		int num = this.weekRatingGO.transform.childCount;
-		this.weekRatingPlayers = new RatingPlace[num];
-		for (int i = 0; i < num; i++)
+		int count = this.weekRatingGO.transform.childCount;
+		this.weekRatingPlayers = new RatingPlace[count];
+		for (int i = 0; i < count; i++)
 		{
 			this.weekRatingPlayers[i] = this.weekRatingGO.transform.GetChild(i).GetComponent<RatingPlace>();
 		}
-		if (DailyBonus.Instance.weekRatingList.Count < num)
+		if (DailyBonus.Instance.weekRatingList.Count < count)
 		{
-			num = DailyBonus.Instance.weekRatingList.Count;
+			count = DailyBonus.Instance.weekRatingList.Count;
 		}
-		for (int j = 0; j < num; j++)
+		for (int j = 0; j < count; j++)
 		{
 			this.weekRatingPlayers[j].SetupPlayerInfo(DailyBonus.Instance.weekRatingList[j].avaUrl, DailyBonus.Instance.weekRatingList[j].scores);
 			this.weekRatingPlayers[j].gameObject.SetActive(true);
