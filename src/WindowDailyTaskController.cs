@@ -141,27 +141,27 @@ public class WindowDailyTaskController : MonoBehaviour
 	private void SetupConditionSprites()
 	{
 		Dictionary<string, int> dictionary = this.CreateConditionDict();
-		int num = dictionary.Count;
+		int shownCount = dictionary.Count;
 		// With 4 sprite slots, at most 3 conditions are shown.
-		if (num > this.condSpritesP.Length - 1)
+		if (shownCount > this.condSpritesP.Length - 1)
 		{
-			num = this.condSpritesP.Length - 1;
+			shownCount = this.condSpritesP.Length - 1;
 		}
 		this.SetConditionValue(0, this.levelLib.gradingPoints[0]);
-		int num2 = 1;
+		int slot = 1;
 		foreach (KeyValuePair<string, int> current in dictionary)
 		{
-			if (num2 > num)
+			if (slot > shownCount)
 			{
 				break;
 			}
-			this.condSpritesP[num2].spriteName = current.Key;
-			this.condSpritesL[num2].spriteName = current.Key;
-			this.SetConditionValue(num2, current.Value);
-			this.condSpritesP[num2].gameObject.SetActive(true);
-			this.condSpritesL[num2].gameObject.SetActive(true);
-			num2++;
-			if (num2 > num)
+			this.condSpritesP[slot].spriteName = current.Key;
+			this.condSpritesL[slot].spriteName = current.Key;
+			this.SetConditionValue(slot, current.Value);
+			this.condSpritesP[slot].gameObject.SetActive(true);
+			this.condSpritesL[slot].gameObject.SetActive(true);
+			slot++;
+			if (slot > shownCount)
 			{
 				break;
 			}
@@ -187,12 +187,12 @@ public class WindowDailyTaskController : MonoBehaviour
 	private void ActivateStars(int starAmount)
 	{
 		// The count is taken from the P array only, so the L array must be at least as long.
-		int num = this.activeStarsP.Length;
-		if (num > starAmount)
+		int count = this.activeStarsP.Length;
+		if (count > starAmount)
 		{
-			num = starAmount;
+			count = starAmount;
 		}
-		for (int i = 0; i < num; i++)
+		for (int i = 0; i < count; i++)
 		{
 			this.activeStarsP[i].SetActive(true);
 			this.activeStarsL[i].SetActive(true);
@@ -214,7 +214,7 @@ public class WindowDailyTaskController : MonoBehaviour
 				{
 					BaseLevelCondition current = enumerator.Current;
 					string spriteName = current.GetSpriteName(this.levelLib);
-					int num;
+					int goalCount;
 					if ((current.type == 2 || current.type == 15) ? true : false)
 					{
 						// These goal counts need the level built from its data, not the
@@ -223,26 +223,26 @@ public class WindowDailyTaskController : MonoBehaviour
 						levelData.Load(this.levelLib, new List<int>(), false);
 						if (current.type == 10)
 						{
-							num = levelData.mouseMechanicsConditionData.GoalCount;
+							goalCount = levelData.mouseMechanicsConditionData.GoalCount;
 						}
 						else if (current.type == 11)
 						{
-							num = levelData.mouseMechanicsConditionData.GoalCount;
+							goalCount = levelData.mouseMechanicsConditionData.GoalCount;
 						}
 						else if (current.type == 15)
 						{
-							num = levelData.GetPearlTotalCount();
+							goalCount = levelData.GetPearlTotalCount();
 						}
 						else
 						{
-							num = levelData.cells.shellCount;
+							goalCount = levelData.cells.shellCount;
 						}
 					}
 					else
 					{
-						num = current.GetTotalCount();
+						goalCount = current.GetTotalCount();
 					}
-					dictionary.Add(spriteName, num);
+					dictionary.Add(spriteName, goalCount);
 				}
 				return dictionary;
 			}
