@@ -302,8 +302,8 @@ public class CellView : MonoBehaviour
     private Vector3 CalcFogPosition(Vector3 position)
     {
         float z = position.z;
-        float num = z - 0.1f;
-        float z2 = Garmerel.Random.Range(num, z);
+        float minZ = z - 0.1f;
+        float z2 = Garmerel.Random.Range(minZ, z);
         Vector3 result = position;
         result.z = z2;
         return result;
@@ -385,10 +385,10 @@ public class CellView : MonoBehaviour
         Transform transform = cell.hasPortalInput ? UnityEngine.Object.Instantiate(cellContent.inputPortal) : (cell.hasPortalColorConverter ? UnityEngine.Object.Instantiate(cellContent.outputColorConverterPortal) : UnityEngine.Object.Instantiate(cellContent.outputPortal));
         transform.parent = this.transform;
         transform.localScale = new Vector3(60f, 60f);
-        float num = 35f;
+        float portalOffset = 35f;
         // Input portals sit below center at y -34; both output kinds sit above at y 30; z -1 puts
         // the portal in front of the cell.
-        Vector3 localPosition = cell.hasPortalInput ? new Vector3(0f, (0f - num) + 1f, -1f) : (cell.hasPortalColorConverter ? new Vector3(0f, num - 5f, -1f) : new Vector3(0f, num - 5f, -1f));
+        Vector3 localPosition = cell.hasPortalInput ? new Vector3(0f, (0f - portalOffset) + 1f, -1f) : (cell.hasPortalColorConverter ? new Vector3(0f, portalOffset - 5f, -1f) : new Vector3(0f, portalOffset - 5f, -1f));
         transform.transform.localPosition = localPosition;
         this.transform.parent = backLayer;
     }
