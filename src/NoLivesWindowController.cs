@@ -42,8 +42,8 @@ public class NoLivesWindowController : WindowController
 		UIEventListener.Get(askBtn).onPress += OnVideoClick;
 		// The "/5" is fixed text and does not follow life.maxCount.
 		livesCountLabel.text = UserData.instance.life.count + "/5";
-        bool flag = AdvertisementManager.Instance.CheckReadyFlag();
-        if (!flag)
+        bool adReady = AdvertisementManager.Instance.CheckReadyFlag();
+        if (!adReady)
         {
             Debug.Log("Advertisement not available");
             // Hides the ad option by scene object name and shifts the buy group 130 units left to
@@ -122,8 +122,8 @@ public class NoLivesWindowController : WindowController
         {
             return;
         }
-        bool flag = AdvertisementManager.Instance.CheckReadyFlag();
-        if (flag)
+        bool adReady = AdvertisementManager.Instance.CheckReadyFlag();
+        if (adReady)
         {
             NetworkChecker.CheckConnection(delegate ()
             {
