@@ -127,8 +127,7 @@ public class HUDMenu : MonoBehaviour
 
 	public Rect Scale(Rect rect, float scaleFactor)
 	{
-		Rect result = new Rect(rect.x * scaleFactor, rect.y * scaleFactor, rect.width * scaleFactor, rect.height * scaleFactor);
-		return result;
+		return new Rect(rect.x * scaleFactor, rect.y * scaleFactor, rect.width * scaleFactor, rect.height * scaleFactor);
 	}
 
 	/// <summary>

@@ -87,8 +87,7 @@ namespace TALTETRA
 
 		protected static string GetPlatformId()
 		{
-			string settingValue = SettingsManager.GetSettingValue(SettingsManager.SETTINGS.id);
-			return settingValue;
+			return SettingsManager.GetSettingValue(SettingsManager.SETTINGS.id);
 		}
 
 		protected static string GetPlatform()
