@@ -16,8 +16,7 @@ public class LabelTranslator : MonoBehaviour
             // Localised texts are joined in list order with no separator.
             foreach (string s in textIds)
             {
-                string temp = LocaleManager.instance.GetItem(s);
-                value += temp;
+                value += LocaleManager.instance.GetItem(s);
             }
 
             label.text = value;
