@@ -346,23 +346,23 @@ namespace HUDWidget
 
         private void SaveToFile(string path)
         {
-            string temp = null;
+            string text = null;
             foreach (Vector3 pos in eventsPos)
             {
                 // Float ToString and Parse both use the current culture, so a locale with a
                 // decimal comma would break the comma separator.
-                temp += pos.x.ToString() + "," + pos.y.ToString() + "," + pos.z.ToString() + "\n";
+                text += pos.x.ToString() + "," + pos.y.ToString() + "," + pos.z.ToString() + "\n";
             }
 
             foreach (Vector3 pos in camPos)
             {
-                temp += "c" + pos.x.ToString() + ",c" + pos.y.ToString() + ",c" + pos.z.ToString() + "\n";
+                text += "c" + pos.x.ToString() + ",c" + pos.y.ToString() + ",c" + pos.z.ToString() + "\n";
             }
 
             // The screen size goes last and has no trailing newline. PlayRecord's length
             // arithmetic depends on this layout.
-            temp += "w" + screenWidth.ToString() + ",h" + screenHeight.ToString();
-            File.WriteAllText(path, temp);
+            text += "w" + screenWidth.ToString() + ",h" + screenHeight.ToString();
+            File.WriteAllText(path, text);
 
             // The buffers are reset so the next recording starts empty.
             eventsPos = new List<Vector3>();
