@@ -741,16 +741,15 @@ public class MapScene : BaseScene
         string name = charName;
         string lastChar = name[name.Length - 1] + "";
 
-        int temp;
-        if (int.TryParse(lastChar, out temp))
+        int digit;
+        if (int.TryParse(lastChar, out digit))
         {
             return name;
         }
 
         // For example "char_17p1_a" becomes "char_17p1", the tag that zone triggers switch on and
         // off.
-        string res = name.Substring(0, name.Length - 2);
-        return res;
+        return name.Substring(0, name.Length - 2);
     }
     #region if (bugfix)
     /// <summary>
