@@ -403,9 +403,9 @@ public class GemListDataGenerationInfo
 
 	private void StoreKeptColorIndex (List<int> colors, int[] colorIdsOnCells, int i, GemData gem)
 	{
-		if (gem == null)
+		if (gem == null || gem.color == null)
 			return;
-		int index = colors.FindIndex (c => object.Equals (ColorLibrary.instance.GetItem (c), gem.color));
+		int index = colors.IndexOf (gem.color.id);
 		if (index != -1)
 			colorIdsOnCells [i] = index;
 	}
