@@ -299,29 +299,26 @@ public class TabFriendsWindowController : MonoBehaviour
 
     /// <summary>
     /// This resets the response list and rebuilds the friend data and views, then sends the next
-    /// batch, if any. It acts only when id is 1, which happens once per response chain.
+    /// batch, if any. It runs once per response chain, after its last response.
     /// </summary>
-    private void ClearResponse(List<SocialResponse> socialResponse, int id = 1)
+    private void ClearResponse(List<SocialResponse> socialResponse)
     {
-        DebugLogger.StepTracking("Friends", string.Format("ClearResponse social {0} id {1}", socialResponse.Count, id));
+        DebugLogger.StepTracking("Friends", string.Format("ClearResponse social {0}", socialResponse.Count));
 
-        if (id == 1)
+        socialResponse.Clear();
+        RemvoeFriendsAfterRequests();
+        InitFriendsExternal(friendType, true);
+        PanelReposition();
+        // The loading cover stays up while the next batch is sent.
+        if (nextBatch != null)
         {
-            socialResponse.Clear();
-            RemvoeFriendsAfterRequests();
-            InitFriendsExternal(friendType, true);
-            PanelReposition();
-            // The loading cover stays up while the next batch is sent.
-            if (nextBatch != null)
-            {
-                var next = nextBatch;
-                nextBatch = null;
-                next();
-            }
-            else
-            {
-                WindowsManager.instance.HideLoading(true);
-            }
+            var next = nextBatch;
+            nextBatch = null;
+            next();
+        }
+        else
+        {
+            WindowsManager.instance.HideLoading(true);
         }
     }
 
