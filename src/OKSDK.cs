@@ -257,7 +257,8 @@ public class OKSDK : MonoBehaviour
             return;
         } 
 		// When not signed in, the retry handler is attached before Login. It detaches itself and
-		// repeats the saved request only after a successful login, so it runs once per attach.
+		// repeats the saved request after a successful login (a failed one answers with an empty
+		// list), so it runs once per attach.
 		if( !IsLogged() )
 		{
 			OKSDK.onLoginDone += ReloginGetFriendsList;
