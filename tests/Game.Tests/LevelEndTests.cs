@@ -87,8 +87,7 @@ public class LevelEndTests : LevelTest
 	{
 		UseServer(true);
 		BootToStart();
-		for (int dot = 1; dot < 6; dot++)
-			UserData.instance.levelStatistics.AddCompletionResult(LevelLibrary.instance.FindLevel(LevelLibItem.TYPE_USUAL, dot), 1200);
+		WinTheLevelsBefore(6);
 		LevelLibItem level = LevelLibrary.instance.FindLevel(LevelLibItem.TYPE_USUAL, 6);   // 900 points, 3 nuts
 		SceneManager.instance.ShowLevel(level, null);
 		Assert.True(Engine.RunUntil(() => Window<PrestartLevelWindowController>()?.IsOpened() == true, 20), "no prestart window");

@@ -167,8 +167,7 @@ public class LevelPlayTests : LevelTest
 		level.cells.Single(c => c.row == row && c.col == 0).elements.AddRange(elements);
 		if (elements.Contains(26))
 			level.cells.Single(c => c.row == 5 && c.col == 5).elements.Add(24);   // the sphere's pet
-		for (int dot = 1; dot < 9; dot++)
-			UserData.instance.levelStatistics.AddCompletionResult(LevelLibrary.instance.FindLevel(LevelLibItem.TYPE_USUAL, dot), 1200);
+		WinTheLevelsBefore(9);
 		SceneManager.instance.ShowLevel(level, null);
 		Assert.True(Engine.RunUntil(() => UnityEngine.Object.FindObjectOfType<PrestartLevelWindowController>()?.IsOpened() == true, 20), "no prestart window");
 		Assert.Contains(UnityEngine.Object.FindObjectOfType<PrestartLevelWindowController>().GetComponentsInChildren<UISprite>(), s => s.spriteName == icon);
@@ -191,8 +190,7 @@ public class LevelPlayTests : LevelTest
 		level.tornadoDelay = 1;
 		foreach (var (r, c, element) in new[] { (7, 7, 12), (6, 6, 5), (6, 7, 5), (7, 6, 5) })
 			level.cells.Single(cell => cell.row == r && cell.col == c).elements.Add(element);
-		for (int dot = 1; dot < 9; dot++)
-			UserData.instance.levelStatistics.AddCompletionResult(LevelLibrary.instance.FindLevel(LevelLibItem.TYPE_USUAL, dot), 1200);
+		WinTheLevelsBefore(9);
 		SceneManager.instance.ShowLevel(level, null);
 		WaitForPlay(level);
 		Assert.True(Level.cells.tornadoModeLevel);
@@ -211,8 +209,7 @@ public class LevelPlayTests : LevelTest
 		level.cells.RemoveAll(c => c.row != 7 || c.col > 1);
 		level.customFillColors.Clear();
 		level.colors.RemoveAll(c => c != 1);
-		for (int dot = 1; dot < 9; dot++)
-			UserData.instance.levelStatistics.AddCompletionResult(LevelLibrary.instance.FindLevel(LevelLibItem.TYPE_USUAL, dot), 1200);
+		WinTheLevelsBefore(9);
 		SceneManager.instance.ShowLevel(level, null);
 		Assert.True(Engine.RunUntil(() => LevelScene.playDone, 20), "the level did not end");
 	}
@@ -232,8 +229,7 @@ public class LevelPlayTests : LevelTest
 		level.customFillColors.RemoveAll(c => c.row == 4 && c.col == 0);
 		level.customFillColors.Add(new CustomFillColorStruct(JToken.Parse("{\"row\":3,\"col\":0,\"color\":6}")));
 		level.colors.Remove(6);
-		for (int dot = 1; dot < 9; dot++)
-			UserData.instance.levelStatistics.AddCompletionResult(LevelLibrary.instance.FindLevel(LevelLibItem.TYPE_USUAL, dot), 1200);
+		WinTheLevelsBefore(9);
 		SceneManager.instance.ShowLevel(level, null);
 		Assert.True(Engine.RunUntil(() => UnityEngine.Object.FindObjectOfType<PrestartLevelWindowController>() == null && PlayPanel.IsAvailable() && PlayPanel.instance.interactionAllowed, 20), "the level did not start");
 		GemData gem = Cell(3, 0).gem;

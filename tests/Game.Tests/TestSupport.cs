@@ -236,10 +236,16 @@ public abstract class LevelTest : BootTest
 			UseServer(true);
 		BootToStart();
 		LevelLibItem level = LevelLibrary.instance.FindLevel(LevelLibItem.TYPE_USUAL, dotId);
-		for (int dot = 1; dot < dotId; dot++)
-			UserData.instance.levelStatistics.AddCompletionResult(LevelLibrary.instance.FindLevel(LevelLibItem.TYPE_USUAL, dot), 1200);
+		WinTheLevelsBefore(dotId);
 		SceneManager.instance.ShowLevel(level, null);
 		WaitForPlay(level);
+	}
+
+	/// <summary>The usual levels before this dot won, as LevelScene records a win, so that it opens.</summary>
+	protected static void WinTheLevelsBefore(int dotId)
+	{
+		for (int dot = 1; dot < dotId; dot++)
+			UserData.instance.levelStatistics.AddCompletionResult(LevelLibrary.instance.FindLevel(LevelLibItem.TYPE_USUAL, dot), 1200);
 	}
 
 	/// <summary>Frames run until this level's field is loaded and the prestart window has resumed play.</summary>
