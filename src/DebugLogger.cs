@@ -217,11 +217,10 @@ public class DebugLogger : MonoBehaviour
 
         log.stackTrace = step;
         log.debugLog += step + ", ";
-        // debugLog keeps only its last MAX_DEBUG_LOG characters, e.g. "a, b, c, " becomes "b, c,
-        // ".
-        if (log.debugLog.Length > MAX_DEBUG_LOG)
+        // debugLog keeps only its last MAX_TRACE_LENGTH characters, so the oldest steps go first.
+        if (log.debugLog.Length > MAX_TRACE_LENGTH)
         {
-            log.debugLog = log.debugLog.Substring(log.debugLog.Length - MAX_DEBUG_LOG);
+            log.debugLog = log.debugLog.Substring(log.debugLog.Length - MAX_TRACE_LENGTH);
         }
 
         log.elapsedTime = (System.DateTime.Now - _instance._startTime).ToString();
