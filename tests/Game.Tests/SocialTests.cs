@@ -129,6 +129,30 @@ public class SocialTests : BootTest
 		Assert.Equal("210002", Setting(SettingsManager.SETTINGS.id));
 	}
 
+	[Fact]
+	public void ASignedInPlayersCloudSaveTakenOnAnotherDeviceBringsTheDayTheDailyBonusWasLastTaken()
+	{
+		Boot();
+		SignIn("vk", "210002");
+		DateTime taken = new DateTime(2026, 12, 1, 10, 30, 0);
+		UserData.instance.dailyBonusLastTaken = taken;
+		UserData.instance.levelStatistics.AddCompletionResult(LevelLibrary.instance.GetItem(1), 1200);
+		UserData.instance.Save(true);
+		string cloud = Path.Combine(dataPath, "cloud");
+		Assert.True(Engine.RunUntil(() => Directory.Exists(cloud) && Directory.GetFiles(cloud).Length > 0, 5), "nothing saved in the cloud");
+
+		// Another device: a new process, where UserData.Init leaves the day at its default.
+		UserData.instance.dailyBonusLastTaken = default;
+		BootToStart(Path.Combine(dataPath, "second"));
+		SocialStandIn.SetCurrentUser("vk", "210002");
+		WindowsManager.instance.ShowAuth3(null, null);
+		Engine.Run(1);
+		Click(Child(Window<AuthWindowController>(), "vkButton"));
+		Assert.True(Engine.RunUntil(() => Window<CloudWindowController>() != null, 10), "no cloud choice");
+		Click(Child(Window<CloudWindowController>(), "landscapeView/_cloudSaveButton"));
+		Assert.Equal(taken, UserData.instance.dailyBonusLastTaken);
+	}
+
 	/// <summary>Maria (vk 210001) signed in after her friend Sergei (210002, who plays) has an account on the game server.</summary>
 	void SignInMariaAfterSergei()
 	{

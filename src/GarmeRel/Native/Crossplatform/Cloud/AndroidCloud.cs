@@ -250,6 +250,10 @@ namespace Garmerel.Native.Crossplatform.Cloud
 
 				Debug.Log("-== db day set to " + dailyBonusGradeData);
 
+                DateTime dbLastTakenFromCloud;
+                DateTime.TryParse(dailyBonusLastTakenData, out dbLastTakenFromCloud);
+                UserData.instance.dailyBonusLastTaken = dbLastTakenFromCloud;
+
                 bool supersaleRewardFromCloud = false;
                 bool.TryParse(supersaleRewardData, out supersaleRewardFromCloud);
                 UserData.instance.supersaleRewardGiven = supersaleRewardFromCloud;

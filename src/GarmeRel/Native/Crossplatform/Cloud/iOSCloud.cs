@@ -197,6 +197,10 @@ namespace Garmerel.Native.Crossplatform.Cloud
 
 				Debug.Log("-== db day set to " + dailyBonusGradeData);
 
+                DateTime dbLastTakenFromCloud;
+                DateTime.TryParse(dailyBonusLastTakenData, out dbLastTakenFromCloud);
+                UserData.instance.dailyBonusLastTaken = dbLastTakenFromCloud;
+
 				UserData.instance.Save();
 			}
 		}
