@@ -1592,6 +1592,18 @@ public class LevelData {
                 onDestroyedBombCollectedCountChange();
             }
         }
+
+        if(_pearlCondition != null) {
+            currentCatchedPearlCount = save.pearlCount;
+            UpdateCurrentPearlCount();
+        }
+
+        if(nutsCondition != null) {
+            nutCountToCollect = save.nutCount;
+            if(onNutCollectedCountChange != null) {
+                onNutCollectedCountChange(GetNutCollectedCount());
+            }
+        }
     }
 
     /// <summary>
@@ -1618,6 +1630,8 @@ public class LevelData {
         save.hPolosatCount = currentDestroyedHPolosatCount;
         save.vPolosatCount = currentDestroyedVPolosatCount;
         save.bombCount = currentDestroyedBombCount;
+        save.pearlCount = currentCatchedPearlCount;
+        save.nutCount = nutCountToCollect;
 
         // Only the generation lists that exist are written. RestoreFromSave skips null lists on
         // both sides, so a missing list survives a save and reload cycle.

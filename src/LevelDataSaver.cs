@@ -27,6 +27,8 @@ public class LevelDataSaver
 	public int hPolosatCount;
 	public int vPolosatCount;
 	public int bombCount;
+	public int pearlCount;
+	public int nutCount;
 
 	public bool restrictionIsBoosted;
 
