@@ -1818,6 +1818,12 @@ public class LevelData {
 
         burstBubbleCondition = null;
         currentBurstBubbleCount = 0;
+
+        currentDestroyedColorBombCount = 0;
+        currentDestroyedHPolosatCount = 0;
+        currentDestroyedVPolosatCount = 0;
+        currentDestroyedBombCount = 0;
+        currentCatchedPearlCount = 0;
     }
 
     public string ConvertDataToDailyBonusFormat() {
