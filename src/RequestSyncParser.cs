@@ -36,12 +36,12 @@ public class RequestSyncParser
     }
 
     /// <summary>
-    /// Takes the first lowercase run that sits between "&lt;digit&gt;&lt;any char&gt;_" and "_".
+    /// Takes the first lowercase run that sits between "&lt;digit&gt;_" and "_".
     /// </summary>
     public static string GetLibraryLanguage(string libraryUrl)
     {
         //Find language within ".../static/android/l20150826/lib_1_en_ce46695428be33df1213786f1d73d7bf.swf.unity3d"
-        string regularExpression = @"(?<=[0-9]._)[a-z]+(?=_)";
+        string regularExpression = @"(?<=[0-9]_)[a-z]+(?=_)";
 
         Regex regex = new Regex(regularExpression);
 
@@ -53,13 +53,13 @@ public class RequestSyncParser
     }
 
     /// <summary>
-    /// Takes the first digit run that follows "&lt;digit&gt;_". In the example this is the
-    /// "1440501436" after "96_", not 96.
+    /// Takes the digits right after "zone_" that are followed by "_&lt;digits&gt;". In the example
+    /// this is "96".
     /// </summary>
     public static string GetZoneId(string zoneUrl)
     {
         //Find id within ".../static/android/z20150817/zone_96_1440501436_d7ed496fdc19335a12bd15f7937b6529.swf.unity3d"
-        string regularExpression = @"(?<=[0-9]_)[0-9]+(?=_)";
+        string regularExpression = @"(?<=zone_)[0-9]+(?=_[0-9]+)";
 
         Regex regex = new Regex(regularExpression);
 
@@ -71,13 +71,13 @@ public class RequestSyncParser
     }
 
     /// <summary>
-    /// Takes the digits right after "zone_" that are followed by "_&lt;digits&gt;". In the example
-    /// this is "96".
+    /// Takes the first digit run that follows "&lt;digit&gt;_". In the example this is the
+    /// "1440501436" after "96_".
     /// </summary>
     public static string GetZoneTimestamp(string zoneUrl)
     {
         //Find timestamp within ".../static/android/z20150817/zone_96_1440501436_d7ed496fdc19335a12bd15f7937b6529.swf.unity3d"
-        string regularExpression = @"(?<=zone_)[0-9]+(?=_[0-9]+)";
+        string regularExpression = @"(?<=[0-9]_)[0-9]+(?=_)";
 
         Regex regex = new Regex(regularExpression);
 
