@@ -63,11 +63,13 @@ public class DLCManager
 
 		string keyName = url + version.ToString();
 		// An already-stored key skips the download only when the name holds none of the excluded
-		// prefixes. On this path the callback is not called.
+		// prefixes; the asset is then loaded from the stored bundle.
 		if (assetBundleRefs.ContainsKey(keyName) && !EntryBundle(name, excludedSpritePrefix))
 		{
 			Debug.Log("Asset bundle already contain key");
-			yield return null;
+			AssetBundleRequest request = assetBundleRefs[keyName].assetBundle.LoadAssetAsync(name + ".bytes", typeof(UnityEngine.Object));
+			yield return request;
+			callback(request.asset);
 		}
 		else
 		{
