@@ -30,7 +30,7 @@ public class PlatformFacebook : PlatformBase
     /// On the first call the SDK is initialised, then LogIn runs again from the init callback with
     /// the same callbacks.
     /// </summary>
-    public void LogIn(Action successCallback = null, Action failCallback = null)
+    protected override void LogIn(Action successCallback = null, Action failCallback = null)
     {
         FacebookDelegate loginCallback = delegate(FBResult res) {
             if (FB.IsLoggedIn)
