@@ -81,8 +81,8 @@ public class Pillow : MonoBehaviour
 	
 	private void InitLabel()
 	{
-		// Runs from Awake, before Load sets level and statistics, so those must already be set for
-		// this to work.
+		// Runs from Awake: the map's pillow prefab is inactive and MapScene activates each copy
+		// only after Load has set level and statistics.
 		bool isOpen = levelStatistic != null || UserData.instance.levelStatistics.currentLevel == level.id;
 		digit.Load(level.dotID, isOpen);
 	}
