@@ -141,8 +141,6 @@ public class SocialTests : BootTest
 		string cloud = Path.Combine(dataPath, "cloud");
 		Assert.True(Engine.RunUntil(() => Directory.Exists(cloud) && Directory.GetFiles(cloud).Length > 0, 5), "nothing saved in the cloud");
 
-		// Another device: a new process, where UserData.Init leaves the day at its default.
-		UserData.instance.dailyBonusLastTaken = default;
 		BootToStart(Path.Combine(dataPath, "second"));
 		SocialStandIn.SetCurrentUser("vk", "210002");
 		WindowsManager.instance.ShowAuth3(null, null);

@@ -114,6 +114,8 @@ public abstract class BootTest : GameTest
 		UserData.instance.Init();
 		UserData.instance.lastTale = Main.messageShowCount = 0;   // kept in memory for one run only
 		UserData.instance.firstName = UserData.instance.lastName = null;   // so are the names a sign-in gave
+		UserData.instance.isCloudAuthSynced = false;   // a new process's values, until a save on the device sets them
+		UserData.instance.dailyBonusLastTaken = default;
 		Garmerel.Native.Crossplatform.Cloud.CloudDelegate.RemoveAllListiners();
 		// HomeIcon's Java class goes with the process, and with it the receiver object it made.
 		typeof(HomeIcon).GetField("javaClass", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
