@@ -213,6 +213,31 @@ public class DebugHudTests : LevelTest
 	}
 
 	[Fact]
+	public void ABankLeftOpenWhenTheAppIsKilledIsReportedAndOnceSuspectItsReportCarriesTheStepsOfTheNextOpening()
+	{
+		// Each run opens the bank from the map and the system ends the app with it open (no quit); the next start reports
+		// the open tracking. The first report has no steps: they are recorded only once "Bank" is suspect.
+		for (int run = 0; run < 2; run++)
+		{
+			BootToMap();
+			Click(Find("UI Root", "moneyBtn"));
+			Assert.True(Engine.RunUntil(() => Window<BankItemController>() != null, 5), "the bank shows no packs");
+			// The process goes, and with it the statics: the log callback and the map's downloaded bundles.
+			Engine.Reset();
+			DebugCallback.DebugCallback.logCallback = null;
+			((System.Collections.IDictionary)typeof(DLCManager).GetField("assetBundleRefs", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null)).Clear();
+			pumpkin.swf.MovieClipPlayer.rootResourceLoader = new pumpkin.swf.BuiltinResourceLoader();
+		}
+		BootToStart();
+		Assert.True(Engine.RunUntil(() => server.ReceivedRequests.Count(r => r.Path.EndsWith("/elastic.php") && r.Fields["data"].Contains("\"tracking\":\"Bank\"")) == 2, 10),
+			"no second bank report");
+		string[] logs = server.ReceivedRequests.Where(r => r.Path.EndsWith("/elastic.php"))
+			.Select(r => JObject.Parse(r.Fields["data"])["data"]["mobile"]["error"])
+			.Where(e => (string)e["tracking"] == "Bank").Select(e => (string)e["log"]).ToArray();
+		Assert.Equal(new[] { "", "CreateWindowItems, " }, logs);
+	}
+
+	[Fact]
 	public void TheTransformGemsWidgetTurnsATappedGemIntoItsModesSpecialUntilItCloses()
 	{
 		PlayLevel(9);
