@@ -25,6 +25,17 @@ public class DebugHudTests : LevelTest
 		Engine.Run(1);
 	}
 
+	/// <summary>The system ends the app (no quit message), and with the process go its statics: the usage log's buffer, the
+	/// log callback and the map's downloaded bundles.</summary>
+	static void Kill()
+	{
+		Engine.Reset();
+		LogTable.jarr = new JArray();
+		DebugCallback.DebugCallback.logCallback = null;
+		((System.Collections.IDictionary)typeof(DLCManager).GetField("assetBundleRefs", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null)).Clear();
+		pumpkin.swf.MovieClipPlayer.rootResourceLoader = new pumpkin.swf.BuiltinResourceLoader();
+	}
+
 	static T Node<T>() where T : HUDNode => HUDDelegate.Instance.GetComponentInChildren<T>(true);
 
 	static void Tap(HUDNode node) => node.nodeButton.onClick.Invoke();
@@ -199,10 +210,8 @@ public class DebugHudTests : LevelTest
 		Assert.True(Engine.RunUntil(() => File.Exists(file) && File.ReadAllText(file).Contains("log_user"), 10), "no usage log file");
 		Assert.DoesNotContain(log, l => l.StartsWith("Log send request"));
 
-		// The system ends the paused app (no quit message); the next start is online again.
-		Engine.Reset();
-		LogTable.jarr = new JArray();
-		DebugCallback.DebugCallback.logCallback = null;
+		// The system ends the paused app; the next start is online again.
+		Kill();
 		UseServer(true);
 		BootToStart();
 		Assert.True(Engine.RunUntil(() => server.ReceivedRequests.Any(r => r.Fields.GetValueOrDefault("method") == "mobile_log"), 10), "no usage log sent");
@@ -222,11 +231,7 @@ public class DebugHudTests : LevelTest
 			BootToMap();
 			Click(Find("UI Root", "moneyBtn"));
 			Assert.True(Engine.RunUntil(() => Window<BankItemController>() != null, 5), "the bank shows no packs");
-			// The process goes, and with it the statics: the log callback and the map's downloaded bundles.
-			Engine.Reset();
-			DebugCallback.DebugCallback.logCallback = null;
-			((System.Collections.IDictionary)typeof(DLCManager).GetField("assetBundleRefs", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null)).Clear();
-			pumpkin.swf.MovieClipPlayer.rootResourceLoader = new pumpkin.swf.BuiltinResourceLoader();
+			Kill();
 		}
 		BootToStart();
 		Assert.True(Engine.RunUntil(() => server.ReceivedRequests.Count(r => r.Path.EndsWith("/elastic.php") && r.Fields["data"].Contains("\"tracking\":\"Bank\"")) == 2, 10),
